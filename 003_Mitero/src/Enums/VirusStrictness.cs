@@ -1,0 +1,12 @@
+namespace Mitero.Enums
+{
+    /// <summary>
+    /// Ordered from least to most strict.
+    /// </summary>
+    public enum VirusStrictness
+    {
+        WarnOnly,
+        BlockInfected,
+        BlockUnscannedAndInfected
+    }
+}

@@ -1,0 +1,44 @@
+using ShareFile.Api.Client.Security.Authentication.OAuth2;
+using Mitero.Enums;
+
+namespace Mitero.Settings
+{
+    /// <summary>
+    /// Token and account details. The Preconfigured values come from installation; the
+    /// LastAuthenticated values come from the last successful login.
+    /// </summary>
+    public interface IAuthSettingsProvider
+    {
+        OAuthToken Token { get; set; }
+        OAuthTokenSource OAuthTokenSource { get; set; }
+        string NetworkCredentials { get; set; }
+        void Save();
+
+        string PreconfiguredSubdomain { get; }
+
+        string PreconfiguredAppControlPlane { get; }
+
+        string PreconfiguredApiControlPlane { get; }
+
+        string PreconfiguredSamlProvider { get; }
+        string LastAuthenticatedSubdomain { get; }
+
+        /// <summary>
+        /// The App CP associated with the account last used to log in successfully.
+        /// </summary>
+        string LastAuthenticatedAppControlPlane { get; }
+
+        /// <summary>
+        /// The API CP associated with the account last used to log in successfully.
+        /// </summary>
+        string LastAuthenticatedApiControlPlane { get; }
+
+        /// <summary>
+        /// Check these before using Token.
+        /// </summary>
+        bool IsTokenEmpty { get; }
+
+        bool IsTokenExpired { get; }
+
+    }
+}

@@ -1,0 +1,9 @@
+namespace Mitero.Wpf.Messages
+{
+    /// <summary>
+    /// Signal with no payload that asks the dialog to close.
+    /// </summary>
+    public class DialogCloseMessage
+    {
+    }
+}
