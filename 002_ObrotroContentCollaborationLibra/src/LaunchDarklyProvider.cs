@@ -51,7 +51,7 @@ namespace Obrotro.ContentCollaboration.Libraries.FluentFlags.LaunchDarkly.Client
         }
 
         /// <inheritdoc/>
-        public void EmitMetric<T>(string metricName, UserContext context, T metricInfo) where T : IMetricType
+        public override void EmitMetric<T>(string metricName, UserContext context, T metricInfo)
         {
             // Only FlagNumeric and FlagString produce a tracked event; any other IMetricType is
             // dropped without error or event.

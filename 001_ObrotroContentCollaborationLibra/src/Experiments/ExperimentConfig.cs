@@ -25,8 +25,8 @@ namespace Obrotro.ContentCollaboration.Libraries.FluentFlags.Experiments
         internal static ExperimentConfig<TAction> GetConfirmingConfig(TAction control, TAction candidate) =>
             new ExperimentConfig<TAction>(control, candidate, "confirming", true);
 
-        internal static ExperimentConfig<TAction> GetSuccessfulConfig(TAction candidate) =>
-            new ExperimentConfig<TAction>(candidate, default(TAction), "successful", false);
+        internal static ExperimentConfig<TAction> GetSuccessfulConfig(TAction control) =>
+            new ExperimentConfig<TAction>(control, default(TAction), "successful", false);
 
         /// <summary>
         /// When off, only the control runs. Candidate is null and IsEnabled is false.

@@ -10,10 +10,10 @@ namespace Obrotro.ContentCollaboration.Libraries.FluentFlags.Experiments
     /// </summary>
     public interface IExperimentProvider
     {
-        Action GetExperimentAction(FeatureExperimentBuilder builder, ExperimentConfig<Action> config, RequestContext requestContext = null);
+        Action GetExperimentAction(FeatureExperimentBuilder control, ExperimentConfig<Action> experimentConfig, RequestContext requestContext = null);
 
-        Func<TResult> GetExperimentAction<TResult>(FeatureExperimentBuilder<TResult> builder, ExperimentConfig<Func<TResult>> config, RequestContext requestContext = null);
-        Func<TRequest, TResult> GetExperimentAction<TRequest, TResult>(FeatureExperimentBuilder<TRequest, TResult> builder, ExperimentConfig<Func<TRequest, TResult>> config, RequestContext requestContext = null);
+        Func<TResult> GetExperimentAction<TResult>(FeatureExperimentBuilder<TResult> control, ExperimentConfig<Func<TResult>> experimentConfig, RequestContext requestContext = null);
+        Func<TRequest, TResult> GetExperimentAction<TRequest, TResult>(FeatureExperimentBuilder<TRequest, TResult> control, ExperimentConfig<Func<TRequest, TResult>> experimentConfig, RequestContext requestContext = null);
 
         /// <summary>
         /// Takes non-generic and single-generic async builders with no Match shown here.
