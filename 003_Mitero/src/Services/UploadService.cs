@@ -1,6 +1,7 @@
 using ShareFile.Api.Client.Transfers.Uploaders;
 using ShareFile.Api.Client.Transfers;
 using ShareFile.Api.Client.Extensions;
+using ShareFile.Api.Client;
 using Mitero.ShareInfo;
 using System.Collections.Generic;
 using GalaSoft.MvvmLight.Messaging;
