@@ -26,9 +26,8 @@ namespace Obrotro.ContentCollaboration.Libraries.FluentFlags
 
         public override bool IsEnabled(string featureName, UserContext context, bool defaultValue = false)
         {
-            // An unknown name returns false rather than defaultValue, and a null name throws from
-            // the dictionary lookup.
-            return _features.TryGetValue(featureName, out bool state) && state;
+            // An unknown name returns defaultValue, and a null name throws from the dictionary lookup.
+            return _features.TryGetValue(featureName, out bool state) ? state : defaultValue;
         }
 
         public override string GetVariant(string featureName, UserContext context, string defaultValue = null)
