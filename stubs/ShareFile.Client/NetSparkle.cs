@@ -1,6 +1,6 @@
 // Stands in for the updater ShareFile.Client.Windows.NetSparkle (not served by any registry here): reads the
 // appcast the configuration names and reports an update only when the appcast lists a version newer than the
-// running assembly's. Installing is not rebuilt: DoUpdate downloads the installer to the temp folder and raises
+// running assembly's. Installing is not rebuilt: DoUpdate downloads the installer to <temp>/NetSparkleDownloads and raises
 // the events without installing anything.
 //
 // Appcast: any XML whose "item" elements carry the attributes version and url (releaseNotes and canary="true"
@@ -168,7 +168,7 @@ namespace ShareFile.Client.Windows.NetSparkle
 		}
 
 		/// <summary>
-		/// Downloads the item's installer to the temp folder in the background, then raises DownloadCompletedEvent
+		/// Downloads the item's installer to &lt;temp&gt;/NetSparkleDownloads in the background, then raises DownloadCompletedEvent
 		/// and, after a good download, InstallCompletedEvent; nothing is installed.
 		/// </summary>
 		public void DoUpdate(NetSparkleAppCastItem item)
@@ -179,7 +179,8 @@ namespace ShareFile.Client.Windows.NetSparkle
 				try
 				{
 					var uri = File.Exists(item.DownloadLink) ? new Uri(Path.GetFullPath(item.DownloadLink)) : new Uri(item.DownloadLink);
-					target = Path.Combine(Path.GetTempPath(), Path.GetFileName(uri.LocalPath));
+					var folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "NetSparkleDownloads")).FullName;
+					target = Path.Combine(folder, Path.GetFileName(uri.LocalPath));
 					using (var client = new WebClient { Proxy = config.WebProxy })
 					{
 						client.DownloadFile(uri, target);
