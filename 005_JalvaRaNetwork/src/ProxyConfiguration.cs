@@ -51,6 +51,7 @@ namespace JalvaRa.Network
 		{
 			FunctionTrace trace = FunctionTrace.Enter(MethodInfo.GetCurrentMethod());
 			IWebProxy proxy;
+			ResetProxyOnNetworkChange = false;
 			try
 			{
 				if (!File.Exists(SavedConfigPath))
