@@ -58,6 +58,15 @@ namespace Mitero.Properties {
         }
 
         /// <summary>
+        ///   Looks up a localized string similar to Unable to sign in to the connector. Check your user name and password and try again..
+        /// </summary>
+        internal static string Auth_FailedToLogIn {
+            get {
+                return ResourceManager.GetString("Auth_FailedToLogIn", resourceCulture);
+            }
+        }
+
+        /// <summary>
         ///   Looks up a localized resource of type System.Drawing.Bitmap.
         /// </summary>
         internal static global::System.Drawing.Bitmap cflogo_updateinstalled {

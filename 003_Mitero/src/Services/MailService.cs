@@ -18,7 +18,6 @@ using Mitero.Localization;
 using Mitero.Mail;
 using Mitero.Messages;
 using Mitero.Models;
-using Mitero.Resources;
 using Mitero.ShareInfo;
 using Mitero.Services.Analytics;
 using Mitero.Services.Banner;
