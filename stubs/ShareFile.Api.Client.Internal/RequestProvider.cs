@@ -27,6 +27,9 @@ namespace ShareFile.Api.Client.Requests.Providers
         const string RootId = "top";
         const long TokenLifetimeSeconds = 8 * 60 * 60;
         static readonly Regex ItemIdPattern = new Regex(@"Items\(([^)]+)\)", RegexOptions.IgnoreCase);
+        static readonly Regex EncryptedEmailIdPattern = new Regex(@"EncryptedEmails\(([A-Za-z0-9]+)\)", RegexOptions.IgnoreCase);
+        static readonly Regex ShareIdPattern = new Regex(@"Shares\(([A-Za-z0-9]+)\)", RegexOptions.IgnoreCase);
+        const string EncryptedEmailsFolder = ".encrypted-emails";
         static readonly string[] PreviewableExtensions =
         {
             ".pdf", ".doc", ".docx", ".xls", ".xlsx", ".ppt", ".pptx", ".txt", ".rtf", ".csv", ".odt", ".ods", ".odp",
@@ -70,8 +73,10 @@ namespace ShareFile.Api.Client.Requests.Providers
                 case "Capabilities/": return Capabilities();
                 case "Sessions/": return CreateSession(user);
                 case "Shares/Create": return CreateShare(q);
+                case "Shares/CreateAlias": return CreateAlias(q);
                 case "Workflows/CreateApproval": return CreateWorkflow(q, WorkflowType.Approval);
                 case "Workflows/CreateFeedback": return CreateWorkflow(q, WorkflowType.Feedback);
+                case "EncryptedEmails/Create": return CreateEncryptedEmail(q);
                 case "EncryptedEmails/Complete": return CompleteEncryptedEmail(q);
                 case "ConnectorSSO/Create": return CreateConnectorSso();
                 case "ConnectorSSO/ExchangeCwcTicket": return ExchangeCwcTicket(q);
@@ -277,9 +282,19 @@ namespace ShareFile.Api.Client.Requests.Providers
             return null;
         }
 
-        /// <summary>Path relative to the root from an item url: Items(id) with an alias or a path-built id.</summary>
+        /// <summary>
+        /// Path relative to the root from an item url: Items(id) with an alias or a path-built id;
+        /// an encrypted email's url names the folder holding its message and attachments.
+        /// </summary>
         static string RelativePath(Uri url)
         {
+            var email = url == null ? null : EncryptedEmailIdPattern.Match(url.AbsoluteUri);
+            if (email != null && email.Success)
+            {
+                var folder = EncryptedEmailsFolder + "/" + email.Groups[1].Value;
+                Directory.CreateDirectory(FullPath(folder));
+                return folder;
+            }
             var match = url == null ? null : ItemIdPattern.Matches(url.AbsoluteUri).Cast<Match>().LastOrDefault();
             if (match == null)
             {
@@ -379,7 +394,10 @@ namespace ShareFile.Api.Client.Requests.Providers
             return item;
         }
 
-        /// <summary>Folder contents; folders first when ordering by type, then by the requested property.</summary>
+        /// <summary>
+        /// Folder contents; names starting with a dot are hidden unless asked for. Folders come
+        /// first when ordering by type, then the requested property decides.
+        /// </summary>
         ODataFeed<Item> GetChildren(QueryBase q)
         {
             var path = RelativePath(q.IdsUri);
@@ -388,9 +406,12 @@ namespace ShareFile.Api.Client.Requests.Providers
             {
                 throw new ODataException(HttpStatusCode.NotFound, ExceptionReason.NotFound, $"No folder at {path}.");
             }
+            q.QueryStrings.TryGetValue("showHidden", out var showHidden);
+            q.QueryStrings.TryGetValue("orderingMode", out var orderingMode);
             var children = Directory.EnumerateFileSystemEntries(full)
+                .Where(entry => showHidden == bool.TrueString || !Path.GetFileName(entry).StartsWith("."))
                 .Select(entry => ToItem((path.Length == 0 ? string.Empty : path + "/") + Path.GetFileName(entry), withParent: true))
-                .OrderBy(item => item is Folder ? 0 : 1);
+                .OrderBy(item => orderingMode == nameof(ItemOrderingMode.OrderByType) && !(item is Folder) ? 1 : 0);
             if (q.OrderByProperty != null)
             {
                 var property = typeof(Item).GetProperty(q.OrderByProperty);
@@ -438,7 +459,7 @@ namespace ShareFile.Api.Client.Requests.Providers
             var total = uploader.Request.FileSize;
             var buffer = new byte[partSize];
             long written = 0;
-            var temp = FullPath(relative) + ".uploading";
+            var temp = FullPath((parent.Length == 0 ? string.Empty : parent + "/") + "." + name + ".uploading");
             using (var output = System.IO.File.Create(temp))
             {
                 int read;
@@ -550,27 +571,63 @@ namespace ShareFile.Api.Client.Requests.Providers
             return CloudStore.Update(d => { d.Workflows.Add(workflow); return workflow; });
         }
 
-        /// <summary>Completes an encrypted email: its message item and attachments must exist.</summary>
+        /// <summary>Records a new encrypted email; uploads to its url go to its own folder.</summary>
+        EncryptedEmail CreateEncryptedEmail(QueryBase q)
+        {
+            var email = (EncryptedEmail)q.Body ?? new EncryptedEmail();
+            email.Id = CloudStore.NewId("ee");
+            email.url = EntityUri("EncryptedEmails", email.Id);
+            email.Uri = Link("ee", email.Id);
+            email.IsComplete = false;
+            return CloudStore.Update(d => { d.EncryptedEmails.Add(email); return email; });
+        }
+
+        /// <summary>Completes a recorded encrypted email: its message item and attachments must exist.</summary>
         EncryptedEmail CompleteEncryptedEmail(QueryBase q)
         {
             var parameters = (EncryptedEmailSendParams)q.Body;
-            var match = Regex.Match(q.IdsUri.AbsoluteUri, @"EncryptedEmails\(([^)]+)\)", RegexOptions.IgnoreCase);
-            var id = match.Success ? match.Groups[1].Value : q.IdsUri.Segments.Last();
+            var match = EncryptedEmailIdPattern.Match(q.IdsUri?.AbsoluteUri ?? string.Empty);
             var message = ToItem(RelativePath(parameters.Message?.url), false);
             var attachments = (parameters.Attachments ?? Enumerable.Empty<Item>()).Select(a => ToItem(RelativePath(a.url), false)).ToList();
-            return CloudStore.Update(d =>
+            var completed = CloudStore.Update(d =>
             {
-                var email = d.EncryptedEmails.FirstOrDefault(e => e.Id == id);
-                if (email == null)
+                var email = d.EncryptedEmails.FirstOrDefault(e => match.Success && e.Id == match.Groups[1].Value);
+                if (email != null)
                 {
-                    email = new EncryptedEmail { Id = id, url = q.IdsUri, Uri = Link("ee", id) };
-                    d.EncryptedEmails.Add(email);
+                    email.Message = message;
+                    email.Attachments = attachments;
+                    email.IsComplete = true;
                 }
-                email.Message = message;
-                email.Attachments = attachments;
-                email.IsComplete = true;
                 return email;
             });
+            return completed ?? throw new ODataException(HttpStatusCode.NotFound, ExceptionReason.NotFound, $"No encrypted email at {q.IdsUri}.");
+        }
+
+        /// <summary>Adds a recipient address to a recorded share.</summary>
+        ShareAlias CreateAlias(QueryBase q)
+        {
+            var alias = (ShareAlias)q.Body;
+            var match = ShareIdPattern.Match(q.IdsUri?.AbsoluteUri ?? string.Empty);
+            if (string.IsNullOrWhiteSpace(alias?.Email))
+            {
+                throw new ODataException(HttpStatusCode.BadRequest, ExceptionReason.Unknown, "An alias needs an email address.");
+            }
+            var share = CloudStore.Update(d =>
+            {
+                var found = d.Shares.FirstOrDefault(sh => match.Success && sh.Id == match.Groups[1].Value);
+                if (found != null && !found.Aliases.Contains(alias.Email, StringComparer.OrdinalIgnoreCase))
+                {
+                    found.Aliases.Add(alias.Email);
+                }
+                return found;
+            });
+            if (share == null)
+            {
+                throw new ODataException(HttpStatusCode.NotFound, ExceptionReason.NotFound, $"No share at {q.IdsUri}.");
+            }
+            alias.Id = CloudStore.NewId("al");
+            alias.url = new Uri(share.url.AbsoluteUri + "/Aliases(" + alias.Id + ")");
+            return alias;
         }
 
         #endregion

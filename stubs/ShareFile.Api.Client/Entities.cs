@@ -34,8 +34,13 @@ namespace ShareFile.Api.Client.Entities
 
         public IQuery<Item> Get(Uri url, bool includeDeleted = false) => Query<Item>(null, url);
 
-        public IQuery<ODataFeed<Item>> GetChildren(Uri url, bool showHidden = false, ItemOrderingMode orderingMode = ItemOrderingMode.Default) =>
-            Query<ODataFeed<Item>>("Children", url);
+        public IQuery<ODataFeed<Item>> GetChildren(Uri url, bool showHidden = false, ItemOrderingMode orderingMode = ItemOrderingMode.Default)
+        {
+            var query = Query<ODataFeed<Item>>("Children", url);
+            query.QueryStrings["showHidden"] = showHidden.ToString();
+            query.QueryStrings["orderingMode"] = orderingMode.ToString();
+            return query;
+        }
 
         public IQuery<ODataFeed<Item>> CheckIfPreviewable(Uri parentUrl, IEnumerable<Item> items) =>
             Query<ODataFeed<Item>>("CheckIfPreviewable", parentUrl, items);
@@ -71,6 +76,8 @@ namespace ShareFile.Api.Client.Entities
             query.QueryStrings["notify"] = notify.ToString();
             return query;
         }
+
+        public IQuery<ShareAlias> CreateAlias(Uri shareUrl, ShareAlias alias, bool notify = false) => Query<ShareAlias>("CreateAlias", shareUrl, alias);
     }
 
     public class SessionsEntity : EntityBase
@@ -107,6 +114,8 @@ namespace ShareFile.Api.Client.Entities
     public class EncryptedEmailsEntity : EntityBase
     {
         public EncryptedEmailsEntity(IShareFileClient client) : base(client, "EncryptedEmails") { }
+
+        public IQuery<EncryptedEmail> Create(EncryptedEmail email) => Query<EncryptedEmail>("Create", null, email);
 
         public IQuery<EncryptedEmail> Complete(Uri url, EncryptedEmailSendParams parameters) => Query<EncryptedEmail>("Complete", url, parameters);
     }

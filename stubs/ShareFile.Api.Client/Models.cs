@@ -246,6 +246,12 @@ namespace ShareFile.Api.Client.Models
         public bool? Notify { get; set; }
     }
 
+    /// <summary>A recipient address that may open a login-required share.</summary>
+    public class ShareAlias : ODataObject
+    {
+        public string Email { get; set; }
+    }
+
     public class Session : ODataObject
     {
         public AccountUser Principal { get; set; }
