@@ -130,7 +130,6 @@ namespace ShareFile.Api.Client.Requests.Providers
                 Account = new Account
                 {
                     Id = CloudStore.NewId("a"),
-                    Subdomain = "local",
                     Subdomains = new List<string> { "local" },
                     IsFreeTrial = false,
                     PlanTrack = "Enterprise",

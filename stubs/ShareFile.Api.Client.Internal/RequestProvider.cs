@@ -71,7 +71,7 @@ namespace ShareFile.Api.Client.Requests.Providers
                 case "Accounts/DiskSpace": return CloudStore.Update(d => d.DiskSpace);
                 case "Accounts/OutlookInformation": return CloudStore.Update(d => d.OutlookInformation);
                 case "Capabilities/": return Capabilities();
-                case "Sessions/": return CreateSession(user);
+                case "Sessions/": return CreateSession();
                 case "Shares/Create": return CreateShare(q);
                 case "Shares/CreateAlias": return CreateAlias(q);
                 case "Workflows/CreateApproval": return CreateWorkflow(q, WorkflowType.Approval);
@@ -232,7 +232,7 @@ namespace ShareFile.Api.Client.Requests.Providers
             {
                 var key = CloudStore.NewSecret();
                 d.ConnectorSsoKeys.Add(key);
-                return new ConnectorSSOResult { Id = CloudStore.NewId("sso"), EncryptionKey = key, Ticket = CloudStore.NewSecret() };
+                return new ConnectorSSOResult { Id = CloudStore.NewId("sso"), EncryptionKey = key };
             });
 
         /// <summary>A key handed out by connector SSO is good for one exchange.</summary>
@@ -246,10 +246,11 @@ namespace ShareFile.Api.Client.Requests.Providers
             return null;
         }
 
-        Session CreateSession(AccountUser user) =>
+        Session CreateSession() =>
             CloudStore.Update(d =>
             {
-                var session = new Session { Id = CloudStore.NewId("s"), Principal = user, DateCreated = DateTime.UtcNow };
+                var session = new Session { Id = CloudStore.NewId("se") };
+                session.url = EntityUri("Sessions", session.Id);
                 d.Sessions.Add(session);
                 d.Sessions.RemoveRange(0, Math.Max(0, d.Sessions.Count - 20));
                 return session;
@@ -353,11 +354,8 @@ namespace ShareFile.Api.Client.Requests.Providers
                     Name = relativePath.Length == 0 ? "Personal Folders" : Path.GetFileName(full),
                     Info = new ItemInfo
                     {
-                        CanAddFolder = true,
-                        CanDownload = true,
                         CanSend = true,
                         CanUpload = true,
-                        CanView = true,
                         IsMyHomeFolder = relativePath.Length == 0,
                     },
                     HasRemoteChildren = false,
@@ -373,7 +371,7 @@ namespace ShareFile.Api.Client.Requests.Providers
                     Name = info.Name,
                     FileSizeBytes = info.Length,
                     ExpirationDate = expirations.TryGetValue(relativePath, out var expires) ? expires : (DateTime?)null,
-                    Info = new ItemInfo { CanDownload = true, CanSend = true, CanView = true },
+                    Info = new ItemInfo { CanSend = true },
                     SemanticPath = "/" + ParentPath(relativePath),
                 };
             }
@@ -456,7 +454,6 @@ namespace ShareFile.Api.Client.Requests.Providers
 
             var relative = (parent.Length == 0 ? string.Empty : parent + "/") + name;
             var partSize = Math.Max(4096, uploader.Config.PartConfig?.InitialPartSize ?? 4 * 1024 * 1024);
-            var total = uploader.Request.FileSize;
             var buffer = new byte[partSize];
             long written = 0;
             var temp = FullPath((parent.Length == 0 ? string.Empty : parent + "/") + "." + name + ".uploading");
@@ -468,7 +465,7 @@ namespace ShareFile.Api.Client.Requests.Providers
                     token.ThrowIfCancellationRequested();
                     output.Write(buffer, 0, read);
                     written += read;
-                    uploader.ReportProgress(written, Math.Max(total, written));
+                    uploader.ReportProgress(written);
                 }
             }
             if (System.IO.File.Exists(FullPath(relative)))
@@ -478,7 +475,7 @@ namespace ShareFile.Api.Client.Requests.Providers
             System.IO.File.Move(temp, FullPath(relative));
             if (written == 0)
             {
-                uploader.ReportProgress(0, 0);
+                uploader.ReportProgress(0);
             }
 
             CloudStore.Update(d =>
@@ -493,7 +490,7 @@ namespace ShareFile.Api.Client.Requests.Providers
             var id = ToId(relative, false);
             return new UploadResponse
             {
-                new UploadedFile { Id = id, url = EntityUri("Items", id), FileName = name, DisplayName = name, Size = written },
+                new UploadedFile { Id = id, url = EntityUri("Items", id), FileName = name, Size = written },
             };
         }
 

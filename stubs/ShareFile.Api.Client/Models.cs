@@ -68,11 +68,8 @@ namespace ShareFile.Api.Client.Models
     /// <summary>What the signed-in user may do with an item.</summary>
     public class ItemInfo
     {
-        public bool? CanAddFolder { get; set; }
-        public bool? CanDownload { get; set; }
         public bool? CanSend { get; set; }
         public bool? CanUpload { get; set; }
-        public bool? CanView { get; set; }
         public bool? IsMyHomeFolder { get; set; }
     }
 
@@ -84,7 +81,6 @@ namespace ShareFile.Api.Client.Models
     public class Redirection : ODataObject
     {
         public Uri Uri { get; set; }
-        public bool? Available { get; set; }
     }
 
     /// <summary>Security and feature facts of the storage behind a folder.</summary>
@@ -109,7 +105,6 @@ namespace ShareFile.Api.Client.Models
 
     public class FavoriteFolder : ODataObject
     {
-        public string FolderName { get; set; }
     }
 
     public class Zone : ODataObject
@@ -145,7 +140,6 @@ namespace ShareFile.Api.Client.Models
 
     public class Account : ODataObject
     {
-        public string Subdomain { get; set; }
         public IEnumerable<string> Subdomains { get; set; }
         public AccountPreferences Preferences { get; set; }
         public bool? IsFreeTrial { get; set; }
@@ -254,13 +248,10 @@ namespace ShareFile.Api.Client.Models
 
     public class Session : ODataObject
     {
-        public AccountUser Principal { get; set; }
-        public DateTime? DateCreated { get; set; }
     }
 
     public class AsyncOperation : ODataObject
     {
-        public string Operation { get; set; }
     }
 
     public class DsAuthContext
@@ -290,14 +281,12 @@ namespace ShareFile.Api.Client.Models
     public class ConnectorSSOResult : ODataObject
     {
         public string EncryptionKey { get; set; }
-        public string Ticket { get; set; }
     }
 
     public class EncryptedEmail : ODataObject
     {
         /// <summary>The link recipients open.</summary>
         public Uri Uri { get; set; }
-        public string Subject { get; set; }
         public Item Message { get; set; }
         public IEnumerable<Item> Attachments { get; set; }
         public bool? IsComplete { get; set; }

@@ -45,7 +45,6 @@ namespace ShareFile.Api.Client.Security.Authentication.OAuth2
     public class OAuthAuthorizationCode : OAuthResponseBase
     {
         public string Code { get; set; }
-        public string State { get; set; }
     }
 
     public class OAuthError : OAuthResponseBase
@@ -89,7 +88,7 @@ namespace ShareFile.Api.Client.Security.Authentication.OAuth2
         public string ClientSecret { get; }
 
         /// <summary>Tokens within this margin of their expiry are refreshed.</summary>
-        public TimeSpan ExpirationMargin { get; set; } = TimeSpan.FromMinutes(5);
+        static readonly TimeSpan ExpirationMargin = TimeSpan.FromMinutes(5);
 
         public Task<OAuthToken> ExchangeAuthorizationCodeAsync(OAuthAuthorizationCode code) =>
             TokenQuery("authorization_code", code.Code, code).ExecuteAsync();
@@ -151,7 +150,6 @@ namespace ShareFile.Api.Client.Security.Authentication.OAuth2
                 response = new OAuthAuthorizationCode
                 {
                     Code = query["code"],
-                    State = query["state"],
                     Subdomain = query["subdomain"],
                     ApiControlPlane = query["apicp"],
                     ApplicationControlPlane = query["appcp"],

@@ -13,8 +13,6 @@ namespace ShareFile.Api.Client.Transfers
     public class TransferProgress
     {
         public long BytesTransferred { get; set; }
-        public long TotalBytes { get; set; }
-        public bool Complete { get; set; }
     }
 
     public class TransferEventArgs : EventArgs
@@ -29,7 +27,6 @@ namespace ShareFile.Api.Client.Transfers
 
     public class UploadedFile : ODataObject
     {
-        public string DisplayName { get; set; }
         public string FileName { get; set; }
         public long Size { get; set; }
     }
@@ -71,12 +68,9 @@ namespace ShareFile.Api.Client.Transfers
         public Task<UploadResponse> UploadAsync(CancellationToken token = default) =>
             new Query<UploadResponse>(client, "Items", "Upload") { IdsUri = Request.Parent, Body = this }.ExecuteAsync(token);
 
-        public void ReportProgress(long bytesTransferred, long totalBytes)
+        public void ReportProgress(long bytesTransferred)
         {
-            OnTransferProgress?.Invoke(this, new TransferEventArgs
-            {
-                Progress = new TransferProgress { BytesTransferred = bytesTransferred, TotalBytes = totalBytes, Complete = bytesTransferred >= totalBytes }
-            });
+            OnTransferProgress?.Invoke(this, new TransferEventArgs { Progress = new TransferProgress { BytesTransferred = bytesTransferred } });
         }
     }
 }
