@@ -47,25 +47,50 @@ namespace ShareFile.Api.Client.Requests.Providers
         /// <summary>The records file beside the folder: ROOT.json.</summary>
         public static string RecordsFile => Root + ".json";
 
+        /// <summary>Reads the records.</summary>
+        public static T Read<T>(Func<StoreData, T> query)
+        {
+            lock (Gate)
+            {
+                return query(Load());
+            }
+        }
+
         /// <summary>Reads the records, lets the action change them, and writes them back.</summary>
         public static T Update<T>(Func<StoreData, T> action)
         {
             lock (Gate)
             {
-                var file = RecordsFile;
-                var data = System.IO.File.Exists(file)
-                    ? JsonConvert.DeserializeObject<StoreData>(System.IO.File.ReadAllText(file), JsonSettings)
-                    : StoreData.CreateDefault();
+                var data = Load();
                 var result = action(data);
-                var temp = file + ".tmp";
-                System.IO.File.WriteAllText(temp, JsonConvert.SerializeObject(data, JsonSettings));
-                if (System.IO.File.Exists(file))
-                {
-                    System.IO.File.Delete(file);
-                }
-                System.IO.File.Move(temp, file);
+                Save(data);
                 return result;
             }
+        }
+
+        /// <summary>The records; a new account is created and saved the first time.</summary>
+        static StoreData Load()
+        {
+            var file = RecordsFile;
+            if (System.IO.File.Exists(file))
+            {
+                return JsonConvert.DeserializeObject<StoreData>(System.IO.File.ReadAllText(file), JsonSettings);
+            }
+            var data = StoreData.CreateDefault();
+            Save(data);
+            return data;
+        }
+
+        static void Save(StoreData data)
+        {
+            var file = RecordsFile;
+            var temp = file + ".tmp";
+            System.IO.File.WriteAllText(temp, JsonConvert.SerializeObject(data, JsonSettings));
+            if (System.IO.File.Exists(file))
+            {
+                System.IO.File.Delete(file);
+            }
+            System.IO.File.Move(temp, file);
         }
 
         public static string NewSecret()

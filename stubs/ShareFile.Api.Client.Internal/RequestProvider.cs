@@ -67,9 +67,9 @@ namespace ShareFile.Api.Client.Requests.Providers
                 case "Items/Upload": return Upload(q, token);
                 case "Users/": return user;
                 case "Users/TopFolders": return new ODataFeed<Item> { Feed = new List<Item> { GetItem(EntityUri("Items", RootId)) } };
-                case "Accounts/": return CloudStore.Update(d => d.Account);
-                case "Accounts/DiskSpace": return CloudStore.Update(d => d.DiskSpace);
-                case "Accounts/OutlookInformation": return CloudStore.Update(d => d.OutlookInformation);
+                case "Accounts/": return CloudStore.Read(d => d.Account);
+                case "Accounts/DiskSpace": return CloudStore.Read(d => d.DiskSpace);
+                case "Accounts/OutlookInformation": return CloudStore.Read(d => d.OutlookInformation);
                 case "Capabilities/": return Capabilities();
                 case "Sessions/": return CreateSession();
                 case "Shares/Create": return CreateShare(q);
@@ -103,7 +103,7 @@ namespace ShareFile.Api.Client.Requests.Providers
                 accessToken = (credential as OAuth2Credential)?.OAuthToken?.AccessToken ?? credential?.Password;
             }
 
-            var user = CloudStore.Update(d =>
+            var user = CloudStore.Read(d =>
                 !string.IsNullOrEmpty(accessToken) && d.Tokens.Any(t => t.AccessToken == accessToken && t.Expires > DateTimeOffset.Now) ? d.User : null);
             if (user == null)
             {
@@ -365,7 +365,7 @@ namespace ShareFile.Api.Client.Requests.Providers
             else if (System.IO.File.Exists(full))
             {
                 var info = new System.IO.FileInfo(full);
-                var expirations = CloudStore.Update(d => d.FileExpirations);
+                var expirations = CloudStore.Read(d => d.FileExpirations);
                 item = new Models.File
                 {
                     Name = info.Name,
@@ -501,7 +501,7 @@ namespace ShareFile.Api.Client.Requests.Providers
         ODataFeed<Capability> Capabilities() =>
             new ODataFeed<Capability>
             {
-                Feed = CloudStore.Update(d => d.Capabilities).Select(name => new Capability { Id = name.ToString(), Name = name }).ToList(),
+                Feed = CloudStore.Read(d => d.Capabilities).Select(name => new Capability { Id = name.ToString(), Name = name }).ToList(),
             };
 
         /// <summary>Link a recipient opens for a record: the account's host with a path naming the record.</summary>
