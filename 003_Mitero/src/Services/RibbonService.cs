@@ -4,7 +4,6 @@ using System.Text;
 using System.Threading.Tasks;
 using AddinExpress.MSO;
 using AddinExpress.OL;
-using AddinExpress.OL.Interop;
 using Mitero.Enums;
 using Mitero.Extensions;
 using Mitero.Helpers;
