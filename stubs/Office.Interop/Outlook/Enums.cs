@@ -4,7 +4,6 @@ namespace Microsoft.Office.Interop.Outlook
 {
     public enum OlDefaultFolders
     {
-        olFolderDeletedItems = 3,
         olFolderOutbox = 4,
         olFolderSentMail = 5,
         olFolderInbox = 6,
@@ -13,7 +12,6 @@ namespace Microsoft.Office.Interop.Outlook
 
     public enum OlBodyFormat
     {
-        olFormatUnspecified = 0,
         olFormatPlain = 1,
         olFormatHTML = 2,
         olFormatRichText = 3
@@ -22,7 +20,6 @@ namespace Microsoft.Office.Interop.Outlook
     public enum OlAttachmentType
     {
         olByValue = 1,
-        olByReference = 4,
         olEmbeddeditem = 5,
         olOLE = 6
     }
@@ -43,7 +40,6 @@ namespace Microsoft.Office.Interop.Outlook
     public enum OlUserPropertyType
     {
         olText = 1,
-        olNumber = 3,
         olYesNo = 6,
         olInteger = 20
     }
@@ -51,15 +47,11 @@ namespace Microsoft.Office.Interop.Outlook
     public enum OlInspectorClose
     {
         olSave = 0,
-        olDiscard = 1,
-        olPromptForSave = 2
+        olDiscard = 1
     }
 
     public enum OlEditorType
     {
-        olEditorText = 1,
-        olEditorHTML = 2,
-        olEditorRTF = 3,
         olEditorWord = 4
     }
 
@@ -67,48 +59,27 @@ namespace Microsoft.Office.Interop.Outlook
     {
         olExchangeUserAddressEntry = 0,
         olExchangeDistributionListAddressEntry = 1,
-        olOutlookContactAddressEntry = 10,
         olOutlookDistributionListAddressEntry = 11,
         olSmtpAddressEntry = 30
     }
 
     public enum OlExchangeConnectionMode
     {
-        olNoExchange = 0,
-        olOffline = 100,
-        olCachedOffline = 200,
-        olDisconnected = 300,
-        olCachedDisconnected = 400,
-        olCachedConnectedHeaders = 500,
-        olCachedConnectedDrizzle = 600,
-        olCachedConnectedFull = 700,
-        olOnline = 800
+        olNoExchange = 0
     }
 
     public enum OlExchangeStoreType
     {
-        olPrimaryExchangeMailbox = 0,
-        olExchangeMailbox = 1,
-        olExchangePublicFolder = 2,
-        olNotExchange = 3,
-        olAdditionalExchangeMailbox = 4
+        olNotExchange = 3
     }
 
     public enum OlAccountType
     {
-        olExchange = 0,
-        olImap = 1,
-        olPop3 = 2,
-        olHttp = 3,
-        olEas = 4,
         olOtherAccount = 5
     }
 
     public enum OlAutoDiscoverConnectionMode
     {
-        olAutoDiscoverConnectionUnknown = 0,
-        olAutoDiscoverConnectionExternal = 1,
-        olAutoDiscoverConnectionInternal = 2,
-        olAutoDiscoverConnectionInternalDomain = 3
+        olAutoDiscoverConnectionUnknown = 0
     }
 }

@@ -40,7 +40,7 @@ namespace Microsoft.Office.Interop.Outlook
         string AddressBookName { get; }
         string FullFolderPath { get; }
         bool IsSharePointFolder { get; }
-        bool WebViewOn { get; set; }
+        bool WebViewOn { get; }
     }
 
     public interface Folder : MAPIFolder
@@ -49,7 +49,6 @@ namespace Microsoft.Office.Interop.Outlook
 
     public interface Items
     {
-        int Count { get; }
         object GetLast();
         object GetPrevious();
     }
@@ -115,7 +114,6 @@ namespace Microsoft.Office.Interop.Outlook
 
     public interface Inspectors : IEnumerable
     {
-        int Count { get; }
     }
 
     public interface MailItem
@@ -201,7 +199,6 @@ namespace Microsoft.Office.Interop.Outlook
     public interface UserProperty
     {
         string Name { get; }
-        OlUserPropertyType Type { get; }
         object Value { get; set; }
         void Delete();
     }

@@ -21,10 +21,9 @@ namespace Microsoft.Office.Interop.Word
         int End { get; set; }
     }
 
+    /// <summary>Named by the add-in (a using alias); no member is used.</summary>
     public interface Range
     {
-        int Start { get; set; }
-        int End { get; set; }
     }
 }
 

@@ -88,7 +88,7 @@ namespace Microsoft.Office.Interop.Outlook.InMemory
             {
                 html = value ?? string.Empty;
                 body = HtmlToText(html);
-                if (format == OlBodyFormat.olFormatPlain || format == OlBodyFormat.olFormatUnspecified)
+                if (format == OlBodyFormat.olFormatPlain)
                 {
                     format = OlBodyFormat.olFormatHTML;
                 }
@@ -348,7 +348,7 @@ namespace Microsoft.Office.Interop.Outlook.InMemory
         }
     }
 
-    /// <summary>A named property; values are kept as the property's type (text, yes/no, integer, number).</summary>
+    /// <summary>A named property; values are kept as the property's type (text, yes/no, integer).</summary>
     public class UserPropertyObject : UserProperty
     {
         private readonly UserPropertiesObject owner;
@@ -375,7 +375,6 @@ namespace Microsoft.Office.Interop.Outlook.InMemory
                 {
                     case OlUserPropertyType.olYesNo: this.value = Convert.ToBoolean(value ?? false, c); break;
                     case OlUserPropertyType.olInteger: this.value = Convert.ToInt32(value ?? 0, c); break;
-                    case OlUserPropertyType.olNumber: this.value = Convert.ToDouble(value ?? 0.0, c); break;
                     default: this.value = Convert.ToString(value ?? string.Empty, c); break;
                 }
             }
