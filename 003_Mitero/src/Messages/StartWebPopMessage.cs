@@ -1,0 +1,9 @@
+namespace Mitero.Messages
+{
+    /// <summary>
+    /// Asks for the web sign-in window to be shown.
+    /// </summary>
+    public class StartWebPopMessage
+    {
+    }
+}
