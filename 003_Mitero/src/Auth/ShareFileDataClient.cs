@@ -33,7 +33,7 @@ namespace Mitero.Auth
         public bool IsOnline { get; private set; }
 
 
-        public ShareFileDataClient(string baseUri, Configuration configuration, IConnectionService connectionService) : base(baseUri, configuration)
+        public ShareFileDataClient(string baseUri, global::ShareFile.Api.Client.Configuration configuration, IConnectionService connectionService) : base(baseUri, configuration)
         {
             this.ConnectionService = connectionService;
             this.ConnectionService.ConnectionChanged += ConnectionChanged;

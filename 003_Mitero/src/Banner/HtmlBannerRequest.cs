@@ -1,6 +1,6 @@
 using System;
 using Microsoft.Office.Interop.Outlook;
-using Mitero.Helpers.LoggingHelper;
+using static Mitero.Helpers.LoggingHelper;
 using Mitero.ShareInfo;
 
 namespace Mitero.Banner {

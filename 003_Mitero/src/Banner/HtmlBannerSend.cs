@@ -5,13 +5,14 @@ using System.Diagnostics;
 using System.Text.RegularExpressions;
 using Microsoft.Office.Interop.Outlook;
 using Mitero.Extensions;
-using Mitero.Helpers.LoggingHelper;
 using Mitero.ShareInfo;
 using Mitero.Services;
 using Ioc = GalaSoft.MvvmLight.Ioc;
 using Mitero.Mail;
 
 namespace Mitero.Banner {
+    using static Mitero.Helpers.LoggingHelper;
+
     /// <summary>
     /// Builds, replaces and removes the notice for shared files. The UseBanner setting decides
     /// between the HTML table and a one-line text link.

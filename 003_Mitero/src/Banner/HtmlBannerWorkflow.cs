@@ -2,7 +2,6 @@ using System;
 using System.Text;
 using Microsoft.Office.Interop.Outlook;
 using Mitero.Extensions;
-using Mitero.Helpers.LoggingHelper;
 using Mitero.Mail;
 using Mitero.ShareInfo;
 using Mitero.Services;
@@ -11,6 +10,8 @@ using System.Diagnostics;
 using System.Linq;
 
 namespace Mitero.Banner {
+    using static Mitero.Helpers.LoggingHelper;
+
     /// <summary>
     /// Builds, replaces and removes the HTML notice for a review or approval workflow. It tracks
     /// one file, with a due date instead of sizes and a header naming the sender and the workflow

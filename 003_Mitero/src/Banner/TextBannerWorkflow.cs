@@ -2,13 +2,14 @@ using System;
 using System.Text;
 using Mitero.Mail;
 using Mitero.Extensions;
-using Mitero.Helpers.LoggingHelper;
 using Mitero.Services;
 using Ioc = GalaSoft.MvvmLight.Ioc;
 using Mitero.ShareInfo;
 using Microsoft.Office.Interop.Outlook;
 
 namespace Mitero.Banner {
+    using static Mitero.Helpers.LoggingHelper;
+
     /// <summary>
     /// Builds a plain-text workflow notice and puts it at the top of the body. There is no
     /// duplicate check here, so each call adds another copy.

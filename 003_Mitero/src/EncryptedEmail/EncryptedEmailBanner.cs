@@ -8,7 +8,6 @@ using ShareFile.Api.Client.Models;
 
 using HtmlAgilityPack;
 
-using Ioc;
 
 using Mitero.Extensions;
 using Mitero.ShareInfo;
@@ -117,7 +116,7 @@ namespace Mitero.EncryptedEmail
             // time across threads.
             lock (EEBannerInsertionLock)
             {
-                ISettingsProvider settingsProvider = ServiceLocator.GetInstance<ISettingsProvider>();
+                ISettingsProvider settingsProvider = ServiceLocator.Current.GetInstance<ISettingsProvider>();
 
                 CultureInfo culture = info.Options.ResolveBannerCulture();
 

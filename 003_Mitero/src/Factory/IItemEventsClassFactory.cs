@@ -1,4 +1,3 @@
-using Mitero.ShareFile;
 
 namespace Mitero.Factory
 {

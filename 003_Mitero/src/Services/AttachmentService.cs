@@ -3,7 +3,7 @@ using Mitero.Banner;
 using Mitero.EncryptedEmail;
 using Mitero.Extensions;
 using Mitero.Helpers;
-using Mitero.Ioc;
+using static Mitero.Ioc;
 using Mitero.Localization;
 using Mitero.Mail;
 using Mitero.Messages;

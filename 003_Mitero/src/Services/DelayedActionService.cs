@@ -2,10 +2,8 @@ using System;
 using System.Collections.Concurrent;
 using System.Threading.Tasks;
 using Microsoft.Office.Interop.Outlook;
-using Tidbits.Services;
 using Mitero.Extensions;
 using Mitero.Helpers;
-using Mitero.Interfaces;
 
 namespace Mitero.Services
 {

@@ -13,7 +13,6 @@ using Mitero.Models;
 using Mitero.ShareInfo;
 using Mitero.Wpf.Dialogs.CustomShareOptions;
 using Mitero.Wpf.Dialogs.MessageBox;
-using Mitero.Wpf.Icons;
 using Microsoft.Office.Interop.Outlook;
 using ShareFile.Api.Client;
 using ShareFile.Api.Client.Models;
@@ -22,11 +21,8 @@ using Inspector = Microsoft.Office.Interop.Outlook.Inspector;
 using MessageBox = Mitero.Wpf.Dialogs.MessageBox.MessageBox;
 using SFFileInfo = Mitero.ShareInfo.SFFileInfo;
 using ShareAccessRightType = ShareFile.Api.Client.Models.ShareAccessRightType;
-using Mitero.Wpf.Dialogs.Forms;
 using Mitero.Utility;
-using Mitero.Diagnostics; // Keep in for Sentry App resharper
 using Mitero.Services.Banner;
-using Mitero.Services.ValueObject;
 using Mitero.Services.Analytics;
 
 namespace Mitero.Services

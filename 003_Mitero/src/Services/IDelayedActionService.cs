@@ -2,7 +2,6 @@ using System;
 using System.Threading.Tasks;
 using Mitero.Models;
 using Mitero.ShareInfo;
-using Mitero.Wpf.Events;
 using Microsoft.Office.Interop.Outlook;
 
 namespace Mitero.Services

@@ -7,6 +7,7 @@ using System;
 using System.IO;
 using System.Reflection;
 using ShareFile.Api.Client.Logging;
+using ILogger = ShareFile.Api.Client.Logging.ILogger;
 using System.Diagnostics;
 using System.Runtime.CompilerServices;
 

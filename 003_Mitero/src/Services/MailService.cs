@@ -18,7 +18,6 @@ using Mitero.Localization;
 using Mitero.Mail;
 using Mitero.Messages;
 using Mitero.Models;
-using Mitero.Resources;
 using Mitero.ShareInfo;
 using Mitero.Services.Analytics;
 using Mitero.Services.Banner;
@@ -29,6 +28,8 @@ using Mitero.Wpf.ViewModels.MessageBox;
 using Microsoft.Office.Interop.Outlook;
 using MessageBox = Mitero.Wpf.Dialogs.MessageBox.MessageBoxHost;
 using Application = Microsoft.Office.Interop.Outlook.Application;
+using Folder = Microsoft.Office.Interop.Outlook.Folder;
+using Account = Microsoft.Office.Interop.Outlook.Account;
 using Exception = System.Exception;
 
 namespace Mitero.Services

@@ -8,14 +8,11 @@ using AddinExpress.OL.Interop;
 using Mitero.Enums;
 using Mitero.Extensions;
 using Mitero.Helpers;
-using Mitero.Interfaces.Services;
 using Mitero.Localization;
 using Mitero.Mail;
-using Mitero.OutlookObjects.Extensions;
 using Mitero.Properties;
 using Mitero.ShareInfo;
 using Mitero.Utility;
-using Microsoft.Practices.ServiceLocation;
 using Outlook = Microsoft.Office.Interop.Outlook;
 
 namespace Mitero.Services

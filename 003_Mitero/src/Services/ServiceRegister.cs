@@ -330,7 +330,7 @@ namespace Mitero.Services
                     {
                         loggingService.Info($"{LogPrefix} Instantiating internal sharefileclient");
                         var authSettings = ioc.GetInstance<ISettingsProvider>().AuthSettings;
-                        var config = Configuration.Default();
+                        var config = global::ShareFile.Api.Client.Configuration.Default();
                         config.ToolName = "outlook";
                         config.ToolVersion = Globals.Version.ToString();
                         // Full responses and personal information are kept out of the library's

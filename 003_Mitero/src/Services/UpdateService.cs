@@ -5,7 +5,6 @@ using Mitero.Helpers;
 using Mitero.Messages;
 using Mitero.Services.Connection;
 using Mitero.Settings.Legacy;
-using Mitero.Settings.Providers;
 using Mitero.Utility;
 using Mitero.Wpf.Dialogs.WhatsNew;
 using Mitero.Wpf.Messages;

@@ -1,7 +1,6 @@
 using Obrotro.ContentCollaboration.Libraries.FluentFlags;
 using Mitero.Extensions;
 using Mitero.Helpers;
-using Mitero.Launch;
 using Mitero.Localization;
 using Mitero.Mail;
 using Mitero.Messages;

@@ -1,7 +1,6 @@
 using Mitero.Banner;
 using Mitero.Extensions;
 using Mitero.Helpers;
-using Mitero.Ioc;
 using Mitero.Services;
 using Microsoft.Office.Interop.Outlook;
 using Newtonsoft.Json;
@@ -35,7 +34,7 @@ namespace Mitero.ShareInfo
 			TempID = GenerateTempID();
 			URL = TempID;
 			Options = options;
-			SendingUser = ServiceLocator.GetInstance<ISettingsProvider>().ShareFileSettings.User.Id;
+			SendingUser = ServiceLocator.Current.GetInstance<ISettingsProvider>().ShareFileSettings.User.Id;
 			Status = ShareStatus.Draft;
 			LoggingHelper.LoggingService.Info($"Created Request Share Info {TempID}");
 		}
@@ -108,7 +107,7 @@ namespace Mitero.ShareInfo
 			// With no banner culture, the user's configured mask is used; otherwise the culture's
 			// localized default text.
 			return Options.BannerCulture == null
-				? ServiceLocator.GetInstance<ISettingsProvider>().OutlookSettings.RequestMask.Value
+				? ServiceLocator.Current.GetInstance<ISettingsProvider>().OutlookSettings.RequestMask.Value
 				: Options.BannerCulture.GetLocalizedResource("DefaultRequestText");
 		}
 	}

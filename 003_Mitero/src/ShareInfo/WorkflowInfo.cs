@@ -15,6 +15,7 @@ using Mitero.Wpf.ViewModels.MessageBox;
 using Mitero.Wpf.ViewModels.Workflows;
 using Microsoft.Office.Interop.Outlook;
 using Newtonsoft.Json;
+using Folder = ShareFile.Api.Client.Models.Folder;
 
 namespace Mitero.ShareInfo
 {

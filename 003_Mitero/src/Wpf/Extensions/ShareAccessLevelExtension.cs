@@ -1,5 +1,6 @@
 using Mitero.Wpf.Enumerations;
 using ShareFile.Api.Client.Models;
+using ShareAccessLevel = Mitero.Wpf.Enumerations.ShareAccessLevel;
 
 namespace Mitero.Wpf.Extensions
 {

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using Mitero.Localization;
 using Mitero.Wpf.Enumerations;
 using ShareFile.Api.Client.Models;
+using ShareAccessLevel = Mitero.Wpf.Enumerations.ShareAccessLevel;
 
 namespace Mitero.Wpf.Models
 {

@@ -7,7 +7,6 @@ using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using Mitero.Auth.Credentials;
 using Mitero.Extensions;
-using Mitero.ServiceLocation;
 using Mitero.Services;
 using Mitero.Wpf.Actions;
 using ShareFile.Api.Client.Requests;

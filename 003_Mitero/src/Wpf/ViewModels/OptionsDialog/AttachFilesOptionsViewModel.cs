@@ -5,6 +5,7 @@ using GalaSoft.MvvmLight.Command;
 using Mitero.Wpf.Enumerations;
 using Mitero.Wpf.Models;
 using ShareFile.Api.Client.Models;
+using ShareAccessLevel = Mitero.Wpf.Enumerations.ShareAccessLevel;
 
 namespace Mitero.Wpf.ViewModels.OptionsDialog
 {

@@ -6,8 +6,6 @@ using Mitero.Services;
 using Mitero.Services.Analytics;
 using Mitero.Wpf.Messages;
 using Microsoft.Office.Interop.Outlook;
-using DocumentFormat = Mitero.Settings.DocumentFormat;
-using PreviewMode = Mitero.Settings.PreviewMode;
 using System.Threading;
 using Mitero.Helpers;
 

@@ -4,23 +4,18 @@ using System.Linq;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
-using Mitero.Contracts;
 using Mitero.Localization;
-using Mitero.Requests;
-using Mitero.Schedulers;
-using Mitero.ServiceLocation;
 using Mitero.Services.Analytics;
 using Mitero.Services.Analytics.Events;
 using Mitero.Services.Connection;
-using Mitero.ShareAccess;
 using Mitero.ShareInfo;
 using Mitero.Wpf.Dialogs.MessageBox;
 using Mitero.Wpf.Enumerations;
 using Mitero.Wpf.Messages;
 using Mitero.Wpf.Models;
 using Mitero.Wpf.ViewModels.MessageBox;
-using ShareFile.Api.Client.Configuration.Extensions;
 using ShareFile.Api.Client.Models;
+using ShareAccessLevel = Mitero.Wpf.Enumerations.ShareAccessLevel;
 
 namespace Mitero.Wpf.ViewModels.OptionsDialog
 {

@@ -1,6 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
-using Mitero.Ioc;
+using static Mitero.Ioc;
 
 namespace Mitero.Wpf.Views.OptionsDialog
 {
