@@ -10,5 +10,6 @@ namespace Mitero.Enums
         VdaSso = 1,
         SamlIntegrated = 2,
         WebPop = 3,
+        WorkspaceSso = 4,
     }
 }

@@ -5,7 +5,7 @@ namespace Mitero.Enums
     /// </summary>
     public enum VirusStrictness
     {
-        WarnOnly,
+        DontBlockUnscannedAndInfected,
         BlockInfected,
         BlockUnscannedAndInfected
     }

@@ -1114,7 +1114,7 @@ namespace Mitero.Services
 
 				var dialogOptions = new ItemBrowserOptions
 				{
-					ItemBrowserUsage = encrypted ? ItemBrowserUsage.EncryptedEmail : ItemBrowserUsage.Standard,
+					ItemBrowserUsage = encrypted ? ItemBrowserUsage.EncryptedEmail : ItemBrowserUsage.SendShare,
 					ZoneId = zoneId,
 					Provider = provider,
 					ViewOnly = viewOnly,

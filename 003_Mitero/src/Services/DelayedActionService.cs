@@ -152,7 +152,7 @@ namespace Mitero.Services
 
                 try
                 {
-                    if (windowType == OutlookWindowType.InlineResponse)
+                    if (windowType == OutlookWindowType.Explorer)
                     {
                         explorer = ServiceLocator.Current.GetInstance<Application>().ActiveExplorer();
                         item = explorer?.ActiveInlineResponse();

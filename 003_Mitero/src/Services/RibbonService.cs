@@ -566,7 +566,7 @@ namespace Mitero.Services
                 switch (optionsButtonState)
                 {
                     // Any other state leaves the current glyph unchanged.
-                    case OptionsButtonState.Default:
+                    case OptionsButtonState.Normal:
                         _ribbonControls.ExplorerRibbonOptionsButton.Glyph = Resources.sflogo3;
                         break;
                     case OptionsButtonState.Info:

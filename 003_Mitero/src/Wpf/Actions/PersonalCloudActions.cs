@@ -47,7 +47,7 @@ namespace Mitero.Wpf.Actions
 					
 				// On failure the exception text becomes the message; on success the message is
 				// null, not empty.
-				return ActionResult.Create(new FormsAuthenticationResponse(step.Success ? FormsAuthStatus.Success : FormsAuthStatus.Other, step.Exception?.Message));
+				return ActionResult.Create(new FormsAuthenticationResponse(step.Success ? FormsAuthStatus.Success : FormsAuthStatus.TokenExchangeFailed, step.Exception?.Message));
 			}
 
 			return ActionResult.Create(new FormsAuthenticationResponse(FormsAuthStatus.Incomplete));

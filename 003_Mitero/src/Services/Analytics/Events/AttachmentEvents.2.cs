@@ -3,7 +3,7 @@ namespace Mitero.Services.Analytics.Events
     /// <summary>
     /// save > attachment mode to
     /// </summary>
-    public enum FileLocation {PC, ShareFile}
+    public enum FileLocation {PC, ShareFile, LocalDisk}
 
     /// <summary>
     /// The values mirror the attachment conversion modes.

@@ -221,13 +221,13 @@ namespace Mitero.Wpf.ViewModels.OptionsDialog
             // When no matching expiration option is found, no expiration line is added.
             if (expiration != null)
             {
-                this.GeneralSummary.Add(expiration.Value == Expiration.DoesNotExpire ? Localized.FilesDoNotExpireSummary : string.Format(Localized.FilesAndLinksSummaryFormat, Localized.FilesAndLinksExpireSummary, expiration.DisplayString));
+                this.GeneralSummary.Add(expiration.Value == Expiration.Never ? Localized.FilesDoNotExpireSummary : string.Format(Localized.FilesAndLinksSummaryFormat, Localized.FilesAndLinksExpireSummary, expiration.DisplayString));
             }
 
             var requestExpiration = NamedEnum<Expiration>.GetExpirationValue(this.settingsProvider.OutlookSettings.RequestExpiration.Value.Value, NamedEnums.FileExpirationForever, true);
             if (requestExpiration != null)
             {
-                this.GeneralSummary.Add(requestExpiration.Value == Expiration.DoesNotExpire ? Localized.RequestDoNotExpireSummary : string.Format(Localized.FilesAndLinksSummaryFormat, Localized.RequestExpireSummary, requestExpiration.DisplayString));
+                this.GeneralSummary.Add(requestExpiration.Value == Expiration.Never ? Localized.RequestDoNotExpireSummary : string.Format(Localized.FilesAndLinksSummaryFormat, Localized.RequestExpireSummary, requestExpiration.DisplayString));
             }
 
             // The collection raises its own change events. This also notifies bindings to the
@@ -346,7 +346,7 @@ namespace Mitero.Wpf.ViewModels.OptionsDialog
             var expirationOption = NamedEnums.FileExpirationForever.FirstOrDefault(i => i.Value.Equals(this.settingsProvider.OutlookSettings.LinkExpirationEE.Value.Value));
             if (expirationOption != null)
             {
-                if (expirationOption.Value == Expiration.DoesNotExpire)
+                if (expirationOption.Value == Expiration.Never)
                 {
                     this.EncryptSummary.Add(Localized.FilesDoNotExpireSummary);
                 }
