@@ -193,11 +193,11 @@ namespace Mitero.Services
                 {
                     if (windowType == OutlookWindowType.Explorer)
                     {
-                        ribbonService.RefreshInlineResponseRibbonEeControls(buttonPressed: true, disableControl: true);
+                        ribbonService.RefreshInlineResponseRibbonEeControls(isEncrypted: true, isReply: true);
                     }
                     else
                     {
-                        ribbonService.RefreshInspectorRibbonEeControls(buttonPressed: true, disableControl: true);
+                        ribbonService.RefreshInspectorRibbonEeControls(isEncrypted: true, isReply: true);
                     }
 
                     return;
@@ -236,11 +236,11 @@ namespace Mitero.Services
 
                 if (windowType == OutlookWindowType.Explorer)
                 {
-                    ribbonService.RefreshInlineResponseRibbonEeControls(buttonPressed: pressed, disableControl: false);
+                    ribbonService.RefreshInlineResponseRibbonEeControls(isEncrypted: pressed, isReply: false);
                 }
                 else
                 {
-                    ribbonService.RefreshInspectorRibbonEeControls(buttonPressed: pressed, disableControl: false);
+                    ribbonService.RefreshInspectorRibbonEeControls(isEncrypted: pressed, isReply: false);
                 }
             }
             catch (Exception e)
@@ -251,11 +251,11 @@ namespace Mitero.Services
                 // that is, it reverts to its previous look.
                 if (windowType == OutlookWindowType.Explorer)
                 {
-                    ribbonService.RefreshInlineResponseRibbonEeControls(buttonPressed: !pressed, disableControl: false);
+                    ribbonService.RefreshInlineResponseRibbonEeControls(isEncrypted: !pressed, isReply: false);
                 }
                 else
                 {
-                    ribbonService.RefreshInspectorRibbonEeControls(buttonPressed: !pressed, disableControl: false);
+                    ribbonService.RefreshInspectorRibbonEeControls(isEncrypted: !pressed, isReply: false);
                 }
             }
             finally

@@ -332,8 +332,8 @@ namespace Mitero.Services
                                     // so a retry passes null here and the stream is reopened from
                                     // the start.
                                     uploader = attempt == 1
-                                        ? api.GetFileUploader(uploadReq, fileStream, uploaderConfig, FileExpiration.GetExpirationDays(expires: expiration))
-                                        : api.GetFileUploader(activeUploadState, uploadReq, fileStream, uploaderConfig, FileExpiration.GetExpirationDays(expires: expiration));
+                                        ? api.GetFileUploader(uploadReq, fileStream, uploaderConfig, FileExpiration.GetExpirationDays(expirationDate: expiration))
+                                        : api.GetFileUploader(activeUploadState, uploadReq, fileStream, uploaderConfig, FileExpiration.GetExpirationDays(expirationDate: expiration));
 
                                     uploader.OnTransferProgress += (object sender, TransferEventArgs args) =>
                                     {

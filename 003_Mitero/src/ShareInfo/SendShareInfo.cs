@@ -196,6 +196,17 @@ namespace Mitero.ShareInfo {
         }
 
         /// <summary>
+        /// Records the item a local file was uploaded to, so a retried send fetches that item
+        /// instead of uploading the file again.
+        /// </summary>
+        public void ProcessUploadedLocalFile(ShareFile.Api.Client.Models.Item item, string localFileId) {
+            var file = Files.FirstOrDefault(f => f.Type == SFFileType.Local && f.LocalFileId == localFileId);
+            if (file != null) {
+                file.ItemID = item.Id;
+            }
+        }
+
+        /// <summary>
         /// Check if the ShareFile files can be linked to the draft - enforce same zone.
         /// </summary>
         public bool TryAddSfFiles(MailItem item, IEnumerable<SFFileInfo> files) {
@@ -706,7 +717,7 @@ namespace Mitero.ShareInfo {
             return ToPrettySize(sizeBytes, decimals);
         }
 
-        public string PrettySize(int decimals, CultureInfo culture = null) {
+        public string PrettySize(int decimals = 1, CultureInfo culture = null) {
             return ToPrettySize(Size, decimals, culture);
         }
 

@@ -251,7 +251,7 @@ namespace Mitero.ShareInfo
             this.File = null;
 
             // Local files always return true, even when the file is missing and File is left null.
-            if (newFile.Type == SFFileInfo.FileSource.Local)
+            if (newFile.Type == SFFileType.Local)
             {
                 this.AddLocalFile(newFile.Path);
 

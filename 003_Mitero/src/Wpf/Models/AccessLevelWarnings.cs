@@ -99,7 +99,7 @@ namespace Mitero.Wpf.Models
         /// Returns an empty string, never null, when the level or right has no entry, so callers
         /// can test for emptiness.
         /// </summary>
-        public static string GetWarningString(ShareAccessLevel accessLevel, ShareAccessRightType accessRight, bool optionWindow)
+        public static string GetWarningString(ShareAccessLevel accessLevel, ShareAccessRightType accessRight = ShareAccessRightType.Download, bool optionWindow = true)
         {
             var warning = string.Empty;
             Dictionary<ShareAccessRightType, string> rightLevelWarnings;

@@ -82,7 +82,7 @@ namespace Mitero.Wpf.Models
         /// True only for a share, not a request, whose level needs no sign-in; null is treated as
         /// no warning.
         /// </summary>
-        public static bool NeedToShowShareAccessLevelWarningAsError(ShareAccessLevel? shareAccessLevel, bool isRequest)
+        public static bool NeedToShowShareAccessLevelWarningAsError(ShareAccessLevel? shareAccessLevel, bool isRequest = false)
         {
             return shareAccessLevel != null
                 ? !isRequest && (shareAccessLevel == ShareAccessLevel.Anonymous || shareAccessLevel == ShareAccessLevel.NameAndEmail)

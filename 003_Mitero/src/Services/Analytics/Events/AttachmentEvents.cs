@@ -24,7 +24,7 @@ public class AttachmentEvents : PendoEvents, IAttachmentEvents
     }
 
     public TrackEvent SaveConvertOptions(ConvertAttachmentOptions option,
-        Dictionary<object, object> properties)
+        Dictionary<object, object> properties = null)
     {
         // Manual gives "Attachment/Convert". Any other option appends its name, giving
         // "Attachment/Convert/<option>".

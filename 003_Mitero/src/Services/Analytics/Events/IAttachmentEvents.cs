@@ -13,6 +13,6 @@ namespace Mitero.Services.Analytics.Events
         /// useFileBox tells whether the save went to the File Box.
         /// </summary>
         TrackEvent SaveToShareFile(bool useFileBox);
-        TrackEvent SaveConvertOptions(ConvertAttachmentOptions option, Dictionary<object, object> properties);
+        TrackEvent SaveConvertOptions(ConvertAttachmentOptions option, Dictionary<object, object> properties = null);
     }
 }

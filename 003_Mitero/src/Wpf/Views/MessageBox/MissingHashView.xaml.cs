@@ -5,11 +5,13 @@ namespace Mitero.Wpf.Views.MessageBox
 {
     public partial class MissingHashView : UserControl
     {
+        public MessageBoxViewModel ViewModel { get; }
+
         public MissingHashView(MessageBoxViewModel viewModel)
         {
             // Shares the MessageBoxViewModel type but has only the single positive button.
             InitializeComponent();
-            DataContext = viewModel;
+            DataContext = ViewModel = viewModel;
         }
     }
 }
