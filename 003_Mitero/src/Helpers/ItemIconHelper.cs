@@ -9,6 +9,7 @@ using File = ShareFile.Api.Client.Models.File;
 
 namespace Mitero.Helpers
 {
+#if false // A second copy of ItemIconId (ItemIconId.cs holds the fuller one); left out of the build.
 	/// <summary>
 	/// Keys for the icon map; not every member has an entry there.
 	/// </summary>
@@ -81,6 +82,7 @@ namespace Mitero.Helpers
 		Medical,
 		MicrosoftExchange,
 	}
+#endif
 
 	/// <summary>
 	/// Turns items into icon image URIs, falling back to the Unknown icon.

@@ -366,7 +366,7 @@ namespace Mitero.Services
                     _ribbonControls.ExplorerRibbonOptionsButton.Caption = Localized.RibbonPluginOptions;
 
                     // Force UI to update
-                    if (_versionService.OutlookVersion > OutlookVersionEnum.Office2010)
+                    if (_versionService.OutlookVersion > OutlookVersion.Outlook2010)
                     {
                         _ribbonControls.ExplorerRibbonOptionsButton.Visible = false;
                         _ribbonControls.ExplorerRibbonOptionsButton.Visible = true;

@@ -258,7 +258,7 @@ namespace Mitero.Services
             // entirely.
             await delayedActionService.ExecuteAsync(() =>
             {
-                ServiceLocator.Current.GetInstance<Mail.IMailService>().FindMailItemByEntryID(sendSpec.EntryID, m =>
+                ServiceLocator.Current.GetInstance<IMailService>().FindMailItemByEntryID(sendSpec.EntryID, m =>
                 {
                     foreach (var workflow in workflowInfoList)
                     {
