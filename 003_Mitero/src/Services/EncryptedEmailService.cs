@@ -13,7 +13,6 @@ using Mitero.Models;
 using Mitero.ShareInfo;
 using Mitero.Wpf.Dialogs.CustomShareOptions;
 using Mitero.Wpf.Dialogs.MessageBox;
-using Mitero.Wpf.Icons;
 using Microsoft.Office.Interop.Outlook;
 using ShareFile.Api.Client;
 using ShareFile.Api.Client.Models;
@@ -22,11 +21,8 @@ using Inspector = Microsoft.Office.Interop.Outlook.Inspector;
 using MessageBox = Mitero.Wpf.Dialogs.MessageBox.MessageBox;
 using SFFileInfo = Mitero.ShareInfo.SFFileInfo;
 using ShareAccessRightType = ShareFile.Api.Client.Models.ShareAccessRightType;
-using Mitero.Wpf.Dialogs.Forms;
 using Mitero.Utility;
-using Mitero.Diagnostics; // Keep in for Sentry App resharper
 using Mitero.Services.Banner;
-using Mitero.Services.ValueObject;
 using Mitero.Services.Analytics;
 
 namespace Mitero.Services
@@ -197,11 +193,11 @@ namespace Mitero.Services
                 {
                     if (windowType == OutlookWindowType.Explorer)
                     {
-                        ribbonService.RefreshInlineResponseRibbonEeControls(buttonPressed: true, disableControl: true);
+                        ribbonService.RefreshInlineResponseRibbonEeControls(isEncrypted: true, isReply: true);
                     }
                     else
                     {
-                        ribbonService.RefreshInspectorRibbonEeControls(buttonPressed: true, disableControl: true);
+                        ribbonService.RefreshInspectorRibbonEeControls(isEncrypted: true, isReply: true);
                     }
 
                     return;
@@ -240,11 +236,11 @@ namespace Mitero.Services
 
                 if (windowType == OutlookWindowType.Explorer)
                 {
-                    ribbonService.RefreshInlineResponseRibbonEeControls(buttonPressed: pressed, disableControl: false);
+                    ribbonService.RefreshInlineResponseRibbonEeControls(isEncrypted: pressed, isReply: false);
                 }
                 else
                 {
-                    ribbonService.RefreshInspectorRibbonEeControls(buttonPressed: pressed, disableControl: false);
+                    ribbonService.RefreshInspectorRibbonEeControls(isEncrypted: pressed, isReply: false);
                 }
             }
             catch (Exception e)
@@ -255,11 +251,11 @@ namespace Mitero.Services
                 // that is, it reverts to its previous look.
                 if (windowType == OutlookWindowType.Explorer)
                 {
-                    ribbonService.RefreshInlineResponseRibbonEeControls(buttonPressed: !pressed, disableControl: false);
+                    ribbonService.RefreshInlineResponseRibbonEeControls(isEncrypted: !pressed, isReply: false);
                 }
                 else
                 {
-                    ribbonService.RefreshInspectorRibbonEeControls(buttonPressed: !pressed, disableControl: false);
+                    ribbonService.RefreshInspectorRibbonEeControls(isEncrypted: !pressed, isReply: false);
                 }
             }
             finally

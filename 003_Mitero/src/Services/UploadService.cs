@@ -7,8 +7,6 @@ using System.Collections.Generic;
 using GalaSoft.MvvmLight.Messaging;
 using Mitero.Messages;
 using System.Collections.Concurrent;
-using static Mitero.NotificationService.NotificationService;
-using Mitero.Interop;
 using OlDefaultFolders = Microsoft.Office.Interop.Outlook.OlDefaultFolders;
 using Microsoft.Office.Interop.Outlook;
 using Mitero.Mail;
@@ -30,7 +28,6 @@ using Mitero.Exceptions;
 using System.Threading.Tasks;
 using System.Threading;
 using Mitero.Localization;
-using Mitero.Common;
 using ShareFile.Api.Client.Models;
 using Item = ShareFile.Api.Client.Models.Item;
 using JalvaRa.Utils;
@@ -336,8 +333,8 @@ namespace Mitero.Services
                                     // so a retry passes null here and the stream is reopened from
                                     // the start.
                                     uploader = attempt == 1
-                                        ? api.GetFileUploader(uploadReq, fileStream, uploaderConfig, FileExpiration.GetExpirationDays(expires: expiration))
-                                        : api.GetFileUploader(activeUploadState, uploadReq, fileStream, uploaderConfig, FileExpiration.GetExpirationDays(expires: expiration));
+                                        ? api.GetFileUploader(uploadReq, fileStream, uploaderConfig, FileExpiration.GetExpirationDays(expirationDate: expiration))
+                                        : api.GetFileUploader(activeUploadState, uploadReq, fileStream, uploaderConfig, FileExpiration.GetExpirationDays(expirationDate: expiration));
 
                                     uploader.OnTransferProgress += (object sender, TransferEventArgs args) =>
                                     {

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using Mitero.Localization;
 using Mitero.Wpf.Enumerations;
 using ShareFile.Api.Client.Models;
+using ShareAccessLevel = Mitero.Wpf.Enumerations.ShareAccessLevel;
 
 namespace Mitero.Wpf.Models
 {
@@ -98,7 +99,7 @@ namespace Mitero.Wpf.Models
         /// Returns an empty string, never null, when the level or right has no entry, so callers
         /// can test for emptiness.
         /// </summary>
-        public static string GetWarningString(ShareAccessLevel accessLevel, ShareAccessRightType accessRight, bool optionWindow)
+        public static string GetWarningString(ShareAccessLevel accessLevel, ShareAccessRightType accessRight = ShareAccessRightType.Download, bool optionWindow = true)
         {
             var warning = string.Empty;
             Dictionary<ShareAccessRightType, string> rightLevelWarnings;
