@@ -4,18 +4,14 @@ using System.Text;
 using System.Threading.Tasks;
 using AddinExpress.MSO;
 using AddinExpress.OL;
-using AddinExpress.OL.Interop;
 using Mitero.Enums;
 using Mitero.Extensions;
 using Mitero.Helpers;
-using Mitero.Interfaces.Services;
 using Mitero.Localization;
 using Mitero.Mail;
-using Mitero.OutlookObjects.Extensions;
 using Mitero.Properties;
 using Mitero.ShareInfo;
 using Mitero.Utility;
-using Microsoft.Practices.ServiceLocation;
 using Outlook = Microsoft.Office.Interop.Outlook;
 
 namespace Mitero.Services
@@ -369,7 +365,7 @@ namespace Mitero.Services
                     _ribbonControls.ExplorerRibbonOptionsButton.Caption = Localized.RibbonPluginOptions;
 
                     // Force UI to update
-                    if (_versionService.OutlookVersion > OutlookVersionEnum.Office2010)
+                    if (_versionService.OutlookVersion > OutlookVersion.Outlook2010)
                     {
                         _ribbonControls.ExplorerRibbonOptionsButton.Visible = false;
                         _ribbonControls.ExplorerRibbonOptionsButton.Visible = true;
@@ -569,7 +565,7 @@ namespace Mitero.Services
                 switch (optionsButtonState)
                 {
                     // Any other state leaves the current glyph unchanged.
-                    case OptionsButtonState.Default:
+                    case OptionsButtonState.Normal:
                         _ribbonControls.ExplorerRibbonOptionsButton.Glyph = Resources.sflogo3;
                         break;
                     case OptionsButtonState.Info:

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using Mitero.Localization;
 using Mitero.Wpf.Enumerations;
 using ShareFile.Api.Client.Models;
+using ShareAccessLevel = Mitero.Wpf.Enumerations.ShareAccessLevel;
 
 namespace Mitero.Wpf.Models
 {
@@ -81,7 +82,7 @@ namespace Mitero.Wpf.Models
         /// True only for a share, not a request, whose level needs no sign-in; null is treated as
         /// no warning.
         /// </summary>
-        public static bool NeedToShowShareAccessLevelWarningAsError(ShareAccessLevel? shareAccessLevel, bool isRequest)
+        public static bool NeedToShowShareAccessLevelWarningAsError(ShareAccessLevel? shareAccessLevel, bool isRequest = false)
         {
             return shareAccessLevel != null
                 ? !isRequest && (shareAccessLevel == ShareAccessLevel.Anonymous || shareAccessLevel == ShareAccessLevel.NameAndEmail)
