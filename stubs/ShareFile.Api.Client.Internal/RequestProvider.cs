@@ -28,6 +28,7 @@ namespace ShareFile.Api.Client.Requests.Providers
         const long TokenLifetimeSeconds = 8 * 60 * 60;
         static readonly Regex ItemIdPattern = new Regex(@"Items\(([^)]+)\)", RegexOptions.IgnoreCase);
         static readonly Regex EncryptedEmailIdPattern = new Regex(@"EncryptedEmails\(([A-Za-z0-9]+)\)", RegexOptions.IgnoreCase);
+        static readonly Regex EncryptedEmailLinkPattern = new Regex(@"/ee-([A-Za-z0-9]+)$", RegexOptions.IgnoreCase);
         static readonly Regex ShareIdPattern = new Regex(@"Shares\(([A-Za-z0-9]+)\)", RegexOptions.IgnoreCase);
         const string EncryptedEmailsFolder = ".encrypted-emails";
         static readonly string[] PreviewableExtensions =
@@ -64,6 +65,7 @@ namespace ShareFile.Api.Client.Requests.Providers
                 case "Items/": return GetItem(q.IdsUri);
                 case "Items/Children": return GetChildren(q);
                 case "Items/CheckIfPreviewable": return CheckIfPreviewable(q);
+                case "Items/Download": return Download(q);
                 case "Items/Upload": return Upload(q, token);
                 case "Users/": return user;
                 case "Users/TopFolders": return new ODataFeed<Item> { Feed = new List<Item> { GetItem(EntityUri("Items", RootId)) } };
@@ -76,6 +78,7 @@ namespace ShareFile.Api.Client.Requests.Providers
                 case "Shares/CreateAlias": return CreateAlias(q);
                 case "Workflows/CreateApproval": return CreateWorkflow(q, WorkflowType.Approval);
                 case "Workflows/CreateFeedback": return CreateWorkflow(q, WorkflowType.Feedback);
+                case "EncryptedEmails/": return GetEncryptedEmail(q);
                 case "EncryptedEmails/Create": return CreateEncryptedEmail(q);
                 case "EncryptedEmails/Complete": return CompleteEncryptedEmail(q);
                 case "ConnectorSSO/Create": return CreateConnectorSso();
@@ -434,6 +437,17 @@ namespace ShareFile.Api.Client.Requests.Providers
             return new ODataFeed<Item> { Feed = items };
         }
 
+        /// <summary>Opens a file for reading.</summary>
+        Stream Download(QueryBase q)
+        {
+            var path = RelativePath(q.IdsUri);
+            if (!System.IO.File.Exists(FullPath(path)))
+            {
+                throw new ODataException(HttpStatusCode.NotFound, ExceptionReason.NotFound, $"No file at {path}.");
+            }
+            return new FileStream(FullPath(path), FileMode.Open, FileAccess.Read, FileShare.Read);
+        }
+
         /// <summary>
         /// Writes the uploader's stream into the parent folder in parts, reporting progress after
         /// each, and records the file's expiry.
@@ -577,6 +591,19 @@ namespace ShareFile.Api.Client.Requests.Providers
             email.Uri = Link("ee", email.Id);
             email.IsComplete = false;
             return CloudStore.Update(d => { d.EncryptedEmails.Add(email); return email; });
+        }
+
+        /// <summary>A recorded encrypted email, found by its api url or by its link.</summary>
+        EncryptedEmail GetEncryptedEmail(QueryBase q)
+        {
+            var address = q.IdsUri?.AbsoluteUri ?? string.Empty;
+            var match = EncryptedEmailIdPattern.Match(address);
+            if (!match.Success)
+            {
+                match = EncryptedEmailLinkPattern.Match(address.TrimEnd('/'));
+            }
+            var email = CloudStore.Read(d => d.EncryptedEmails.FirstOrDefault(e => match.Success && e.Id == match.Groups[1].Value));
+            return email ?? throw new ODataException(HttpStatusCode.NotFound, ExceptionReason.NotFound, $"No encrypted email at {address}.");
         }
 
         /// <summary>Completes a recorded encrypted email: its message item and attachments must exist.</summary>

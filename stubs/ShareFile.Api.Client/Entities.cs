@@ -1,6 +1,7 @@
 // Stands in for the cloud API client (ShareFile.Api.Client): the entity groups that build queries.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using ShareFile.Api.Client.Models;
 using ShareFile.Api.Client.Requests;
 
@@ -41,6 +42,9 @@ namespace ShareFile.Api.Client.Entities
             query.QueryStrings["orderingMode"] = orderingMode.ToString();
             return query;
         }
+
+        /// <summary>The file's content; the caller disposes the stream.</summary>
+        public IQuery<Stream> Download(Uri url) => Query<Stream>("Download", url);
 
         public IQuery<ODataFeed<Item>> CheckIfPreviewable(Uri parentUrl, IEnumerable<Item> items) =>
             Query<ODataFeed<Item>>("CheckIfPreviewable", parentUrl, items);
@@ -114,6 +118,9 @@ namespace ShareFile.Api.Client.Entities
     public class EncryptedEmailsEntity : EntityBase
     {
         public EncryptedEmailsEntity(IShareFileClient client) : base(client, "EncryptedEmails") { }
+
+        /// <summary>An encrypted email by its api url or by the link recipients open.</summary>
+        public IQuery<EncryptedEmail> Get(Uri url) => Query<EncryptedEmail>(null, url);
 
         public IQuery<EncryptedEmail> Create(EncryptedEmail email) => Query<EncryptedEmail>("Create", null, email);
 
