@@ -57,6 +57,7 @@ namespace ShareFile.Api.Client.Requests.Providers
                 case "OAuth": return OAuthToken(q);
                 case "DsAuth": return DsAuthToken(q);
                 case null: return ConnectorToken(q);
+                case "ConnectorSSO" when q.Action == "ExchangeCwcTicket": return ExchangeCwcTicket(q);
             }
 
             var user = Authenticate(q);
@@ -82,7 +83,6 @@ namespace ShareFile.Api.Client.Requests.Providers
                 case "EncryptedEmails/Create": return CreateEncryptedEmail(q);
                 case "EncryptedEmails/Complete": return CompleteEncryptedEmail(q);
                 case "ConnectorSSO/Create": return CreateConnectorSso();
-                case "ConnectorSSO/ExchangeCwcTicket": return ExchangeCwcTicket(q);
             }
             throw new ODataException(HttpStatusCode.NotFound, ExceptionReason.NotFound, $"No such request: {q.Entity} {q.Action}");
         }
@@ -238,7 +238,10 @@ namespace ShareFile.Api.Client.Requests.Providers
                 return new ConnectorSSOResult { Id = CloudStore.NewId("sso"), EncryptionKey = key };
             });
 
-        /// <summary>A key handed out by connector SSO is good for one exchange.</summary>
+        /// <summary>
+        /// A key handed out by connector SSO is good for one exchange; it is the sign-in at the
+        /// connector, so no bearer token is asked for.
+        /// </summary>
         object ExchangeCwcTicket(QueryBase q)
         {
             var key = (q.Body as ConnectorSSOResult)?.EncryptionKey;
