@@ -30,18 +30,6 @@ namespace ShareFile.Api.Client.Exceptions
         public Uri RequestUri { get; }
     }
 
-    /// <summary>A connector answered with challenges the caller has to satisfy.</summary>
-    public class ConnectorAuthenticationRequiredException : WebAuthenticationException
-    {
-        public ConnectorAuthenticationRequiredException(string message, Uri requestUri) : base(message, requestUri) { }
-    }
-
-    /// <summary>A connector refused the request without saying how to sign in.</summary>
-    public class NoConnectorAuthenticationChallengeException : WebAuthenticationException
-    {
-        public NoConnectorAuthenticationChallengeException(string message, Uri requestUri) : base(message, requestUri) { }
-    }
-
     public class AsyncOperationScheduledException : Exception
     {
         public AsyncOperationScheduledException(ODataFeed<AsyncOperation> operations) : base("The operation was scheduled.")
