@@ -155,7 +155,7 @@ namespace ShareFile.Api.Client.Requests.Providers
 
         /// <summary>
         /// The token endpoint: a refresh token is swapped for a new pair (the old pair stops
-        /// working); an authorization code from the sign-in page gets a first pair.
+        /// working); an authorization code from the sign-in page or a SAML assertion gets a first pair.
         /// </summary>
         object OAuthToken(QueryBase q)
         {
@@ -178,7 +178,7 @@ namespace ShareFile.Api.Client.Requests.Providers
                     d.Tokens.Remove(old);
                     return Issue(d, old.Subdomain, old.ApiControlPlane, old.ApplicationControlPlane);
                 }
-                if (grantType == "authorization_code")
+                if (grantType == "authorization_code" || grantType == "saml2_bearer")
                 {
                     var (subdomain, controlPlane) = SplitHost(client.BaseUri);
                     return Issue(d, source?.Subdomain ?? subdomain, source?.ApiControlPlane ?? controlPlane, source?.ApplicationControlPlane);

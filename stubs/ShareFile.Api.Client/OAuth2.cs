@@ -68,6 +68,7 @@ namespace ShareFile.Api.Client.Security.Authentication.OAuth2
         Task<OAuthToken> ExchangeAuthorizationCodeAsync(OAuthAuthorizationCode code);
         Task<OAuthToken> RefreshOAuthTokenAsync(OAuthToken token);
         Task<OAuthToken> RefreshTokenIfExpiredAsync(OAuthToken token);
+        Task<OAuthToken> ExchangeSamlAssertionAsync(string samlAssertion, string subdomain, string applicationControlPlane);
     }
 
     /// <summary>
@@ -95,6 +96,9 @@ namespace ShareFile.Api.Client.Security.Authentication.OAuth2
 
         public Task<OAuthToken> RefreshOAuthTokenAsync(OAuthToken token) =>
             TokenQuery("refresh_token", token.RefreshToken, token).ExecuteAsync();
+
+        public Task<OAuthToken> ExchangeSamlAssertionAsync(string samlAssertion, string subdomain, string applicationControlPlane) =>
+            TokenQuery("saml2_bearer", samlAssertion, new OAuthResponseBase { Subdomain = subdomain, ApplicationControlPlane = applicationControlPlane }).ExecuteAsync();
 
         public async Task<OAuthToken> RefreshTokenIfExpiredAsync(OAuthToken token)
         {

@@ -275,7 +275,7 @@ namespace Mitero.Services
             try
             {
                 OAuthResponseBase authResponse = await oAuthServiceFactory
-                    .GetOAuthService()
+                    .GetInstance()
                     .RefreshTokenIfExpiredAsync(token).ConfigureAwait(false);
                 loggingService.Info($"[LoginService] OAuth response refresh as expired: {authResponse.RefreshedAsExpired}");
                 settingsProvider.AuthSettings.SetOAuthToken(authResponse);
@@ -283,9 +283,10 @@ namespace Mitero.Services
                 string odataUrl = settingsProvider.AuthSettings.FullyQualifiedBaseUrl.AddPath("sf/v3");
                 shareFileClient.InitSession(new System.Uri(odataUrl), settingsProvider.AuthSettings.Token!.AccessToken);
 
-                // The session result is not read. The call serves as the first authenticated
-                // request against the new session.
+                // The first authenticated request against the new session; the account settings
+                // are loaded from it.
                 Session session = await shareFileClient.Sessions.GetSessionWithPrefer("navigationlinks").ExecuteAsync().ConfigureAwait(false);
+                await settingsProvider.ShareFileSettings.RefreshFromApiAsync((IInternalShareFileClient)shareFileClient, session).ConfigureAwait(false);
                 // Stored network credentials are loaded after the session is created; LogOut
                 // clears them from the client again.
                 LoadExistingNetworkCredentials();
@@ -326,7 +327,7 @@ namespace Mitero.Services
                 loggingService.Error(ex, $"[LoginService] HttpRequestException in LoginWithOAuthToken with cannot-connect error code:");
                 // The dialog is shown through the delayed action service rather than inline, so
                 // the login path returns false without blocking on the modal window.
-                delayedActionService.Delay(() =>
+                delayedActionService.ExecuteAsync(() =>
                 {
                     var viewModel = new MessageBoxViewModel()
                     {
@@ -349,7 +350,7 @@ namespace Mitero.Services
             catch (Exception ex)
             {
                 loggingService.Error(ex, $"[LoginService] HttpRequestException in LoginWithOAuthToken");
-                delayedActionService.Delay(() =>
+                delayedActionService.ExecuteAsync(() =>
                 {
                     var viewModel = new MessageBoxViewModel()
                     {

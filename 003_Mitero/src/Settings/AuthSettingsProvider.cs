@@ -77,6 +77,15 @@ namespace Mitero.Settings
 
         public OAuthToken Token { get; set; } = new OAuthToken();
 
+        public Auth.WorkspaceSSO.WorkspaceUser WorkspaceUser { get; set; }
+
+        public string FullyQualifiedBaseUrl => $"https://{Token.Subdomain}.{Token.ApiControlPlane}/";
+
+        public void SetOAuthToken(OAuthResponseBase response)
+        {
+            Token = (OAuthToken)response;
+        }
+
         public AuthSettingsProvider(ISettingsProvider settingsProvider)
         {
             if (settingsProvider == null)

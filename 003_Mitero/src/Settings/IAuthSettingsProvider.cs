@@ -10,6 +10,21 @@ namespace Mitero.Settings
     public interface IAuthSettingsProvider
     {
         OAuthToken Token { get; set; }
+
+        /// <summary>
+        /// Stores the token of an OAuth response as the current token.
+        /// </summary>
+        void SetOAuthToken(OAuthResponseBase response);
+
+        /// <summary>
+        /// The API address of the signed-in account: https://{subdomain}.{api control plane}/
+        /// </summary>
+        string FullyQualifiedBaseUrl { get; }
+
+        /// <summary>
+        /// The workspace app user the token was obtained for, if any.
+        /// </summary>
+        Auth.WorkspaceSSO.WorkspaceUser WorkspaceUser { get; set; }
         OAuthTokenSource OAuthTokenSource { get; set; }
         string NetworkCredentials { get; set; }
         void Save();

@@ -145,6 +145,12 @@ namespace Mitero.Auth.Connector
             }
         }
 
+        public Task<AccountUser> GetConnectorResultForLogin(AccountUser user)
+        {
+            // The user read at sign-in already carries the connector authorization of the account.
+            return Task.FromResult(user);
+        }
+
         void RemoveCredentials(Uri hostUri, IEnumerable<string> schemes)
         {
             foreach (string scheme in schemes)

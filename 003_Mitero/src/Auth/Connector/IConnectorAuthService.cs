@@ -20,5 +20,10 @@ namespace Mitero.Auth.Connector
         /// <returns>Whatever the query results in.</returns>
         Task<T> TryExecuteAsync<T>(IQuery<T> query, Folder folder, CancellationToken token = default(CancellationToken))
             where T : ODataObject;
+
+        /// <summary>
+        /// Returns the signed-in user with the connector authorization the service reports for it.
+        /// </summary>
+        Task<AccountUser> GetConnectorResultForLogin(AccountUser user);
     }
 }
