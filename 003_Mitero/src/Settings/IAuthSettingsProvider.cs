@@ -1,4 +1,5 @@
 using ShareFile.Api.Client.Security.Authentication.OAuth2;
+using Mitero.Auth.WorkspaceSSO;
 using Mitero.Enums;
 
 namespace Mitero.Settings
@@ -12,6 +13,9 @@ namespace Mitero.Settings
         OAuthToken Token { get; set; }
         OAuthTokenSource OAuthTokenSource { get; set; }
         string NetworkCredentials { get; set; }
+        WorkspaceUser WorkspaceUser { get; set; }
+        string FullyQualifiedBaseUrl { get; }
+        void SetOAuthToken(OAuthResponseBase response);
         void Save();
 
         string PreconfiguredSubdomain { get; }

@@ -13,7 +13,7 @@ namespace Mitero.Settings
     public interface IShareFileSettings
     {
         Account Account { get; }
-        AccountUser User { get; }
+        AccountUser User { get; set; }
         Session Session { get; }
         Folder FileBox { get; }
         Folder EncryptedEmailFolder { get; }
