@@ -8,6 +8,7 @@ using ShareFile.Api.Client;
 using ShareFile.Api.Client.Models;
 using Mitero.Wpf.Enumerations;
 using Mitero.Wpf.Extensions;
+using ShareAccessLevel = Mitero.Wpf.Enumerations.ShareAccessLevel;
 
 namespace Mitero.Settings
 {

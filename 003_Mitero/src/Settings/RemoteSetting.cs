@@ -3,6 +3,7 @@ using Mitero.Wpf.Enumerations;
 using ShareFile.Api.Client.Models;
 using Mitero.Extensions;
 using Mitero;
+using ShareAccessLevel = Mitero.Wpf.Enumerations.ShareAccessLevel;
 
 namespace Mitero.Settings
 {
@@ -35,7 +36,7 @@ namespace Mitero.Settings
         /// A missing option yields an empty setting rather than null. A converter that returns null
         /// also leaves Value null, so the local fallback is used.
         /// </summary>
-        public static RemoteSetting<Boxed<T>> Create<T>(OutlookInformationOptionString option, Func<string, Boxed<T>> convert)
+        public static RemoteSetting<Boxed<T>> Create<T>(OutlookInformationOptionString option, Func<string, Boxed<T>> convert) where T : struct
         {
             if (option == null)
             {
@@ -45,7 +46,7 @@ namespace Mitero.Settings
             return new RemoteSetting<Boxed<T>>(option.Locked, convert(option.Value));
         }
 
-        public static RemoteSetting<Boxed<T>> Create<T>(OutlookInformationOptionInt option, Func<int, Boxed<T>> convert)
+        public static RemoteSetting<Boxed<T>> Create<T>(OutlookInformationOptionInt option, Func<int, Boxed<T>> convert) where T : struct
         {
             if (option == null)
             {

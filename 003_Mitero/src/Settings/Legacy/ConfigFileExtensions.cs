@@ -1,4 +1,4 @@
-using Mitero.Helpers.LoggingHelper;
+using static Mitero.Helpers.LoggingHelper;
 using ShareFile.Tidbits;
 using System;
 using System.IO;

@@ -7,9 +7,9 @@ namespace Mitero.Settings.Legacy
     public interface IOutlookSetting<T>
     {
         /// <summary>
-        /// Gets or sets the value.
+        /// Gets the value.
         /// </summary>
-        T Value { get; set; }
+        T Value { get; }
 
         /// <summary>
         /// Gets whether user has permissions to configure setting.

@@ -8,6 +8,7 @@ using Mitero.Helpers;
 using Mitero.Settings;
 using Mitero.Services;
 using Mitero.Wpf.Enumerations;
+using ShareAccessLevel = Mitero.Wpf.Enumerations.ShareAccessLevel;
 
 namespace Mitero.Settings.Legacy
 {
