@@ -229,10 +229,11 @@ namespace Mitero.Settings
 
         public void InitializeProviders()
         {
+            // The account settings read the file box of ShareFileSettings, so that comes first.
             AuthSettings = new AuthSettingsProvider(this);
-            OutlookSettings = new OutlookAccountSettings(this, loggingService);
-            PluginSettings = new PluginSettings(this);
             ShareFileSettings = new ShareFileSettings(this);
+            PluginSettings = new PluginSettings(this);
+            OutlookSettings = new OutlookAccountSettings(this, loggingService);
             SentrySettings = new SentrySettingsProvider(this, appConfigSettingsProvider);
         }
 

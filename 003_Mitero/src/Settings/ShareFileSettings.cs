@@ -34,7 +34,7 @@ namespace Mitero.Settings
             WorkflowsEnabled = settingsProvider.GetValueOrDefault(Keys.WorkflowsEnabled, false);
             ConnectorSharingEnabled = settingsProvider.GetValueOrDefault(Keys.ConnectorSharingEnabled, false);
             IsArchiveAccount = settingsProvider.GetValueOrDefault(Keys.IsArchiveAccount, false);
-            VirusStrictness = settingsProvider.GetValueOrDefault(VirusStrictnessKey, new Boxed<VirusStrictness>(VirusStrictness.WarnOnly)).Value;
+            VirusStrictness = settingsProvider.GetValueOrDefault(VirusStrictnessKey, new Boxed<VirusStrictness>(VirusStrictness.DontBlockUnscannedAndInfected)).Value;
         }
 
         public Account Account { get; private set; }
