@@ -1,7 +1,6 @@
 using Mitero.Banner;
 using Mitero.Extensions;
 using Mitero.Helpers;
-using Mitero.Ioc;
 using Mitero.Services;
 using Microsoft.Office.Interop.Outlook;
 using Newtonsoft.Json;
@@ -24,6 +23,12 @@ namespace Mitero.ShareInfo
 		[JsonIgnore]
 		public override string Description => "Request";
 
+		/// <summary>
+		/// EntryID of the message the request belongs to.
+		/// </summary>
+		[JsonIgnore]
+		public string EntryID { get; set; }
+
 		[JsonConstructor]
 		public RequestShareInfo()
 		{
@@ -35,7 +40,7 @@ namespace Mitero.ShareInfo
 			TempID = GenerateTempID();
 			URL = TempID;
 			Options = options;
-			SendingUser = ServiceLocator.GetInstance<ISettingsProvider>().ShareFileSettings.User.Id;
+			SendingUser = ServiceLocator.Current.GetInstance<ISettingsProvider>().ShareFileSettings.User.Id;
 			Status = ShareStatus.Draft;
 			LoggingHelper.LoggingService.Info($"Created Request Share Info {TempID}");
 		}
@@ -108,7 +113,7 @@ namespace Mitero.ShareInfo
 			// With no banner culture, the user's configured mask is used; otherwise the culture's
 			// localized default text.
 			return Options.BannerCulture == null
-				? ServiceLocator.GetInstance<ISettingsProvider>().OutlookSettings.RequestMask.Value
+				? ServiceLocator.Current.GetInstance<ISettingsProvider>().OutlookSettings.RequestMask.Value
 				: Options.BannerCulture.GetLocalizedResource("DefaultRequestText");
 		}
 	}
