@@ -1,5 +1,6 @@
 // Stands in for the token endpoint of the cloud service (see Program.cs): a minimal HTTPS server
-// that answers POST /oauth/token with grant_type=vda_sso and sso_handle=HANDLE.
+// that answers POST /oauth/token with grant_type=vda_sso and sso_handle=HANDLE with a token issued
+// by the cloud client stand-in, or with an OAuth error.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -15,6 +16,8 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Web;
 using Newtonsoft.Json;
+using ShareFile.Api.Client;
+using ShareFile.Api.Client.Security.Authentication.OAuth2;
 
 namespace VdaTokenEndpoint
 {
@@ -22,7 +25,6 @@ namespace VdaTokenEndpoint
     {
         public const string TokenPath = "/oauth/token";
         public const string GrantType = "vda_sso";
-        public const int ExpiresInSeconds = 3600;
         public static readonly string DefaultPfxPath =
             Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".mitero-vda-sso", "endpoint.pfx");
         public const string DefaultPfxPassword = "vda-sso";
@@ -129,22 +131,27 @@ namespace VdaTokenEndpoint
             string subdomain = host.Substring(0, dot);
             string controlPlane = host.Substring(dot + 1);
 
+            // The token is issued and recorded by the cloud stand-in (store named by MITERO_CLOUD_ROOT),
+            // so the cloud client accepts it afterwards.
+            var client = new ShareFileClient($"https://{host}/sf/v3");
+            OAuthToken token = new OAuthService(client, form["client_id"], form["client_secret"]).ExchangeAuthorizationCodeAsync(
+                new OAuthAuthorizationCode { Code = form["sso_handle"], Subdomain = subdomain, ApiControlPlane = controlPlane, ApplicationControlPlane = controlPlane })
+                .GetAwaiter().GetResult();
+
             return (200, JsonConvert.SerializeObject(new Dictionary<string, object>
             {
-                ["access_token"] = NewSecret(),
-                ["refresh_token"] = NewSecret(),
-                ["token_type"] = "bearer",
-                ["expires_in"] = ExpiresInSeconds,
-                ["subdomain"] = subdomain,
-                ["apicp"] = controlPlane,
-                ["appcp"] = controlPlane
+                ["access_token"] = token.AccessToken,
+                ["refresh_token"] = token.RefreshToken,
+                ["token_type"] = token.TokenType,
+                ["expires_in"] = token.ExpiresIn,
+                ["subdomain"] = token.Subdomain,
+                ["apicp"] = token.ApiControlPlane,
+                ["appcp"] = token.ApplicationControlPlane
             }));
         }
 
         static (int, string) Error(int status, string error, string description) =>
             (status, JsonConvert.SerializeObject(new Dictionary<string, string> { ["error"] = error, ["error_description"] = description }));
-
-        static string NewSecret() => Guid.NewGuid().ToString("N") + Guid.NewGuid().ToString("N");
 
         static string ReadHead(Stream stream)
         {

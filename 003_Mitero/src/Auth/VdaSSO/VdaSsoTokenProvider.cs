@@ -62,11 +62,9 @@ namespace Mitero.Auth.VdaSSO
             }
 
             ShareFileSsoHandle handle = await vdaSsoAuthentication.GetShareFileSsoHandle().ConfigureAwait(false);
+            // VdaSsoAuthentication has logged why there is none.
             if (string.IsNullOrEmpty(handle?.Handle))
-            {
-                loggingService.Warn($"{LogPrefix} No VDA SSO handle for this session.");
                 return null;
-            }
 
             try
             {
@@ -143,7 +141,6 @@ namespace Mitero.Auth.VdaSSO
                 return null;
             }
 
-            int expiresIn = (int?)json["expires_in"] ?? 0;
             var token = new OAuthToken
             {
                 AccessToken = accessToken,
@@ -152,8 +149,8 @@ namespace Mitero.Auth.VdaSSO
                 Subdomain = (string)json["subdomain"] ?? sso.Subdomain,
                 ApiControlPlane = (string)json["apicp"] ?? sso.ApiCP,
                 ApplicationControlPlane = (string)json["appcp"] ?? sso.AppCP,
-                ExpiresIn = expiresIn,
-                ExpirationDate = DateTimeOffset.Now.AddSeconds(expiresIn)
+                // Also sets ExpirationDate from now.
+                ExpiresIn = (long?)json["expires_in"] ?? 0
             };
             loggingService.Info($"{LogPrefix} Obtained an OAuth token with VDA SSO for {token.Subdomain}.{token.ApiControlPlane}.");
             return token;
