@@ -1,7 +1,10 @@
 using System;
+using Microsoft.Office.Interop.Outlook;
 using Microsoft.Office.Interop.Word;
+using Mitero.Extensions;
 using Mitero.Helpers;
 using Mitero.ShareInfo;
+using Document = Microsoft.Office.Interop.Word.Document;
 
 namespace Mitero.Services.BannerService.Providers
 {
@@ -19,6 +22,30 @@ namespace Mitero.Services.BannerService.Providers
         {
             Document = document;
             ShareInfo = shareInfo;
+        }
+
+        /// <summary>
+        /// The HTML providers hold the Word editor of the active window; the banner classes work on
+        /// the mail item of that same window, read here together with the window's kind.
+        /// </summary>
+        protected static MailItem GetActiveMailItem(out OutlookWindowType windowType)
+        {
+            var activeWindow = ServiceLocator.Current.GetInstance<Microsoft.Office.Interop.Outlook.Application>().ActiveWindow();
+            try
+            {
+                if (activeWindow is Explorer explorer)
+                {
+                    windowType = OutlookWindowType.Explorer;
+                    return explorer.ActiveInlineResponse();
+                }
+
+                windowType = OutlookWindowType.Inspector;
+                return (activeWindow as Inspector)?.CurrentItem as MailItem;
+            }
+            finally
+            {
+                ComObjectHelper.Release(activeWindow);
+            }
         }
 
         public void Dispose()

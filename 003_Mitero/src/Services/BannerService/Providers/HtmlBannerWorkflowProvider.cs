@@ -1,4 +1,6 @@
+using Mitero.Banner;
 using Mitero.Extensions;
+using Mitero.Helpers;
 using Mitero.ShareInfo;
 using Microsoft.Office.Interop.Outlook;
 using Microsoft.Office.Interop.Word;
@@ -17,5 +19,39 @@ public class HtmlBannerWorkflowProvider : BannerProviderBase
     public HtmlBannerWorkflowProvider(ShareInfoBase shareInfo, Document document)
         : base(shareInfo, document)
     {
+    }
+
+    /// <summary>
+    /// A banner already in the body (found by TempID) is rebuilt in place.
+    /// </summary>
+    public override void InsertBanner()
+    {
+        var mailItem = GetActiveMailItem(out _);
+        try
+        {
+            HtmlBannerWorkflow.Insert(mailItem, WorkflowInfo!);
+        }
+        finally
+        {
+            ComObjectHelper.Release(mailItem);
+        }
+    }
+
+    /// <summary>
+    /// Insert finds the banner by its id and replaces it.
+    /// </summary>
+    public override void UpdateBanner() => InsertBanner();
+
+    public override void RemoveBanner()
+    {
+        var mailItem = GetActiveMailItem(out _);
+        try
+        {
+            HtmlBannerWorkflow.Remove(mailItem, WorkflowInfo!);
+        }
+        finally
+        {
+            ComObjectHelper.Release(mailItem);
+        }
     }
 }

@@ -1,5 +1,7 @@
+using Mitero.Banner;
 using Mitero.Exceptions;
 using Mitero.Extensions;
+using Mitero.Mail;
 using Mitero.ShareInfo;
 using Microsoft.Office.Interop.Outlook;
 
@@ -18,5 +20,31 @@ public class TextBannerRequestProvider : BannerProviderBase
         : base(shareInfo, null)
     {
         this.mailItem = mailItem;
+    }
+
+    /// <summary>
+    /// A body that already holds the request's link is left alone.
+    /// </summary>
+    public override void InsertBanner() => TextBannerRequest.Insert(mailItem, RequestShareInfo!);
+
+    /// <summary>
+    /// The line is rebuilt from the current mask and link.
+    /// </summary>
+    public override void UpdateBanner()
+    {
+        RemoveBanner();
+        InsertBanner();
+    }
+
+    /// <summary>
+    /// Removes the line TextBannerRequest.Insert wrote: the mask filled with the request's link.
+    /// </summary>
+    public override void RemoveBanner()
+    {
+        var line = BannerUtils.CreateStringFromMask(RequestShareInfo!.GetRequestMask(), RequestShareInfo.URL);
+        var body = mailItem.GetMailBody() ?? string.Empty;
+        if (line == null || !body.Contains(line)) { return; }
+
+        mailItem.SetMailBody(body.Replace(line, string.Empty));
     }
 }

@@ -1,3 +1,5 @@
+using System.Linq;
+using Mitero.Banner;
 using Mitero.Exceptions;
 using Mitero.Extensions;
 using Mitero.ShareInfo;
@@ -19,4 +21,26 @@ public class TextBannerSendProvider : BannerProviderBase
     {
         this.mailItem = mailItem;
     }
+
+    /// <summary>
+    /// A banner already in the body (found by TempID) is rebuilt in place.
+    /// </summary>
+    public override void InsertBanner() => TextBannerSend.Insert(mailItem, SendShareInfo!);
+
+    /// <summary>
+    /// Rebuilds the banner from the current file list; with no file left the banner is removed.
+    /// </summary>
+    public override void UpdateBanner()
+    {
+        if (SendShareInfo!.Files.Any())
+        {
+            InsertBanner();
+        }
+        else
+        {
+            RemoveBanner();
+        }
+    }
+
+    public override void RemoveBanner() => TextBannerSend.Remove(mailItem, SendShareInfo!);
 }
