@@ -1213,6 +1213,87 @@ namespace Mitero.Services
 		}
 
 		/// <summary>
+		/// The context-menu click hands the Outlook Selection (every valid attachment of the selected
+		/// mails is saved), an AttachmentSelection (the selected attachments) or a MailItem. The
+		/// attachments are written to a temp folder and uploaded into the folder picked in the item
+		/// browser; the temp folder is deleted afterwards.
+		/// </summary>
+		public async Task SaveAttachmentsToShareFileAsync(object controlContext)
+		{
+			if (!connectionService.IsConnected())
+			{
+				windowManager.ShowWarningModal(Localized.OffLineNoPreviousLogin, Localized.NetworkNotDetected, new OutlookWin32Window(OutlookWindowType.Explorer));
+				return;
+			}
+
+			if (!loginService.LoggedInOnline && !await loginService.LogIn().ContinueOnUIThread())
+			{
+				return;
+			}
+
+			var tempFolder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid().ToString("n"));
+			object owner = null;
+			try
+			{
+				var files = new List<SFFileInfo>();
+				foreach (var attachment in GetContextAttachments(controlContext))
+				{
+					// One folder per attachment, so equal file names from several mails do not clash.
+					var folder = System.IO.Directory.CreateDirectory(System.IO.Path.Combine(tempFolder, files.Count.ToString()));
+					var path = System.IO.Path.Combine(folder.FullName, attachment.FileName);
+					attachment.SaveAsFile(path);
+					files.Add(SFFileInfo.NewLocal(attachment.FileName, new System.IO.FileInfo(path).Length, path));
+				}
+
+				if (!files.Any())
+				{
+					loggingService.Info($"{LogPrefix} Save to ShareFile: no attachments in the selection.");
+					return;
+				}
+
+				owner = outlookApp.ActiveWindow();
+				var itemBrowser = windowManager.ShowDialog(() => new ItemBrowserHost(new ItemBrowserOptions { ItemBrowserUsage = ItemBrowserUsage.SaveToFolder }), new OutlookWin32Window(owner));
+				var target = itemBrowser.Result?.FirstOrDefault();
+				if (target == null)
+				{
+					loggingService.Info($"{LogPrefix} User canceled save to ShareFile.");
+					return;
+				}
+
+				analyticsService.LogEvent(analyticsService.Events.Attachment.SaveToShareFile(target.Id == settingsProvider.ShareFileSettings.FileBox?.Id));
+				loggingService.Info($"{LogPrefix} Saving {files.Count} attachments to ShareFile folder {target.Id}");
+				// Saved files are kept; they do not expire like shared links.
+				await ServiceLocator.Current.GetInstance<IUploadService>().UploadAsync(files, FileExpiration.GetExpirationDate(Expiration.Never), target.url);
+			}
+			catch (Exception ex)
+			{
+				Messenger.Current.Send(new ErrorMessage
+				{
+					LogMessage = $"{LogPrefix} Error saving attachments to ShareFile.",
+					Exception = ex,
+					WindowType = OutlookWindowType.Explorer
+				});
+			}
+			finally
+			{
+				ComObjectHelper.Release(owner);
+				if (System.IO.Directory.Exists(tempFolder))
+				{
+					System.IO.Directory.Delete(tempFolder, true);
+				}
+			}
+		}
+
+		private static IEnumerable<Microsoft.Office.Interop.Outlook.Attachment> GetContextAttachments(object controlContext) =>
+			controlContext switch
+			{
+				AttachmentSelection attachments => attachments.Cast<Microsoft.Office.Interop.Outlook.Attachment>(),
+				Microsoft.Office.Interop.Outlook.Selection selection => selection.OfType<MailItem>().SelectMany(m => m.GetValidAttachments()),
+				MailItem mailItem => mailItem.GetValidAttachments(),
+				_ => Enumerable.Empty<Microsoft.Office.Interop.Outlook.Attachment>()
+			};
+
+		/// <summary>
 		/// Writes a localized HTML file describing the shared links into the share state's temp
 		/// folder and attaches it. It does nothing when the message has no share state. Errors are
 		/// logged, not thrown.

@@ -57,19 +57,40 @@ namespace Mitero.Services
       this.windowManager = windowManager;
     }
 
+    /// <summary>
+    /// The request share itself is created on send (ProcessRequestSharesAsync); here the request
+    /// is stored on the window's message and its link inserted, with the TempID as the link.
+    /// </summary>
     public async Task AddRequestShareAsync(OutlookWindowType windowType, bool promptForOptions)
     {
-      // Share info is taken from the service locator instead of being passed in, so the instance
-      // it returns decides which message gets saved.
-      var requestInfo = ServiceLocator.Current.GetInstance<RequestShareInfo>();
-      await delayedActionService.ExecuteAsync(() =>
+      if (!connectionService.IsConnected())
       {
-        var mailService = ServiceLocator.Current.GetInstance<IMailService>();
-        mailService.RunAndSaveMailItem(requestInfo.EntryID, (mailItem) =>
+        windowManager.ShowWarningModal(Localization.Localized.OffLineNoPreviousLogin, Localization.Localized.NetworkNotDetected, new OutlookWin32Window(windowType));
+        return;
+      }
+
+      if (!loginService.LoggedInOnline && !await loginService.LogIn().ContinueOnUIThread())
+      {
+        return;
+      }
+
+      var options = ShareOptions.DefaultForRequest;
+      if (promptForOptions)
+      {
+        var optionsHost = new CustomShareOptionsHost(options, options.RequireLogin, false);
+        if (optionsHost.ShowDialog(new OutlookWin32Window(windowType)) != DialogResult.OK)
         {
-          requestInfo.Save(mailItem);
-        });
-      });
+          loggingService.Info($"{LogPrefix} User canceled request share options dialog.");
+          return;
+        }
+
+        options = optionsHost.Result;
+      }
+
+      SendEventToPendoForRequest(options);
+      var requestInfo = new RequestShareInfo(options);
+      await delayedActionService.ExecuteWithContextAsync(windowType, mailItem => requestInfo.Save(mailItem));
+      await bannerService.InsertBannerAsync(requestInfo, windowType);
     }
 
     public async Task ProcessRequestSharesAsync(SendSpecification sendSpec)
