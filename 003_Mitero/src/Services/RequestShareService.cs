@@ -77,7 +77,7 @@ namespace Mitero.Services
       var options = ShareOptions.DefaultForRequest;
       if (promptForOptions)
       {
-        var optionsHost = new CustomShareOptionsHost(options, options.RequireLogin, false);
+        var optionsHost = new CustomShareOptionsHost(options, false, false);
         if (optionsHost.ShowDialog(new OutlookWin32Window(windowType)) != DialogResult.OK)
         {
           loggingService.Info($"{LogPrefix} User canceled request share options dialog.");
