@@ -1,7 +1,6 @@
 using Obrotro.ContentCollaboration.Libraries.FluentFlags;
 using Mitero.Extensions;
 using Mitero.Helpers;
-using Mitero.Launch;
 using Mitero.Localization;
 using Mitero.Mail;
 using Mitero.Messages;
@@ -259,7 +258,7 @@ namespace Mitero.Services
             // entirely.
             await delayedActionService.ExecuteAsync(() =>
             {
-                ServiceLocator.Current.GetInstance<Mail.IMailService>().FindMailItemByEntryID(sendSpec.EntryID, m =>
+                ServiceLocator.Current.GetInstance<IMailService>().FindMailItemByEntryID(sendSpec.EntryID, m =>
                 {
                     foreach (var workflow in workflowInfoList)
                     {
