@@ -102,6 +102,11 @@ namespace Microsoft.Office.Interop.Outlook
         object this[object Index] { get; }
     }
 
+    /// <summary>The attachments selected in a reading pane or inspector (a context menu's context).</summary>
+    public interface AttachmentSelection : IEnumerable
+    {
+    }
+
     public interface Inspector
     {
         object CurrentItem { get; }
