@@ -3,7 +3,7 @@ using Mitero.Banner;
 using Mitero.EncryptedEmail;
 using Mitero.Extensions;
 using Mitero.Helpers;
-using Mitero.Ioc;
+using static Mitero.Ioc;
 using Mitero.Localization;
 using Mitero.Mail;
 using Mitero.Messages;
@@ -1114,7 +1114,7 @@ namespace Mitero.Services
 
 				var dialogOptions = new ItemBrowserOptions
 				{
-					ItemBrowserUsage = encrypted ? ItemBrowserUsage.EncryptedEmail : ItemBrowserUsage.Standard,
+					ItemBrowserUsage = encrypted ? ItemBrowserUsage.EncryptedEmail : ItemBrowserUsage.SendShare,
 					ZoneId = zoneId,
 					Provider = provider,
 					ViewOnly = viewOnly,

@@ -2,10 +2,8 @@ using System;
 using System.Collections.Concurrent;
 using System.Threading.Tasks;
 using Microsoft.Office.Interop.Outlook;
-using Tidbits.Services;
 using Mitero.Extensions;
 using Mitero.Helpers;
-using Mitero.Interfaces;
 
 namespace Mitero.Services
 {
@@ -154,7 +152,7 @@ namespace Mitero.Services
 
                 try
                 {
-                    if (windowType == OutlookWindowType.InlineResponse)
+                    if (windowType == OutlookWindowType.Explorer)
                     {
                         explorer = ServiceLocator.Current.GetInstance<Application>().ActiveExplorer();
                         item = explorer?.ActiveInlineResponse();

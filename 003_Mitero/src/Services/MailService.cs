@@ -28,6 +28,8 @@ using Mitero.Wpf.ViewModels.MessageBox;
 using Microsoft.Office.Interop.Outlook;
 using MessageBox = Mitero.Wpf.Dialogs.MessageBox.MessageBoxHost;
 using Application = Microsoft.Office.Interop.Outlook.Application;
+using Folder = Microsoft.Office.Interop.Outlook.Folder;
+using Account = Microsoft.Office.Interop.Outlook.Account;
 using Exception = System.Exception;
 
 namespace Mitero.Services
