@@ -70,6 +70,7 @@ namespace ShareFile.Api.Client.Requests.Providers
                 case "Capabilities/": return Capabilities();
                 case "Sessions/": return CreateSession(user);
                 case "Shares/Create": return CreateShare(q);
+                case "Shares/CreateAlias": return CreateAlias(q);
                 case "Workflows/CreateApproval": return CreateWorkflow(q, WorkflowType.Approval);
                 case "Workflows/CreateFeedback": return CreateWorkflow(q, WorkflowType.Feedback);
                 case "EncryptedEmails/Complete": return CompleteEncryptedEmail(q);
@@ -522,6 +523,27 @@ namespace ShareFile.Api.Client.Requests.Providers
             share.Notify = notify == bool.TrueString;
             CloudStore.Update(d => { d.Shares.Add(share); return share; });
             return share;
+        }
+
+        /// <summary>Adds an address to the aliases of a recorded share, once.</summary>
+        static Share CreateAlias(QueryBase q)
+        {
+            var email = (string)q.Body;
+            if (string.IsNullOrWhiteSpace(email))
+            {
+                throw new ODataException(HttpStatusCode.BadRequest, ExceptionReason.Unknown, "An alias needs an address.");
+            }
+            return CloudStore.Update(d =>
+            {
+                var share = d.Shares.FirstOrDefault(s => s.url != null && string.Equals(s.url.AbsoluteUri, q.IdsUri?.AbsoluteUri, StringComparison.OrdinalIgnoreCase))
+                    ?? throw new ODataException(HttpStatusCode.NotFound, ExceptionReason.NotFound, $"No share at {q.IdsUri}.");
+                share.Aliases = share.Aliases ?? new List<string>();
+                if (!share.Aliases.Contains(email, StringComparer.OrdinalIgnoreCase))
+                {
+                    share.Aliases.Add(email);
+                }
+                return share;
+            });
         }
 
         /// <summary>Records an approval or feedback workflow on an existing item, with its shareable link.</summary>

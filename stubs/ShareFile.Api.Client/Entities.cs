@@ -71,6 +71,9 @@ namespace ShareFile.Api.Client.Entities
             query.QueryStrings["notify"] = notify.ToString();
             return query;
         }
+
+        /// <summary>Lets the recipient with this address into the share (an alias of the share).</summary>
+        public IQuery<Share> CreateAlias(Uri shareUrl, string email) => Query<Share>("CreateAlias", shareUrl, email);
     }
 
     public class SessionsEntity : EntityBase

@@ -345,7 +345,8 @@ namespace ShareFile.Api.Client.Models
     public enum CapabilityName
     {
         OutlookFileUpload, OutlookChildFolderUpload, OutlookGetLinkCommand, OutlookGetRequestLinkCommand,
-        OutlookSharingLatestVersion, OutlookSharingRequest_V2, OutlookSharingSend_V2, OutlookWorkflowCreate, UseDirectSendLink
+        OutlookSharingLatestVersion, OutlookSharingRequest_V2, OutlookSharingSend_V2, OutlookWorkflowCreate, UseDirectSendLink,
+        AthenaSSO
     }
 
     public enum ClientCapability { SSO, CMetadataKeywords, CReferenceDocuments }

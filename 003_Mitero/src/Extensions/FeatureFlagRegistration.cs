@@ -39,6 +39,7 @@ namespace Mitero.Extensions
 
             loggingService.Info($"{LogPrefix} Registering feature flags");
 
+            ioc.TryRegister<ILaunchDarklySettingsProvider, LaunchDarklySettingsProvider>();
             ioc.TryRegister(() =>
             {
                 var settings = ioc.GetInstance<ILaunchDarklySettingsProvider>();

@@ -22,5 +22,7 @@ namespace Mitero.Services.Capabilities
         bool SupportsWorkflows();
 
         bool SupportsSharingLatestVersion();
+
+        bool SupportsAthenaSSO();
     }
 }

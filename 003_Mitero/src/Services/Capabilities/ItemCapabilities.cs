@@ -118,5 +118,13 @@ namespace Mitero.Services.Capabilities
         {
             return GetCapabilities().ContainsKey(CapabilityName.OutlookSharingLatestVersion);
         }
+
+        /// <summary>
+        /// Checks whether connectors can be signed in to through the workspace single sign-on.
+        /// </summary>
+        public bool SupportsAthenaSSO()
+        {
+            return GetCapabilities().ContainsKey(CapabilityName.AthenaSSO);
+        }
     }
 }
