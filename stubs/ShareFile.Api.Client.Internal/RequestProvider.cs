@@ -27,6 +27,10 @@ namespace ShareFile.Api.Client.Requests.Providers
         const string RootId = "top";
         const long TokenLifetimeSeconds = 8 * 60 * 60;
         static readonly Regex ItemIdPattern = new Regex(@"Items\(([^)]+)\)", RegexOptions.IgnoreCase);
+        static readonly Regex EncryptedEmailIdPattern = new Regex(@"EncryptedEmails\(([A-Za-z0-9]+)\)", RegexOptions.IgnoreCase);
+        static readonly Regex EncryptedEmailLinkPattern = new Regex(@"/ee-([A-Za-z0-9]+)$", RegexOptions.IgnoreCase);
+        static readonly Regex ShareIdPattern = new Regex(@"Shares\(([A-Za-z0-9]+)\)", RegexOptions.IgnoreCase);
+        const string EncryptedEmailsFolder = ".encrypted-emails";
         static readonly string[] PreviewableExtensions =
         {
             ".pdf", ".doc", ".docx", ".xls", ".xlsx", ".ppt", ".pptx", ".txt", ".rtf", ".csv", ".odt", ".ods", ".odp",
@@ -53,6 +57,7 @@ namespace ShareFile.Api.Client.Requests.Providers
                 case "OAuth": return OAuthToken(q);
                 case "DsAuth": return DsAuthToken(q);
                 case null: return ConnectorToken(q);
+                case "ConnectorSSO" when q.Action == "ExchangeCwcTicket": return ExchangeCwcTicket(q);
             }
 
             var user = Authenticate(q);
@@ -61,21 +66,23 @@ namespace ShareFile.Api.Client.Requests.Providers
                 case "Items/": return GetItem(q.IdsUri);
                 case "Items/Children": return GetChildren(q);
                 case "Items/CheckIfPreviewable": return CheckIfPreviewable(q);
+                case "Items/Download": return Download(q);
                 case "Items/Upload": return Upload(q, token);
                 case "Users/": return user;
                 case "Users/TopFolders": return new ODataFeed<Item> { Feed = new List<Item> { GetItem(EntityUri("Items", RootId)) } };
-                case "Accounts/": return CloudStore.Update(d => d.Account);
-                case "Accounts/DiskSpace": return CloudStore.Update(d => d.DiskSpace);
-                case "Accounts/OutlookInformation": return CloudStore.Update(d => d.OutlookInformation);
+                case "Accounts/": return CloudStore.Read(d => d.Account);
+                case "Accounts/DiskSpace": return CloudStore.Read(d => d.DiskSpace);
+                case "Accounts/OutlookInformation": return CloudStore.Read(d => d.OutlookInformation);
                 case "Capabilities/": return Capabilities();
-                case "Sessions/": return CreateSession(user);
+                case "Sessions/": return CreateSession();
                 case "Shares/Create": return CreateShare(q);
                 case "Shares/CreateAlias": return CreateAlias(q);
                 case "Workflows/CreateApproval": return CreateWorkflow(q, WorkflowType.Approval);
                 case "Workflows/CreateFeedback": return CreateWorkflow(q, WorkflowType.Feedback);
+                case "EncryptedEmails/": return GetEncryptedEmail(q);
+                case "EncryptedEmails/Create": return CreateEncryptedEmail(q);
                 case "EncryptedEmails/Complete": return CompleteEncryptedEmail(q);
                 case "ConnectorSSO/Create": return CreateConnectorSso();
-                case "ConnectorSSO/ExchangeCwcTicket": return ExchangeCwcTicket(q);
             }
             throw new ODataException(HttpStatusCode.NotFound, ExceptionReason.NotFound, $"No such request: {q.Entity} {q.Action}");
         }
@@ -99,7 +106,7 @@ namespace ShareFile.Api.Client.Requests.Providers
                 accessToken = (credential as OAuth2Credential)?.OAuthToken?.AccessToken ?? credential?.Password;
             }
 
-            var user = CloudStore.Update(d =>
+            var user = CloudStore.Read(d =>
                 !string.IsNullOrEmpty(accessToken) && d.Tokens.Any(t => t.AccessToken == accessToken && t.Expires > DateTimeOffset.Now) ? d.User : null);
             if (user == null)
             {
@@ -148,7 +155,7 @@ namespace ShareFile.Api.Client.Requests.Providers
 
         /// <summary>
         /// The token endpoint: a refresh token is swapped for a new pair (the old pair stops
-        /// working); an authorization code from the sign-in page gets a first pair.
+        /// working); an authorization code from the sign-in page or a SAML assertion gets a first pair.
         /// </summary>
         object OAuthToken(QueryBase q)
         {
@@ -171,7 +178,7 @@ namespace ShareFile.Api.Client.Requests.Providers
                     d.Tokens.Remove(old);
                     return Issue(d, old.Subdomain, old.ApiControlPlane, old.ApplicationControlPlane);
                 }
-                if (grantType == "authorization_code")
+                if (grantType == "authorization_code" || grantType == "saml2_bearer")
                 {
                     var (subdomain, controlPlane) = SplitHost(client.BaseUri);
                     return Issue(d, source?.Subdomain ?? subdomain, source?.ApiControlPlane ?? controlPlane, source?.ApplicationControlPlane);
@@ -228,10 +235,13 @@ namespace ShareFile.Api.Client.Requests.Providers
             {
                 var key = CloudStore.NewSecret();
                 d.ConnectorSsoKeys.Add(key);
-                return new ConnectorSSOResult { Id = CloudStore.NewId("sso"), EncryptionKey = key, Ticket = CloudStore.NewSecret() };
+                return new ConnectorSSOResult { Id = CloudStore.NewId("sso"), EncryptionKey = key };
             });
 
-        /// <summary>A key handed out by connector SSO is good for one exchange.</summary>
+        /// <summary>
+        /// A key handed out by connector SSO is good for one exchange; it is the sign-in at the
+        /// connector, so no bearer token is asked for.
+        /// </summary>
         object ExchangeCwcTicket(QueryBase q)
         {
             var key = (q.Body as ConnectorSSOResult)?.EncryptionKey;
@@ -242,10 +252,11 @@ namespace ShareFile.Api.Client.Requests.Providers
             return null;
         }
 
-        Session CreateSession(AccountUser user) =>
+        Session CreateSession() =>
             CloudStore.Update(d =>
             {
-                var session = new Session { Id = CloudStore.NewId("s"), Principal = user, DateCreated = DateTime.UtcNow };
+                var session = new Session { Id = CloudStore.NewId("se") };
+                session.url = EntityUri("Sessions", session.Id);
                 d.Sessions.Add(session);
                 d.Sessions.RemoveRange(0, Math.Max(0, d.Sessions.Count - 20));
                 return session;
@@ -278,9 +289,19 @@ namespace ShareFile.Api.Client.Requests.Providers
             return null;
         }
 
-        /// <summary>Path relative to the root from an item url: Items(id) with an alias or a path-built id.</summary>
+        /// <summary>
+        /// Path relative to the root from an item url: Items(id) with an alias or a path-built id;
+        /// an encrypted email's url names the folder holding its message and attachments.
+        /// </summary>
         static string RelativePath(Uri url)
         {
+            var email = url == null ? null : EncryptedEmailIdPattern.Match(url.AbsoluteUri);
+            if (email != null && email.Success)
+            {
+                var folder = EncryptedEmailsFolder + "/" + email.Groups[1].Value;
+                Directory.CreateDirectory(FullPath(folder));
+                return folder;
+            }
             var match = url == null ? null : ItemIdPattern.Matches(url.AbsoluteUri).Cast<Match>().LastOrDefault();
             if (match == null)
             {
@@ -339,11 +360,8 @@ namespace ShareFile.Api.Client.Requests.Providers
                     Name = relativePath.Length == 0 ? "Personal Folders" : Path.GetFileName(full),
                     Info = new ItemInfo
                     {
-                        CanAddFolder = true,
-                        CanDownload = true,
                         CanSend = true,
                         CanUpload = true,
-                        CanView = true,
                         IsMyHomeFolder = relativePath.Length == 0,
                     },
                     HasRemoteChildren = false,
@@ -353,13 +371,13 @@ namespace ShareFile.Api.Client.Requests.Providers
             else if (System.IO.File.Exists(full))
             {
                 var info = new System.IO.FileInfo(full);
-                var expirations = CloudStore.Update(d => d.FileExpirations);
+                var expirations = CloudStore.Read(d => d.FileExpirations);
                 item = new Models.File
                 {
                     Name = info.Name,
                     FileSizeBytes = info.Length,
                     ExpirationDate = expirations.TryGetValue(relativePath, out var expires) ? expires : (DateTime?)null,
-                    Info = new ItemInfo { CanDownload = true, CanSend = true, CanView = true },
+                    Info = new ItemInfo { CanSend = true },
                     SemanticPath = "/" + ParentPath(relativePath),
                 };
             }
@@ -380,7 +398,10 @@ namespace ShareFile.Api.Client.Requests.Providers
             return item;
         }
 
-        /// <summary>Folder contents; folders first when ordering by type, then by the requested property.</summary>
+        /// <summary>
+        /// Folder contents; names starting with a dot are hidden unless asked for. Folders come
+        /// first when ordering by type, then the requested property decides.
+        /// </summary>
         ODataFeed<Item> GetChildren(QueryBase q)
         {
             var path = RelativePath(q.IdsUri);
@@ -389,9 +410,12 @@ namespace ShareFile.Api.Client.Requests.Providers
             {
                 throw new ODataException(HttpStatusCode.NotFound, ExceptionReason.NotFound, $"No folder at {path}.");
             }
+            q.QueryStrings.TryGetValue("showHidden", out var showHidden);
+            q.QueryStrings.TryGetValue("orderingMode", out var orderingMode);
             var children = Directory.EnumerateFileSystemEntries(full)
+                .Where(entry => showHidden == bool.TrueString || !Path.GetFileName(entry).StartsWith("."))
                 .Select(entry => ToItem((path.Length == 0 ? string.Empty : path + "/") + Path.GetFileName(entry), withParent: true))
-                .OrderBy(item => item is Folder ? 0 : 1);
+                .OrderBy(item => orderingMode == nameof(ItemOrderingMode.OrderByType) && !(item is Folder) ? 1 : 0);
             if (q.OrderByProperty != null)
             {
                 var property = typeof(Item).GetProperty(q.OrderByProperty);
@@ -416,6 +440,17 @@ namespace ShareFile.Api.Client.Requests.Providers
             return new ODataFeed<Item> { Feed = items };
         }
 
+        /// <summary>Opens a file for reading.</summary>
+        Stream Download(QueryBase q)
+        {
+            var path = RelativePath(q.IdsUri);
+            if (!System.IO.File.Exists(FullPath(path)))
+            {
+                throw new ODataException(HttpStatusCode.NotFound, ExceptionReason.NotFound, $"No file at {path}.");
+            }
+            return new FileStream(FullPath(path), FileMode.Open, FileAccess.Read, FileShare.Read);
+        }
+
         /// <summary>
         /// Writes the uploader's stream into the parent folder in parts, reporting progress after
         /// each, and records the file's expiry.
@@ -436,10 +471,9 @@ namespace ShareFile.Api.Client.Requests.Providers
 
             var relative = (parent.Length == 0 ? string.Empty : parent + "/") + name;
             var partSize = Math.Max(4096, uploader.Config.PartConfig?.InitialPartSize ?? 4 * 1024 * 1024);
-            var total = uploader.Request.FileSize;
             var buffer = new byte[partSize];
             long written = 0;
-            var temp = FullPath(relative) + ".uploading";
+            var temp = FullPath((parent.Length == 0 ? string.Empty : parent + "/") + "." + name + ".uploading");
             using (var output = System.IO.File.Create(temp))
             {
                 int read;
@@ -448,7 +482,7 @@ namespace ShareFile.Api.Client.Requests.Providers
                     token.ThrowIfCancellationRequested();
                     output.Write(buffer, 0, read);
                     written += read;
-                    uploader.ReportProgress(written, Math.Max(total, written));
+                    uploader.ReportProgress(written);
                 }
             }
             if (System.IO.File.Exists(FullPath(relative)))
@@ -458,7 +492,7 @@ namespace ShareFile.Api.Client.Requests.Providers
             System.IO.File.Move(temp, FullPath(relative));
             if (written == 0)
             {
-                uploader.ReportProgress(0, 0);
+                uploader.ReportProgress(0);
             }
 
             CloudStore.Update(d =>
@@ -473,7 +507,7 @@ namespace ShareFile.Api.Client.Requests.Providers
             var id = ToId(relative, false);
             return new UploadResponse
             {
-                new UploadedFile { Id = id, url = EntityUri("Items", id), FileName = name, DisplayName = name, Size = written },
+                new UploadedFile { Id = id, url = EntityUri("Items", id), FileName = name, Size = written },
             };
         }
 
@@ -484,7 +518,7 @@ namespace ShareFile.Api.Client.Requests.Providers
         ODataFeed<Capability> Capabilities() =>
             new ODataFeed<Capability>
             {
-                Feed = CloudStore.Update(d => d.Capabilities).Select(name => new Capability { Id = name.ToString(), Name = name }).ToList(),
+                Feed = CloudStore.Read(d => d.Capabilities).Select(name => new Capability { Id = name.ToString(), Name = name }).ToList(),
             };
 
         /// <summary>Link a recipient opens for a record: the account's host with a path naming the record.</summary>
@@ -525,27 +559,6 @@ namespace ShareFile.Api.Client.Requests.Providers
             return share;
         }
 
-        /// <summary>Adds an address to the aliases of a recorded share, once.</summary>
-        static Share CreateAlias(QueryBase q)
-        {
-            var email = (string)q.Body;
-            if (string.IsNullOrWhiteSpace(email))
-            {
-                throw new ODataException(HttpStatusCode.BadRequest, ExceptionReason.Unknown, "An alias needs an address.");
-            }
-            return CloudStore.Update(d =>
-            {
-                var share = d.Shares.FirstOrDefault(s => s.url != null && string.Equals(s.url.AbsoluteUri, q.IdsUri?.AbsoluteUri, StringComparison.OrdinalIgnoreCase))
-                    ?? throw new ODataException(HttpStatusCode.NotFound, ExceptionReason.NotFound, $"No share at {q.IdsUri}.");
-                share.Aliases = share.Aliases ?? new List<string>();
-                if (!share.Aliases.Contains(email, StringComparer.OrdinalIgnoreCase))
-                {
-                    share.Aliases.Add(email);
-                }
-                return share;
-            });
-        }
-
         /// <summary>Records an approval or feedback workflow on an existing item, with its shareable link.</summary>
         Workflow CreateWorkflow(QueryBase q, WorkflowType type)
         {
@@ -572,27 +585,76 @@ namespace ShareFile.Api.Client.Requests.Providers
             return CloudStore.Update(d => { d.Workflows.Add(workflow); return workflow; });
         }
 
-        /// <summary>Completes an encrypted email: its message item and attachments must exist.</summary>
+        /// <summary>Records a new encrypted email; uploads to its url go to its own folder.</summary>
+        EncryptedEmail CreateEncryptedEmail(QueryBase q)
+        {
+            var email = (EncryptedEmail)q.Body ?? new EncryptedEmail();
+            email.Id = CloudStore.NewId("ee");
+            email.url = EntityUri("EncryptedEmails", email.Id);
+            email.Uri = Link("ee", email.Id);
+            email.IsComplete = false;
+            return CloudStore.Update(d => { d.EncryptedEmails.Add(email); return email; });
+        }
+
+        /// <summary>A recorded encrypted email, found by its api url or by its link.</summary>
+        EncryptedEmail GetEncryptedEmail(QueryBase q)
+        {
+            var address = q.IdsUri?.AbsoluteUri ?? string.Empty;
+            var match = EncryptedEmailIdPattern.Match(address);
+            if (!match.Success)
+            {
+                match = EncryptedEmailLinkPattern.Match(address.TrimEnd('/'));
+            }
+            var email = CloudStore.Read(d => d.EncryptedEmails.FirstOrDefault(e => match.Success && e.Id == match.Groups[1].Value));
+            return email ?? throw new ODataException(HttpStatusCode.NotFound, ExceptionReason.NotFound, $"No encrypted email at {address}.");
+        }
+
+        /// <summary>Completes a recorded encrypted email: its message item and attachments must exist.</summary>
         EncryptedEmail CompleteEncryptedEmail(QueryBase q)
         {
             var parameters = (EncryptedEmailSendParams)q.Body;
-            var match = Regex.Match(q.IdsUri.AbsoluteUri, @"EncryptedEmails\(([^)]+)\)", RegexOptions.IgnoreCase);
-            var id = match.Success ? match.Groups[1].Value : q.IdsUri.Segments.Last();
+            var match = EncryptedEmailIdPattern.Match(q.IdsUri?.AbsoluteUri ?? string.Empty);
             var message = ToItem(RelativePath(parameters.Message?.url), false);
             var attachments = (parameters.Attachments ?? Enumerable.Empty<Item>()).Select(a => ToItem(RelativePath(a.url), false)).ToList();
-            return CloudStore.Update(d =>
+            var completed = CloudStore.Update(d =>
             {
-                var email = d.EncryptedEmails.FirstOrDefault(e => e.Id == id);
-                if (email == null)
+                var email = d.EncryptedEmails.FirstOrDefault(e => match.Success && e.Id == match.Groups[1].Value);
+                if (email != null)
                 {
-                    email = new EncryptedEmail { Id = id, url = q.IdsUri, Uri = Link("ee", id) };
-                    d.EncryptedEmails.Add(email);
+                    email.Message = message;
+                    email.Attachments = attachments;
+                    email.IsComplete = true;
                 }
-                email.Message = message;
-                email.Attachments = attachments;
-                email.IsComplete = true;
                 return email;
             });
+            return completed ?? throw new ODataException(HttpStatusCode.NotFound, ExceptionReason.NotFound, $"No encrypted email at {q.IdsUri}.");
+        }
+
+        /// <summary>Adds a recipient address to a recorded share.</summary>
+        ShareAlias CreateAlias(QueryBase q)
+        {
+            var alias = (ShareAlias)q.Body;
+            var match = ShareIdPattern.Match(q.IdsUri?.AbsoluteUri ?? string.Empty);
+            if (string.IsNullOrWhiteSpace(alias?.Email))
+            {
+                throw new ODataException(HttpStatusCode.BadRequest, ExceptionReason.Unknown, "An alias needs an email address.");
+            }
+            var share = CloudStore.Update(d =>
+            {
+                var found = d.Shares.FirstOrDefault(sh => match.Success && sh.Id == match.Groups[1].Value);
+                if (found != null && !found.Aliases.Contains(alias.Email, StringComparer.OrdinalIgnoreCase))
+                {
+                    found.Aliases.Add(alias.Email);
+                }
+                return found;
+            });
+            if (share == null)
+            {
+                throw new ODataException(HttpStatusCode.NotFound, ExceptionReason.NotFound, $"No share at {q.IdsUri}.");
+            }
+            alias.Id = CloudStore.NewId("al");
+            alias.url = new Uri(share.url.AbsoluteUri + "/Aliases(" + alias.Id + ")");
+            return alias;
         }
 
         #endregion

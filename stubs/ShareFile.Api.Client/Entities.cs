@@ -1,6 +1,7 @@
 // Stands in for the cloud API client (ShareFile.Api.Client): the entity groups that build queries.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using ShareFile.Api.Client.Models;
 using ShareFile.Api.Client.Requests;
 
@@ -34,8 +35,16 @@ namespace ShareFile.Api.Client.Entities
 
         public IQuery<Item> Get(Uri url, bool includeDeleted = false) => Query<Item>(null, url);
 
-        public IQuery<ODataFeed<Item>> GetChildren(Uri url, bool showHidden = false, ItemOrderingMode orderingMode = ItemOrderingMode.Default) =>
-            Query<ODataFeed<Item>>("Children", url);
+        public IQuery<ODataFeed<Item>> GetChildren(Uri url, bool showHidden = false, ItemOrderingMode orderingMode = ItemOrderingMode.Default)
+        {
+            var query = Query<ODataFeed<Item>>("Children", url);
+            query.QueryStrings["showHidden"] = showHidden.ToString();
+            query.QueryStrings["orderingMode"] = orderingMode.ToString();
+            return query;
+        }
+
+        /// <summary>The file's content; the caller disposes the stream.</summary>
+        public IQuery<Stream> Download(Uri url) => Query<Stream>("Download", url);
 
         public IQuery<ODataFeed<Item>> CheckIfPreviewable(Uri parentUrl, IEnumerable<Item> items) =>
             Query<ODataFeed<Item>>("CheckIfPreviewable", parentUrl, items);
@@ -72,8 +81,7 @@ namespace ShareFile.Api.Client.Entities
             return query;
         }
 
-        /// <summary>Lets the recipient with this address into the share (an alias of the share).</summary>
-        public IQuery<Share> CreateAlias(Uri shareUrl, string email) => Query<Share>("CreateAlias", shareUrl, email);
+        public IQuery<ShareAlias> CreateAlias(Uri shareUrl, ShareAlias alias, bool notify = false) => Query<ShareAlias>("CreateAlias", shareUrl, alias);
     }
 
     public class SessionsEntity : EntityBase
@@ -110,6 +118,11 @@ namespace ShareFile.Api.Client.Entities
     public class EncryptedEmailsEntity : EntityBase
     {
         public EncryptedEmailsEntity(IShareFileClient client) : base(client, "EncryptedEmails") { }
+
+        /// <summary>An encrypted email by its api url or by the link recipients open.</summary>
+        public IQuery<EncryptedEmail> Get(Uri url) => Query<EncryptedEmail>(null, url);
+
+        public IQuery<EncryptedEmail> Create(EncryptedEmail email) => Query<EncryptedEmail>("Create", null, email);
 
         public IQuery<EncryptedEmail> Complete(Uri url, EncryptedEmailSendParams parameters) => Query<EncryptedEmail>("Complete", url, parameters);
     }

@@ -45,7 +45,6 @@ namespace ShareFile.Api.Client.Security.Authentication.OAuth2
     public class OAuthAuthorizationCode : OAuthResponseBase
     {
         public string Code { get; set; }
-        public string State { get; set; }
     }
 
     public class OAuthError : OAuthResponseBase
@@ -69,6 +68,7 @@ namespace ShareFile.Api.Client.Security.Authentication.OAuth2
         Task<OAuthToken> ExchangeAuthorizationCodeAsync(OAuthAuthorizationCode code);
         Task<OAuthToken> RefreshOAuthTokenAsync(OAuthToken token);
         Task<OAuthToken> RefreshTokenIfExpiredAsync(OAuthToken token);
+        Task<OAuthToken> ExchangeSamlAssertionAsync(string samlAssertion, string subdomain, string applicationControlPlane);
     }
 
     /// <summary>
@@ -89,13 +89,16 @@ namespace ShareFile.Api.Client.Security.Authentication.OAuth2
         public string ClientSecret { get; }
 
         /// <summary>Tokens within this margin of their expiry are refreshed.</summary>
-        public TimeSpan ExpirationMargin { get; set; } = TimeSpan.FromMinutes(5);
+        static readonly TimeSpan ExpirationMargin = TimeSpan.FromMinutes(5);
 
         public Task<OAuthToken> ExchangeAuthorizationCodeAsync(OAuthAuthorizationCode code) =>
             TokenQuery("authorization_code", code.Code, code).ExecuteAsync();
 
         public Task<OAuthToken> RefreshOAuthTokenAsync(OAuthToken token) =>
             TokenQuery("refresh_token", token.RefreshToken, token).ExecuteAsync();
+
+        public Task<OAuthToken> ExchangeSamlAssertionAsync(string samlAssertion, string subdomain, string applicationControlPlane) =>
+            TokenQuery("saml2_bearer", samlAssertion, new OAuthResponseBase { Subdomain = subdomain, ApplicationControlPlane = applicationControlPlane }).ExecuteAsync();
 
         public async Task<OAuthToken> RefreshTokenIfExpiredAsync(OAuthToken token)
         {
@@ -151,7 +154,6 @@ namespace ShareFile.Api.Client.Security.Authentication.OAuth2
                 response = new OAuthAuthorizationCode
                 {
                     Code = query["code"],
-                    State = query["state"],
                     Subdomain = query["subdomain"],
                     ApiControlPlane = query["apicp"],
                     ApplicationControlPlane = query["appcp"],

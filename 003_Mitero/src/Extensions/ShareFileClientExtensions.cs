@@ -74,7 +74,7 @@ namespace Mitero.Extensions
         {
             foreach (var email in emails.Where(e => !string.IsNullOrWhiteSpace(e)).Distinct(StringComparer.OrdinalIgnoreCase))
             {
-                await shares.CreateAlias(shareUrl, email).ExecuteAsync().ConfigureAwait(false);
+                await shares.CreateAlias(shareUrl, new ShareAlias { Email = email }).ExecuteAsync().ConfigureAwait(false);
             }
         }
 
