@@ -5,7 +5,6 @@ using System.Collections.Immutable;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
-using Mitero.Services.Capabilities;
 using ShareFile.Api.Client;
 using ShareFile.Api.Client.Entities;
 using ShareFile.Api.Client.Models;
@@ -85,25 +84,6 @@ namespace Mitero.Extensions
         public static IQuery<Session> GetSessionWithPrefer(this SessionsEntity sessions, string prefer)
         {
             return sessions.Get().AddHeader("Prefer", prefer);
-        }
-
-        /// <summary>
-        /// True when every item allows sharing its latest version; the capabilities of each item's
-        /// endpoint are fetched when not cached yet.
-        /// </summary>
-        public static async Task<bool> CanShareLatestVersionAsync(this IEnumerable<Item> items)
-        {
-            var capabilityService = ServiceLocator.Current.GetInstance<ICapabilityService>();
-            foreach (var item in items)
-            {
-                var capabilities = await capabilityService.GetCapabilitiesAsync(item).ConfigureAwait(false);
-                if (!capabilities.SupportsSharingLatestVersion())
-                {
-                    return false;
-                }
-            }
-
-            return true;
         }
 
         private static string EndpointKey(Uri endpoint) => endpoint.AbsoluteUri.ToLowerInvariant();
