@@ -65,6 +65,7 @@ namespace ShareFile.Api.Client.Requests.Providers
             {
                 case "Items/": return GetItem(q.IdsUri);
                 case "Items/Children": return GetChildren(q);
+                case "Items/RecentFiles": return GetRecentFiles(q);
                 case "Items/CheckIfPreviewable": return CheckIfPreviewable(q);
                 case "Items/Download": return Download(q);
                 case "Items/Upload": return Upload(q, token);
@@ -423,6 +424,22 @@ namespace ShareFile.Api.Client.Requests.Providers
                 children = q.OrderDirection == SortDirection.Ascending ? children.ThenBy(key) : children.ThenByDescending(key);
             }
             return new ODataFeed<Item> { Feed = children.ToList() };
+        }
+
+        /// <summary>The files changed last, newest first; files under hidden names (starting with a dot) are left out.</summary>
+        ODataFeed<Item> GetRecentFiles(QueryBase q)
+        {
+            q.QueryStrings.TryGetValue("count", out var countText);
+            int.TryParse(countText, out var count);
+            var root = CloudStore.Root;
+            var files = new DirectoryInfo(root).EnumerateFiles("*", SearchOption.AllDirectories)
+                .Select(file => new { file, relative = file.FullName.Substring(root.Length + 1).Replace(Path.DirectorySeparatorChar, '/') })
+                .Where(f => !f.relative.Split('/').Any(part => part.StartsWith(".")))
+                .OrderByDescending(f => f.file.LastWriteTimeUtc)
+                .Take(count > 0 ? count : int.MaxValue)
+                .Select(f => ToItem(f.relative, withParent: true))
+                .ToList();
+            return new ODataFeed<Item> { Feed = files };
         }
 
         /// <summary>Files can be shown as view-only when their type can be previewed; the first one that cannot is refused.</summary>

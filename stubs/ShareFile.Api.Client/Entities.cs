@@ -46,6 +46,14 @@ namespace ShareFile.Api.Client.Entities
         /// <summary>The file's content; the caller disposes the stream.</summary>
         public IQuery<Stream> Download(Uri url) => Query<Stream>("Download", url);
 
+        /// <summary>The signed-in user's most recently changed files, newest first, at most count.</summary>
+        public IQuery<ODataFeed<Item>> GetRecentFiles(int count)
+        {
+            var query = Query<ODataFeed<Item>>("RecentFiles");
+            query.QueryStrings["count"] = count.ToString();
+            return query;
+        }
+
         public IQuery<ODataFeed<Item>> CheckIfPreviewable(Uri parentUrl, IEnumerable<Item> items) =>
             Query<ODataFeed<Item>>("CheckIfPreviewable", parentUrl, items);
     }
