@@ -1,9 +1,11 @@
 using System;
 using System.Runtime.InteropServices;
+using System.Windows.Threading;
 using AddinExpress.MSO;
 using AddinExpress.OL;
 using GalaSoft.MvvmLight.Ioc;
 using Mitero.Extensions;
+using Mitero.Helpers;
 using Mitero.Services;
 using Mitero.Wpf.Dialogs.OptionsDialog;
 using Outlook = Microsoft.Office.Interop.Outlook;
@@ -110,6 +112,9 @@ namespace Mitero
 
         private void AddinModule_AddinStartupComplete(object sender, EventArgs e)
         {
+            // Outlook's main thread: ContinueOnUIThread resumes here.
+            UIContextAwaiter.Initialize(Dispatcher.CurrentDispatcher);
+
             // Services read ServiceLocator.Current and Messenger.Current in their constructors.
             Ioc.ServiceLocator = new SimpleIoc();
             Ioc.Messenger = new GalaSoft.MvvmLight.Messaging.Messenger();
