@@ -1,5 +1,4 @@
 using ShareFile.Api.Client.Security.Authentication.OAuth2;
-using Mitero.Auth.WorkspaceSSO;
 using Mitero.Enums;
 
 namespace Mitero.Settings
@@ -28,9 +27,6 @@ namespace Mitero.Settings
         Auth.WorkspaceSSO.WorkspaceUser WorkspaceUser { get; set; }
         OAuthTokenSource OAuthTokenSource { get; set; }
         string NetworkCredentials { get; set; }
-        WorkspaceUser WorkspaceUser { get; set; }
-        string FullyQualifiedBaseUrl { get; }
-        void SetOAuthToken(OAuthResponseBase response);
         void Save();
 
         string PreconfiguredSubdomain { get; }
