@@ -36,6 +36,7 @@ namespace Mitero.Settings
         {
             Converters = { new VersionConverter() },
             DateParseHandling = DateParseHandling.None,
+            ReferenceLoopHandling = ReferenceLoopHandling.Ignore,
         });
 
         private readonly object sync = new object();
