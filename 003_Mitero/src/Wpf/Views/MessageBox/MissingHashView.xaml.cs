@@ -9,7 +9,10 @@ namespace Mitero.Wpf.Views.MessageBox
         {
             // Shares the MessageBoxViewModel type but has only the single positive button.
             InitializeComponent();
+            ViewModel = viewModel;
             DataContext = viewModel;
         }
+
+        public MessageBoxViewModel ViewModel { get; }
     }
 }
