@@ -1,0 +1,106 @@
+using System;
+using System.Windows.Forms;
+using System.Windows.Forms.Integration;
+using AddinExpress.OL;
+using Microsoft.Office.Interop.Outlook;
+using Mitero.Localization;
+using Mitero.Services;
+using Mitero.Wpf.Controls.MessageHeader;
+using Mitero.Wpf.Dialogs.MessageBox;
+using Mitero.Wpf.Messages;
+using Mitero.Wpf.ViewModels.MessageBox;
+using Mitero.Wpf.ViewModels.MessageHeader;
+using Exception = System.Exception;
+
+namespace Mitero.Wpf.Dialogs.MessageHeader
+{
+    /// <summary>
+    /// Reading-pane region above a sent message with a share: it names the share and offers to
+    /// revoke it after a confirmation.
+    /// </summary>
+    public class MessageHeaderFormRegionHost : ADXOlForm
+    {
+        private const string LogPrefix = "[MessageHeaderFormRegionHost]";
+
+        private readonly MessageHeaderControl view;
+        private IMessageHeaderViewModel viewModel;
+
+        public MessageHeaderFormRegionHost()
+        {
+            view = new MessageHeaderControl();
+            Controls.Add(new ElementHost { Dock = DockStyle.Fill, Child = view });
+        }
+
+        public async void RefreshViewModel(MailItem mailItem)
+        {
+            if (mailItem == null)
+            {
+                return;
+            }
+
+            try
+            {
+                var current = ViewModelLocator.MessageHeaderViewModel;
+                if (!ReferenceEquals(current, viewModel))
+                {
+                    Messenger.Current.Unregister(this);
+                    viewModel = current;
+                    view.DataContext = current;
+                    Messenger.Current.Register<ShowRevokeMessageBoxMessage>(this, current, ConfirmRevoke);
+                }
+
+                await viewModel.InitializeAsync(mailItem);
+                ShowOrHide();
+            }
+            catch (Exception ex)
+            {
+                Ioc.ServiceLocator.GetInstance<ILoggingService>().Error(ex, $"{LogPrefix} Unable to show the message header.");
+                Hide();
+            }
+        }
+
+        private async void ConfirmRevoke(ShowRevokeMessageBoxMessage message)
+        {
+            var confirm = new MessageBoxHost(new MessageBoxViewModel
+            {
+                MessageHeaderText = message.Message,
+                MessageText = "Recipients will no longer be able to open the files of this message.",
+                Buttons = MessageBoxButtonType.RevokeCancel,
+                MessageIcon = MessageBoxIconType.WarningOrange
+            })
+            {
+                Text = Localized.RevokeAccessButton
+            };
+
+            if (confirm.ShowDialog(this) != DialogResult.OK)
+            {
+                return;
+            }
+
+            await viewModel.RevokeShareAccessAsync();
+            ShowOrHide();
+        }
+
+        private void ShowOrHide()
+        {
+            if (viewModel.CanDisplay)
+            {
+                Show();
+            }
+            else
+            {
+                Hide();
+            }
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                Messenger.Current.Unregister(this);
+            }
+
+            base.Dispose(disposing);
+        }
+    }
+}
