@@ -1,4 +1,4 @@
-using System;
+using System.Runtime.CompilerServices;
 using System.Windows.Forms;
 using System.Windows.Forms.Integration;
 using AddinExpress.OL;
@@ -14,24 +14,18 @@ namespace Mitero.Wpf.Dialogs.EncryptedEmail
 {
     /// <summary>
     /// Reading-pane region that shows the decrypted body of an encrypted message. The region is
-    /// shown only when the selected message can be decrypted.
+    /// shown only when the selected message can be decrypted. The WPF view is made only when
+    /// there is something to show, so the view model's work does not depend on it.
     /// </summary>
     public class EncryptedEmailFormRegionHost : ADXOlForm
     {
         private const string LogPrefix = "[EncryptedEmailFormRegionHost]";
 
-        private readonly EncryptedEmailControlBase view;
+        // An EncryptedEmailControlBase once made; typed object so the region loads without WPF.
+        private object view;
         private IEncryptedEmailViewModel viewModel;
         private string entryId;
-
-        public EncryptedEmailFormRegionHost()
-        {
-            var factory = new EncryptedEmailViewFactory(
-                Ioc.ServiceLocator.GetInstance<IWebView2Service>(),
-                Ioc.ServiceLocator.GetInstance<ILoggingService>());
-            view = factory.Get();
-            Controls.Add(new ElementHost { Dock = DockStyle.Fill, Child = view });
-        }
+        private string messageHtml;
 
         /// <summary>
         /// Loads the message into the region. A different message gets a fresh view model, since
@@ -57,6 +51,7 @@ namespace Mitero.Wpf.Dialogs.EncryptedEmail
 
                 if (viewModel.CanDisplay)
                 {
+                    AttachView();
                     Show();
                 }
                 else
@@ -75,11 +70,44 @@ namespace Mitero.Wpf.Dialogs.EncryptedEmail
         {
             Messenger.Current.Unregister(this);
             viewModel = newViewModel;
-            view.DataContext = newViewModel;
+            messageHtml = null;
 
             // The view model sends with itself as the token.
-            Messenger.Current.Register<UpdateEncryptedEmailHtmlMessage>(this, newViewModel, message => view.SetWebBrowserDocumentText(message.MessageHtml));
+            Messenger.Current.Register<UpdateEncryptedEmailHtmlMessage>(this, newViewModel, message =>
+            {
+                messageHtml = message.MessageHtml;
+                if (view != null)
+                {
+                    ShowHtml();
+                }
+            });
             Messenger.Current.Register<HideEncryptedEmailFormRegionMessage>(this, newViewModel, _ => OnUiThread(Hide));
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void AttachView()
+        {
+            if (view == null)
+            {
+                var factory = new EncryptedEmailViewFactory(
+                    Ioc.ServiceLocator.GetInstance<IWebView2Service>(),
+                    Ioc.ServiceLocator.GetInstance<ILoggingService>());
+                var control = factory.Get();
+                Controls.Add(new ElementHost { Dock = DockStyle.Fill, Child = control });
+                view = control;
+            }
+
+            ((EncryptedEmailControlBase)view).DataContext = viewModel;
+            ShowHtml();
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void ShowHtml()
+        {
+            if (messageHtml != null)
+            {
+                ((EncryptedEmailControlBase)view).SetWebBrowserDocumentText(messageHtml);
+            }
         }
 
         private void OnUiThread(System.Action action)
@@ -99,7 +127,7 @@ namespace Mitero.Wpf.Dialogs.EncryptedEmail
             if (disposing)
             {
                 Messenger.Current.Unregister(this);
-                (view as IDisposable)?.Dispose();
+                (view as System.IDisposable)?.Dispose();
             }
 
             base.Dispose(disposing);

@@ -1,4 +1,4 @@
-using System;
+using System.Runtime.CompilerServices;
 using System.Windows.Forms;
 using System.Windows.Forms.Integration;
 using AddinExpress.OL;
@@ -16,20 +16,15 @@ namespace Mitero.Wpf.Dialogs.MessageHeader
 {
     /// <summary>
     /// Reading-pane region above a sent message with a share: it names the share and offers to
-    /// revoke it after a confirmation.
+    /// revoke it after a confirmation. The WPF view is made only when the region is shown.
     /// </summary>
     public class MessageHeaderFormRegionHost : ADXOlForm
     {
         private const string LogPrefix = "[MessageHeaderFormRegionHost]";
 
-        private readonly MessageHeaderControl view;
+        // A MessageHeaderControl once made; typed object so the region loads without WPF.
+        private object view;
         private IMessageHeaderViewModel viewModel;
-
-        public MessageHeaderFormRegionHost()
-        {
-            view = new MessageHeaderControl();
-            Controls.Add(new ElementHost { Dock = DockStyle.Fill, Child = view });
-        }
 
         public async void RefreshViewModel(MailItem mailItem)
         {
@@ -45,7 +40,6 @@ namespace Mitero.Wpf.Dialogs.MessageHeader
                 {
                     Messenger.Current.Unregister(this);
                     viewModel = current;
-                    view.DataContext = current;
                     Messenger.Current.Register<ShowRevokeMessageBoxMessage>(this, current, ConfirmRevoke);
                 }
 
@@ -85,12 +79,26 @@ namespace Mitero.Wpf.Dialogs.MessageHeader
         {
             if (viewModel.CanDisplay)
             {
+                AttachView();
                 Show();
             }
             else
             {
                 Hide();
             }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void AttachView()
+        {
+            if (view == null)
+            {
+                var control = new MessageHeaderControl();
+                Controls.Add(new ElementHost { Dock = DockStyle.Fill, Child = control });
+                view = control;
+            }
+
+            ((MessageHeaderControl)view).DataContext = viewModel;
         }
 
         protected override void Dispose(bool disposing)
