@@ -1,4 +1,4 @@
-using System.Windows.Controls;
+using UserControl = System.Windows.Controls.UserControl;
 using System.Windows.Forms;
 using Mitero.Extensions;
 using Mitero.Services;
