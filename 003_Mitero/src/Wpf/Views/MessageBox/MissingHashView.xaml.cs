@@ -5,14 +5,13 @@ namespace Mitero.Wpf.Views.MessageBox
 {
     public partial class MissingHashView : UserControl
     {
+        public MessageBoxViewModel ViewModel { get; }
+
         public MissingHashView(MessageBoxViewModel viewModel)
         {
             // Shares the MessageBoxViewModel type but has only the single positive button.
             InitializeComponent();
-            ViewModel = viewModel;
-            DataContext = viewModel;
+            DataContext = ViewModel = viewModel;
         }
-
-        public MessageBoxViewModel ViewModel { get; }
     }
 }
