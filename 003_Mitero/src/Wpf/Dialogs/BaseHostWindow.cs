@@ -14,7 +14,7 @@ namespace Mitero.Wpf.Dialogs
         {
             FormClosing += BaseHostWindow_FormClosing;
             Text = Mitero.Localization.Localized.PluginName;
-            Icon = Resources.ShareFileIcon;
+            Icon = Properties.Resources.ShareFileIcon;
             // In the designer the services cannot be resolved, so lookup is skipped and both
             // fields stay null.
             if (LicenseManager.UsageMode == LicenseUsageMode.Designtime)

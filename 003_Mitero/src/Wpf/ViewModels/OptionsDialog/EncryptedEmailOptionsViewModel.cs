@@ -107,7 +107,7 @@ namespace Mitero.Wpf.ViewModels.OptionsDialog
 
         public string SelectedExpirationValue
         {
-            get { return NamedEnum<Expiration>.GetExpirationValueString(LinkExpirationEE.Value, NamedEnums.FileExpirationNever); }
+            get { return NamedEnum<Expiration>.GetExpirationValueString(LinkExpirationEE.Value, NamedEnums.FileExpirationNever, false); }
             set
             {
                 // The incoming string is matched against each entry's value as text; a value with

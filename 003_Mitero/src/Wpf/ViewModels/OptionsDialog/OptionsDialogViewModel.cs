@@ -217,7 +217,7 @@ namespace Mitero.Wpf.ViewModels.OptionsDialog
                 this.GeneralSummary.Add(Localized.ShowIconOffSummary);
             }
 
-            var expiration = NamedEnum<Expiration>.GetExpirationValue(this.settingsProvider.OutlookSettings.LinkExpiration.Value.Value, NamedEnums.FileExpirationForever);
+            var expiration = NamedEnum<Expiration>.GetExpirationValue(this.settingsProvider.OutlookSettings.LinkExpiration.Value.Value, NamedEnums.FileExpirationForever, false);
             // When no matching expiration option is found, no expiration line is added.
             if (expiration != null)
             {

@@ -1,10 +1,11 @@
-using Mitero.Extensions;
+using Mitero.Services.Capabilities;
 
 namespace Mitero.Wpf.ViewModels.ItemBrowser.Validators
 {
     /// <summary>
-    /// Sharing the latest version needs every picked item to support it. When one does not, the
-    /// pick still goes through (the share falls back to the chosen versions), with a warning.
+    /// Sharing the latest version needs every picked item to have that capability. When one does
+    /// not, the pick still goes through (the share then carries the chosen versions), with a
+    /// warning.
     /// </summary>
     internal class ShareLatestValidator : ItemsValidatorBase
     {
@@ -14,13 +15,19 @@ namespace Mitero.Wpf.ViewModels.ItemBrowser.Validators
         {
             ValidateAsync = async items =>
                             {
-                                if (!await items.CanShareLatestVersionAsync())
+                                var capabilityService = Ioc.ServiceLocator.GetInstance<ICapabilityService>();
+
+                                foreach (var item in items)
                                 {
-                                    return new ValidationResult
+                                    var capabilities = await capabilityService.GetCapabilitiesAsync(item);
+                                    if (capabilities == null || !capabilities.SupportsSharingLatestVersion())
                                     {
-                                        Result = ValidationResultType.Warning,
-                                        Message = NotSupportedMessage
-                                    };
+                                        return new ValidationResult
+                                        {
+                                            Result = ValidationResultType.Warning,
+                                            Message = NotSupportedMessage
+                                        };
+                                    }
                                 }
 
                                 return new ValidationResult { Result = ValidationResultType.Success };
