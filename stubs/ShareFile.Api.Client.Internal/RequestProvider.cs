@@ -70,6 +70,8 @@ namespace ShareFile.Api.Client.Requests.Providers
                 case "Capabilities/": return Capabilities();
                 case "Sessions/": return CreateSession(user);
                 case "Shares/Create": return CreateShare(q);
+                case "Shares/": return CloudStore.Update(d => FindShare(d, q.IdsUri));
+                case "Shares/Delete": return CloudStore.Update(d => (object)d.Shares.Remove(FindShare(d, q.IdsUri)));
                 case "Workflows/CreateApproval": return CreateWorkflow(q, WorkflowType.Approval);
                 case "Workflows/CreateFeedback": return CreateWorkflow(q, WorkflowType.Feedback);
                 case "EncryptedEmails/Complete": return CompleteEncryptedEmail(q);
@@ -523,6 +525,11 @@ namespace ShareFile.Api.Client.Requests.Providers
             CloudStore.Update(d => { d.Shares.Add(share); return share; });
             return share;
         }
+
+        /// <summary>The recorded share at this address; an unknown (e.g. deleted) share is not found.</summary>
+        static Share FindShare(StoreData data, Uri url) =>
+            data.Shares.FirstOrDefault(s => url != null && string.Equals(s.url?.AbsoluteUri, url.AbsoluteUri, StringComparison.OrdinalIgnoreCase))
+            ?? throw new ODataException(HttpStatusCode.NotFound, ExceptionReason.NotFound, $"No such share: {url}");
 
         /// <summary>Records an approval or feedback workflow on an existing item, with its shareable link.</summary>
         Workflow CreateWorkflow(QueryBase q, WorkflowType type)

@@ -71,6 +71,10 @@ namespace ShareFile.Api.Client.Entities
             query.QueryStrings["notify"] = notify.ToString();
             return query;
         }
+
+        public IQuery<Share> Get(Uri url) => Query<Share>(null, url);
+
+        public IQuery Delete(Uri url) => new Query(Client, Entity, "Delete") { IdsUri = url };
     }
 
     public class SessionsEntity : EntityBase
