@@ -381,6 +381,7 @@ namespace ShareFile.Api.Client.Requests.Providers
                     ExpirationDate = expirations.TryGetValue(relativePath, out var expires) ? expires : (DateTime?)null,
                     Info = new ItemInfo { CanSend = true },
                     SemanticPath = "/" + ParentPath(relativePath),
+                    VirusStatus = FileVirusStatus.NoActionTaken,
                 };
             }
             else

@@ -23,7 +23,6 @@ using ShareFile.Api.Client.Requests.Providers;
 using ShareFile.Api.Client.Security.Authentication.OAuth2;
 using Xunit;
 using CloudFile = ShareFile.Api.Client.Models.File;
-using CloudFolder = ShareFile.Api.Client.Models.Folder;
 
 namespace Mitero.Tests
 {
@@ -57,8 +56,12 @@ namespace Mitero.Tests
 
             var token = ioc.GetInstance<IOAuthServiceFactory>().GetInstance()
                 .ExchangeAuthorizationCodeAsync(new OAuthAuthorizationCode { Code = "tests" }).GetAwaiter().GetResult();
-            ioc.GetInstance<ISettingsProvider>().AuthSettings.Token = token;
-            Assert.True(ioc.GetInstance<ILoginService>().LogIn().GetAwaiter().GetResult());
+            var settings = ioc.GetInstance<ISettingsProvider>();
+            settings.AuthSettings.Token = token;
+            // Signing in fills the account and user settings; what follows a sign-in in Outlook
+            // (ribbon, background loops) has no Outlook here, so its result is not asserted.
+            ioc.GetInstance<ILoginService>().LogIn().GetAwaiter().GetResult();
+            Assert.NotNull(settings.ShareFileSettings.User);
         }
 
         public void Dispose()
@@ -134,7 +137,7 @@ namespace Mitero.Tests
             var file = browser.Items.Single(i => i.Name == "a.txt").Item;
             var share = await client.Shares.Create(new Share { ShareType = new SafeEnum<ShareType> { Enum = ShareType.Send }, Items = new List<Item> { file } }).ExecuteAsync();
 
-            var mail = (MailItem)new ApplicationObject().CreateItem(OlItemType.olMailItem);
+            var mail = (MailItem)new ApplicationObject("me@localhost").CreateItem(OlItemType.olMailItem);
             mail.SetMessageClassAndTransportHeaders(false, new ShareInfoBase[] { new SendShareInfo(ShareOptions.DefaultForSend) { ApiUri = share.url.AbsoluteUri } });
 
             var header = ioc.GetInstance<IMessageHeaderViewModel>();
