@@ -18,7 +18,7 @@ using ShareFile.Api.Client;
 using ShareFile.Api.Client.Models;
 using Mitero.Wpf.ViewModels.MessageBox;
 using Inspector = Microsoft.Office.Interop.Outlook.Inspector;
-using MessageBox = Mitero.Wpf.Dialogs.MessageBox.MessageBox;
+using MessageBox = Mitero.Wpf.Dialogs.MessageBox.MessageBoxHost;
 using SFFileInfo = Mitero.ShareInfo.SFFileInfo;
 using ShareAccessRightType = ShareFile.Api.Client.Models.ShareAccessRightType;
 using Mitero.Utility;
