@@ -26,7 +26,7 @@ namespace Mitero.Wpf.Views.Workflows
             this.viewModel = viewModel;
             InitializeComponent();
             DataContext = viewModel;
-            viewModel.Options.WorkflowType = WorkflowType.BuiltIn;
+            viewModel.Options.WorkflowType = WorkflowType.Approval;
         }
 
         private void LocalFileButton_Click(object sender, RoutedEventArgs e)
@@ -66,7 +66,7 @@ namespace Mitero.Wpf.Views.Workflows
 
         private void WorkflowType_Checked(object sender, RoutedEventArgs e)
         {
-            viewModel.Options.WorkflowType = FeedbackRadioButton?.IsChecked == true ? WorkflowType.Feedback : WorkflowType.BuiltIn;
+            viewModel.Options.WorkflowType = FeedbackRadioButton?.IsChecked == true ? WorkflowType.Feedback : WorkflowType.Approval;
         }
 
         /// <summary>
