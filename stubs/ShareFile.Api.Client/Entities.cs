@@ -90,6 +90,9 @@ namespace ShareFile.Api.Client.Entities
         }
 
         public IQuery<ShareAlias> CreateAlias(Uri shareUrl, ShareAlias alias, bool notify = false) => Query<ShareAlias>("CreateAlias", shareUrl, alias);
+        public IQuery<Share> Get(Uri url) => Query<Share>(null, url);
+
+        public IQuery Delete(Uri url) => new Query(Client, Entity, "Delete") { IdsUri = url };
     }
 
     public class SessionsEntity : EntityBase
