@@ -28,12 +28,6 @@ namespace Mitero.Settings
 
         public OAuthTokenSource OAuthTokenSource { get; set; }
         public string NetworkCredentials { get; set; }
-        public WorkspaceUser WorkspaceUser { get; set; }
-
-        /// <summary>
-        /// The account's API address from the stored token, or null without a token.
-        /// </summary>
-        public string FullyQualifiedBaseUrl => !IsTokenEmpty ? $"https://{Token.Subdomain}.{Token.ApiControlPlane}/" : null;
 
         public bool IsTokenEmpty
         {
@@ -104,15 +98,6 @@ namespace Mitero.Settings
             this.registryService = ServiceLocator.Current.GetInstance<IRegistryService>();
 
             Load();
-        }
-
-        /// <summary>
-        /// Keeps the token of a verified login and saves it.
-        /// </summary>
-        public void SetOAuthToken(OAuthResponseBase response)
-        {
-            Token = (OAuthToken)response;
-            Save();
         }
 
         public void Save()

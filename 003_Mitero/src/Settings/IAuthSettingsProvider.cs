@@ -28,9 +28,6 @@ namespace Mitero.Settings
         Auth.WorkspaceSSO.WorkspaceUser WorkspaceUser { get; set; }
         OAuthTokenSource OAuthTokenSource { get; set; }
         string NetworkCredentials { get; set; }
-        WorkspaceUser WorkspaceUser { get; set; }
-        string FullyQualifiedBaseUrl { get; }
-        void SetOAuthToken(OAuthResponseBase response);
         void Save();
 
         string PreconfiguredSubdomain { get; }
