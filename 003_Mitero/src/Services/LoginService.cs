@@ -1,10 +1,10 @@
-using Mitero.Analytics.Events;
+using Mitero.Services.Analytics.Events;
 using Mitero.Auth;
 using Mitero.Auth.Credentials;
 using Mitero.Auth.Connector;
 using Mitero.FeatureFlag;
 using Mitero.Extensions;
-using Mitero.Ioc;
+using static Mitero.Ioc;
 using Mitero.Messages;
 using Mitero.Services.Analytics;
 using Mitero.Services.Connection;
