@@ -18,6 +18,15 @@ using ShareFile.Api.Client.Transfers.Uploaders;
 
 namespace ShareFile.Api.Client
 {
+    public static class Constants
+    {
+        public static class XPath
+        {
+            /// <summary>Asks for the primary version of each item only; the store keeps one version.</summary>
+            public const string VersionPrimaryOnly = "Version/Primary";
+        }
+    }
+
     public class Configuration
     {
         public string ToolName { get; set; }
