@@ -9,7 +9,7 @@ using Obrotro.ContentCollaboration.Libraries.FluentFlags.Experiments;
 using Obrotro.ContentCollaboration.Libraries.FluentFlags.LaunchDarkly.Client;
 using Xunit;
 
-namespace Mitero.Tests
+namespace Obrotro.ContentCollaboration.Libraries.FluentFlags.Tests
 {
     public class FeatureFlagTests
     {

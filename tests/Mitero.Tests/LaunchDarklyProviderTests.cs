@@ -6,7 +6,7 @@ using Obrotro.ContentCollaboration.Libraries.FluentFlags.LaunchDarkly.Client;
 using Obrotro.ContentCollaboration.Libraries.FluentFlags.MetricEmitter;
 using Xunit;
 
-namespace Mitero.Tests
+namespace Obrotro.ContentCollaboration.Libraries.FluentFlags.Tests
 {
     public class LaunchDarklyProviderTests
     {
