@@ -11,6 +11,9 @@ using Xunit;
 
 namespace Mitero.Tests
 {
+    // Mitero.FeatureFlag (the add-in's namespace) would otherwise hide the library class.
+    using FeatureFlag = Obrotro.ContentCollaboration.Libraries.FluentFlags.FeatureFlag;
+
     public class FeatureFlagTests
     {
         private readonly LdClient _client = new LdClient("key", null);
