@@ -62,6 +62,7 @@ namespace ShareFile.Api.Client.Requests.Providers
                 case "Items/Children": return GetChildren(q);
                 case "Items/CheckIfPreviewable": return CheckIfPreviewable(q);
                 case "Items/Upload": return Upload(q, token);
+                case "Items/Download": return Download(q.IdsUri);
                 case "Users/": return user;
                 case "Users/TopFolders": return new ODataFeed<Item> { Feed = new List<Item> { GetItem(EntityUri("Items", RootId)) } };
                 case "Accounts/": return CloudStore.Update(d => d.Account);
@@ -73,6 +74,8 @@ namespace ShareFile.Api.Client.Requests.Providers
                 case "Workflows/CreateApproval": return CreateWorkflow(q, WorkflowType.Approval);
                 case "Workflows/CreateFeedback": return CreateWorkflow(q, WorkflowType.Feedback);
                 case "EncryptedEmails/Complete": return CompleteEncryptedEmail(q);
+                case "EncryptedEmails/": return GetEncryptedEmail(q.IdsUri);
+                case "EncryptedEmails/Create": return CreateEncryptedEmail((EncryptedEmail)q.Body);
                 case "ConnectorSSO/Create": return CreateConnectorSso();
                 case "ConnectorSSO/ExchangeCwcTicket": return ExchangeCwcTicket(q);
             }
@@ -277,9 +280,20 @@ namespace ShareFile.Api.Client.Requests.Providers
             return null;
         }
 
-        /// <summary>Path relative to the root from an item url: Items(id) with an alias or a path-built id.</summary>
+        /// <summary>
+        /// Path relative to the root from an item url: Items(id) with an alias or a path-built id.
+        /// An encrypted email's url stands for its folder under "Encrypted Emails", where its
+        /// message and attachments are uploaded.
+        /// </summary>
         static string RelativePath(Uri url)
         {
+            var encryptedEmail = url == null ? null : Regex.Match(url.AbsoluteUri, @"EncryptedEmails\(([^)]+)\)", RegexOptions.IgnoreCase);
+            if (encryptedEmail != null && encryptedEmail.Success)
+            {
+                var folder = "Encrypted Emails/" + encryptedEmail.Groups[1].Value;
+                Directory.CreateDirectory(FullPath(folder));
+                return folder;
+            }
             var match = url == null ? null : ItemIdPattern.Matches(url.AbsoluteUri).Cast<Match>().LastOrDefault();
             if (match == null)
             {
@@ -549,6 +563,42 @@ namespace ShareFile.Api.Client.Requests.Providers
             workflow.ShareableLinkUrl = Link("wf", workflow.Id);
             return CloudStore.Update(d => { d.Workflows.Add(workflow); return workflow; });
         }
+
+        /// <summary>A copy of a file's content.</summary>
+        static Stream Download(Uri url)
+        {
+            var full = FullPath(RelativePath(url));
+            if (!System.IO.File.Exists(full))
+            {
+                throw new ODataException(HttpStatusCode.NotFound, ExceptionReason.NotFound, $"No file at {url}.");
+            }
+            return new MemoryStream(System.IO.File.ReadAllBytes(full));
+        }
+
+        /// <summary>Records a new, not yet completed encrypted email with its address and link.</summary>
+        EncryptedEmail CreateEncryptedEmail(EncryptedEmail request)
+        {
+            var id = CloudStore.NewId("ee");
+            var email = new EncryptedEmail
+            {
+                Id = id,
+                url = EntityUri("EncryptedEmails", id),
+                Uri = Link("ee", id),
+                Subject = request?.Subject,
+                ExpirationDate = request?.ExpirationDate,
+                RequireLogin = request?.RequireLogin,
+                Recipients = request?.Recipients?.ToList(),
+                IsComplete = false,
+            };
+            return CloudStore.Update(d => { d.EncryptedEmails.Add(email); return email; });
+        }
+
+        /// <summary>An encrypted email by its address or its link.</summary>
+        static EncryptedEmail GetEncryptedEmail(Uri url) =>
+            CloudStore.Update(d => d.EncryptedEmails.FirstOrDefault(e =>
+                string.Equals(e.url?.AbsoluteUri, url?.AbsoluteUri, StringComparison.OrdinalIgnoreCase) ||
+                string.Equals(e.Uri?.AbsoluteUri, url?.AbsoluteUri, StringComparison.OrdinalIgnoreCase)))
+            ?? throw new ODataException(HttpStatusCode.NotFound, ExceptionReason.NotFound, $"No encrypted email at {url}.");
 
         /// <summary>Completes an encrypted email: its message item and attachments must exist.</summary>
         EncryptedEmail CompleteEncryptedEmail(QueryBase q)

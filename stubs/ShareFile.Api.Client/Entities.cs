@@ -34,6 +34,9 @@ namespace ShareFile.Api.Client.Entities
 
         public IQuery<Item> Get(Uri url, bool includeDeleted = false) => Query<Item>(null, url);
 
+        /// <summary>The content of a file.</summary>
+        public IQuery<System.IO.Stream> Download(Uri url) => Query<System.IO.Stream>("Download", url);
+
         public IQuery<ODataFeed<Item>> GetChildren(Uri url, bool showHidden = false, ItemOrderingMode orderingMode = ItemOrderingMode.Default) =>
             Query<ODataFeed<Item>>("Children", url);
 
@@ -109,6 +112,12 @@ namespace ShareFile.Api.Client.Entities
         public EncryptedEmailsEntity(IShareFileClient client) : base(client, "EncryptedEmails") { }
 
         public IQuery<EncryptedEmail> Complete(Uri url, EncryptedEmailSendParams parameters) => Query<EncryptedEmail>("Complete", url, parameters);
+
+        /// <summary>An encrypted email by its address or by the link recipients open.</summary>
+        public IQuery<EncryptedEmail> Get(Uri url) => Query<EncryptedEmail>(null, url);
+
+        /// <summary>Starts an encrypted email; its message and attachments are uploaded to its url.</summary>
+        public IQuery<EncryptedEmail> Create(EncryptedEmail email) => Query<EncryptedEmail>("Create", null, email);
     }
 
     public class WorkflowsEntity : EntityBase

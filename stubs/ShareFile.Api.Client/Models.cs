@@ -292,6 +292,9 @@ namespace ShareFile.Api.Client.Models
         /// <summary>The link recipients open.</summary>
         public Uri Uri { get; set; }
         public string Subject { get; set; }
+        public DateTime? ExpirationDate { get; set; }
+        public bool? RequireLogin { get; set; }
+        public IEnumerable<string> Recipients { get; set; }
         public Item Message { get; set; }
         public IEnumerable<Item> Attachments { get; set; }
         public bool? IsComplete { get; set; }
