@@ -1,6 +1,7 @@
 // Stands in for the cloud API client (ShareFile.Api.Client): the entity groups that build queries.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using ShareFile.Api.Client.Models;
 using ShareFile.Api.Client.Requests;
 
@@ -34,11 +35,16 @@ namespace ShareFile.Api.Client.Entities
 
         public IQuery<Item> Get(Uri url, bool includeDeleted = false) => Query<Item>(null, url);
 
-        /// <summary>The content of a file.</summary>
-        public IQuery<System.IO.Stream> Download(Uri url) => Query<System.IO.Stream>("Download", url);
+        public IQuery<ODataFeed<Item>> GetChildren(Uri url, bool showHidden = false, ItemOrderingMode orderingMode = ItemOrderingMode.Default)
+        {
+            var query = Query<ODataFeed<Item>>("Children", url);
+            query.QueryStrings["showHidden"] = showHidden.ToString();
+            query.QueryStrings["orderingMode"] = orderingMode.ToString();
+            return query;
+        }
 
-        public IQuery<ODataFeed<Item>> GetChildren(Uri url, bool showHidden = false, ItemOrderingMode orderingMode = ItemOrderingMode.Default) =>
-            Query<ODataFeed<Item>>("Children", url);
+        /// <summary>The file's content; the caller disposes the stream.</summary>
+        public IQuery<Stream> Download(Uri url) => Query<Stream>("Download", url);
 
         public IQuery<ODataFeed<Item>> CheckIfPreviewable(Uri parentUrl, IEnumerable<Item> items) =>
             Query<ODataFeed<Item>>("CheckIfPreviewable", parentUrl, items);
@@ -74,6 +80,8 @@ namespace ShareFile.Api.Client.Entities
             query.QueryStrings["notify"] = notify.ToString();
             return query;
         }
+
+        public IQuery<ShareAlias> CreateAlias(Uri shareUrl, ShareAlias alias, bool notify = false) => Query<ShareAlias>("CreateAlias", shareUrl, alias);
     }
 
     public class SessionsEntity : EntityBase
@@ -111,13 +119,12 @@ namespace ShareFile.Api.Client.Entities
     {
         public EncryptedEmailsEntity(IShareFileClient client) : base(client, "EncryptedEmails") { }
 
-        public IQuery<EncryptedEmail> Complete(Uri url, EncryptedEmailSendParams parameters) => Query<EncryptedEmail>("Complete", url, parameters);
-
-        /// <summary>An encrypted email by its address or by the link recipients open.</summary>
+        /// <summary>An encrypted email by its api url or by the link recipients open.</summary>
         public IQuery<EncryptedEmail> Get(Uri url) => Query<EncryptedEmail>(null, url);
 
-        /// <summary>Starts an encrypted email; its message and attachments are uploaded to its url.</summary>
         public IQuery<EncryptedEmail> Create(EncryptedEmail email) => Query<EncryptedEmail>("Create", null, email);
+
+        public IQuery<EncryptedEmail> Complete(Uri url, EncryptedEmailSendParams parameters) => Query<EncryptedEmail>("Complete", url, parameters);
     }
 
     public class WorkflowsEntity : EntityBase

@@ -1,4 +1,5 @@
 using ShareFile.Api.Client.Security.Authentication.OAuth2;
+using Mitero.Auth.WorkspaceSSO;
 using Mitero.Enums;
 
 namespace Mitero.Settings
@@ -10,8 +11,26 @@ namespace Mitero.Settings
     public interface IAuthSettingsProvider
     {
         OAuthToken Token { get; set; }
+
+        /// <summary>
+        /// Stores the token of an OAuth response as the current token.
+        /// </summary>
+        void SetOAuthToken(OAuthResponseBase response);
+
+        /// <summary>
+        /// The API address of the signed-in account: https://{subdomain}.{api control plane}/
+        /// </summary>
+        string FullyQualifiedBaseUrl { get; }
+
+        /// <summary>
+        /// The workspace app user the token was obtained for, if any.
+        /// </summary>
+        Auth.WorkspaceSSO.WorkspaceUser WorkspaceUser { get; set; }
         OAuthTokenSource OAuthTokenSource { get; set; }
         string NetworkCredentials { get; set; }
+        WorkspaceUser WorkspaceUser { get; set; }
+        string FullyQualifiedBaseUrl { get; }
+        void SetOAuthToken(OAuthResponseBase response);
         void Save();
 
         string PreconfiguredSubdomain { get; }
