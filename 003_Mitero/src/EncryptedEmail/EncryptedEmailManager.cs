@@ -58,7 +58,7 @@ namespace Mitero.EncryptedEmail
 
             try
             {
-                return JsonConvert.DeserializeObject<ShareOptions>(json);
+                return ShareOptions.Deserialize(json);
             }
             catch (JsonException ex)
             {
@@ -69,7 +69,7 @@ namespace Mitero.EncryptedEmail
 
         public static void SetEncryptedOptionsProperty(this MailItem mailItem, ShareOptions options)
         {
-            mailItem.SetUserProperty(EncryptedOptionsPropertyName, JsonConvert.SerializeObject(options, Formatting.None));
+            mailItem.SetUserProperty(EncryptedOptionsPropertyName, options.Serialize());
         }
 
         /// <summary>
