@@ -211,7 +211,7 @@ public class NamedEnum<T> : IEnumerable<NamedEnumValue<T>>
     /// Returns the requested option if allowed, otherwise the last allowed entry, or null when none
     /// are allowed.
     /// </summary>
-    public static NamedEnumValue<Expiration>? GetExpirationValue(Expiration expiration, NamedEnum<Expiration> expirationEnum, bool request)
+    public static NamedEnumValue<Expiration>? GetExpirationValue(Expiration expiration, NamedEnum<Expiration> expirationEnum, bool request = false)
     {
         // We first make sure that our Expiration option is a valid expiration
         var validExpriations = new List<NamedEnumValue<Expiration>>(expirationEnum.GetValidExpirations(request).ToList<NamedEnumValue<Expiration>>());

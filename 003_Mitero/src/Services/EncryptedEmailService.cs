@@ -24,6 +24,7 @@ using ShareAccessRightType = ShareFile.Api.Client.Models.ShareAccessRightType;
 using Mitero.Utility;
 using Mitero.Services.Banner;
 using Mitero.Services.Analytics;
+using Events = Mitero.Services.Analytics.Events;
 
 namespace Mitero.Services
 {
@@ -427,9 +428,9 @@ namespace Mitero.Services
                     localFiles.ToList(),
                     sendInfo.Options.Expiration,
                     eEmail.url,
-                    isHostedZone: false,
+                    logUpload: false,
                     sendShareInfo: sendInfo,
-                    zoneServices: settingsProvider.ShareFileSettings.EncryptedEmailFolder?.Zone?.ZoneServices);
+                    zoneService: settingsProvider.ShareFileSettings.EncryptedEmailFolder?.Zone?.ZoneServices);
 
                 // Attachments uploaded here follow the already shared items, so itemUris keeps
                 // shared items first.

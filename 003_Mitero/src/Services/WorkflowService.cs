@@ -238,9 +238,9 @@ namespace Mitero.Services
                         new[] { workflow.File },
                         workflow.WorkflowOptions.Due ?? new DateTime(),
                         workflow.Destination.url,
-                        showOverWrite: false,
-                        syncSoftLinks: null,
-                        overrideZone: workflow.File.Zone?.ZoneServices);
+                        logUpload: false,
+                        sendShareInfo: null,
+                        zoneService: workflow.File.Zone?.ZoneServices);
 
                     itemUri = uploadResult.UploadedFiles.FirstOrDefault().url;
                 }

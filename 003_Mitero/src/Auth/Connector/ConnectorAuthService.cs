@@ -7,12 +7,14 @@ using System.Threading.Tasks;
 using System.Windows.Forms;
 
 using Mitero.Auth.Credentials;
+using Mitero.Exceptions;
 using Mitero.Services;
 
 using ShareFile.Api.Client;
 using ShareFile.Api.Client.Exceptions;
 using ShareFile.Api.Client.Requests;
 using ShareFile.Api.Client.Models;
+using Tidbits;
 
 namespace Mitero.Auth.Connector
 {

@@ -8,7 +8,7 @@ namespace Mitero.Services.Analytics.Events
     /// </summary>
     public interface IShareActionSettingEvents
     {
-        TrackEvent SaveEncryptionShareOptions(ShareOptionsEventResult option, Dictionary<object, object> properties);
+        TrackEvent SaveEncryptionShareOptions(ShareOptionsEventResult option, Dictionary<object, object> properties = null);
         TrackEvent SaveRequestShareOptions(ShareOptionsEventResult option, Dictionary<object, object> properties);
         TrackEvent SaveAttachmentShareOptions(ShareOptionsEventResult option, FileLocation location, Dictionary<object, object> properties);
     }

@@ -17,7 +17,7 @@ public class ShareActionSettingEvents : PendoEvents, IShareActionSettingEvents
     private const string EventName_AttachOptions = "AttachFiles/{0}/{1}";
 
 
-    public TrackEvent SaveEncryptionShareOptions(ShareOptionsEventResult option, Dictionary<object, object> properties)
+    public TrackEvent SaveEncryptionShareOptions(ShareOptionsEventResult option, Dictionary<object, object> properties = null)
     {
         var eventName = string.Format(EventName_EncryptOptions, option);
         return CreateEvent(eventName, properties);  
