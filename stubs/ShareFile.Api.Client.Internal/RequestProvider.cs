@@ -65,6 +65,7 @@ namespace ShareFile.Api.Client.Requests.Providers
             {
                 case "Items/": return GetItem(q.IdsUri);
                 case "Items/Children": return GetChildren(q);
+                case "Items/RecentFiles": return GetRecentFiles(q);
                 case "Items/CheckIfPreviewable": return CheckIfPreviewable(q);
                 case "Items/Download": return Download(q);
                 case "Items/Upload": return Upload(q, token);
@@ -77,6 +78,8 @@ namespace ShareFile.Api.Client.Requests.Providers
                 case "Sessions/": return CreateSession();
                 case "Shares/Create": return CreateShare(q);
                 case "Shares/CreateAlias": return CreateAlias(q);
+                case "Shares/": return CloudStore.Read(d => FindShare(d, q.IdsUri));
+                case "Shares/Delete": return CloudStore.Update(d => (object)d.Shares.Remove(FindShare(d, q.IdsUri)));
                 case "Workflows/CreateApproval": return CreateWorkflow(q, WorkflowType.Approval);
                 case "Workflows/CreateFeedback": return CreateWorkflow(q, WorkflowType.Feedback);
                 case "EncryptedEmails/": return GetEncryptedEmail(q);
@@ -379,6 +382,7 @@ namespace ShareFile.Api.Client.Requests.Providers
                     ExpirationDate = expirations.TryGetValue(relativePath, out var expires) ? expires : (DateTime?)null,
                     Info = new ItemInfo { CanSend = true },
                     SemanticPath = "/" + ParentPath(relativePath),
+                    VirusStatus = FileVirusStatus.NoActionTaken,
                 };
             }
             else
@@ -423,6 +427,22 @@ namespace ShareFile.Api.Client.Requests.Providers
                 children = q.OrderDirection == SortDirection.Ascending ? children.ThenBy(key) : children.ThenByDescending(key);
             }
             return new ODataFeed<Item> { Feed = children.ToList() };
+        }
+
+        /// <summary>The files changed last, newest first; files under hidden names (starting with a dot) are left out.</summary>
+        ODataFeed<Item> GetRecentFiles(QueryBase q)
+        {
+            q.QueryStrings.TryGetValue("count", out var countText);
+            int.TryParse(countText, out var count);
+            var root = CloudStore.Root;
+            var files = new DirectoryInfo(root).EnumerateFiles("*", SearchOption.AllDirectories)
+                .Select(file => new { file, relative = file.FullName.Substring(root.Length + 1).Replace(Path.DirectorySeparatorChar, '/') })
+                .Where(f => !f.relative.Split('/').Any(part => part.StartsWith(".")))
+                .OrderByDescending(f => f.file.LastWriteTimeUtc)
+                .Take(count > 0 ? count : int.MaxValue)
+                .Select(f => ToItem(f.relative, withParent: true))
+                .ToList();
+            return new ODataFeed<Item> { Feed = files };
         }
 
         /// <summary>Files can be shown as view-only when their type can be previewed; the first one that cannot is refused.</summary>
@@ -558,6 +578,11 @@ namespace ShareFile.Api.Client.Requests.Providers
             CloudStore.Update(d => { d.Shares.Add(share); return share; });
             return share;
         }
+
+        /// <summary>The recorded share at this address; an unknown (e.g. deleted) share is not found.</summary>
+        static Share FindShare(StoreData data, Uri url) =>
+            data.Shares.FirstOrDefault(s => url != null && string.Equals(s.url?.AbsoluteUri, url.AbsoluteUri, StringComparison.OrdinalIgnoreCase))
+            ?? throw new ODataException(HttpStatusCode.NotFound, ExceptionReason.NotFound, $"No such share: {url}");
 
         /// <summary>Records an approval or feedback workflow on an existing item, with its shareable link.</summary>
         Workflow CreateWorkflow(QueryBase q, WorkflowType type)
