@@ -110,7 +110,7 @@ namespace ShareFile.Api.Client.Models
     public class Zone : ODataObject
     {
         public string Name { get; set; }
-        public SafeEnum<ZoneService> ZoneServices { get; set; }
+        public ZoneService? ZoneServices { get; set; }
     }
 
     public class Contact : ODataObject

@@ -59,7 +59,7 @@ namespace Mitero.Auth.Connector
             for (; ; )
             {
                 token.ThrowIfCancellationRequested();
-                loggingService.Trace(LogPrefix + " " + Unqualified.Me, $"IQuery={query.GetType().FullName}, HostUri={hostUri.Host}, SecurityScheme={folder.Capabilities.SecurityScheme}, Step={step}");
+                loggingService.Trace($"{LogPrefix} {Unqualified.Me} IQuery={query.GetType().FullName}, HostUri={hostUri.Host}, SecurityScheme={folder.Capabilities.SecurityScheme}, Step={step}");
                 try
                 {
                     switch (step)
@@ -110,7 +110,7 @@ namespace Mitero.Auth.Connector
                                 shareFileClient.AddCredentials(c.ResourceUri, c.AuthenticationType, new NetworkCredential(c.UserName, c.SecurePassword, c.Domain));
                             }
                             token.ThrowIfCancellationRequested();
-                            loggingService.Trace(LogPrefix + " " + Unqualified.Me, $"return query.WithAuthentication(Basic.SchemeName);");
+                            loggingService.Trace($"{LogPrefix} {Unqualified.Me} return query.WithAuthentication(Basic.SchemeName);");
                             return await query.WithAuthentication(Basic.SchemeName).ExecuteAsync();
                     }
                 }
@@ -140,7 +140,7 @@ namespace Mitero.Auth.Connector
                 }
                 catch (NoConnectorAuthenticationChallengeException noConnectorAuthenticationChallengeException)
                 {
-                    loggingService.Debug(LogPrefix + " " + Unqualified.Me, $"{noConnectorAuthenticationChallengeException.GetType().FullName} thrown. Exception: {noConnectorAuthenticationChallengeException}");
+                    loggingService.Debug($"{LogPrefix} {Unqualified.Me} {noConnectorAuthenticationChallengeException.GetType().FullName} thrown. Exception: {noConnectorAuthenticationChallengeException}");
                     // The server sent no challenge to prompt with, so the attempt ends here.
                     throw new NetworkAuthenticationException(Properties.Resources.Auth_FailedToLogIn);
                 }
