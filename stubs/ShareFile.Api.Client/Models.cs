@@ -5,6 +5,12 @@ using Newtonsoft.Json;
 
 namespace ShareFile.Api.Client.Models
 {
+    /// <summary>Makes the JSON serializer the client reads and writes its models with.</summary>
+    public static class JsonSerializerFactory
+    {
+        public static JsonSerializer GetInstance() => JsonSerializer.Create(new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore });
+    }
+
     /// <summary>An enum value that may also be unknown (null), as the service sends it.</summary>
     public class SafeEnum<T> where T : struct
     {
