@@ -9,8 +9,11 @@ using Obrotro.ContentCollaboration.Libraries.FluentFlags.Experiments;
 using Obrotro.ContentCollaboration.Libraries.FluentFlags.LaunchDarkly.Client;
 using Xunit;
 
-namespace Mitero.Tests
+namespace Obrotro.ContentCollaboration.Libraries.FluentFlags.Tests
 {
+    // Mitero.FeatureFlag (the add-in's namespace) would otherwise hide the library class.
+    using FeatureFlag = Obrotro.ContentCollaboration.Libraries.FluentFlags.FeatureFlag;
+
     public class FeatureFlagTests
     {
         private readonly LdClient _client = new LdClient("key", null);
