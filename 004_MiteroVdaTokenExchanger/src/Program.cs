@@ -3,6 +3,7 @@ using System.Threading.Tasks;
 using GalaSoft.MvvmLight.Ioc;
 using Mitero.Services;
 using Mitero.VdaTokenExchanger.Services;
+using ServiceRegister = Mitero.VdaTokenExchanger.Services.ServiceRegister;
 
 namespace Mitero.VdaTokenExchanger
 {
