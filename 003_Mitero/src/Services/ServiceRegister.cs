@@ -192,7 +192,12 @@ namespace Mitero.Services
 
                 // The event types and the Pendo client are always registered, even when the stub
                 // is chosen below, so anything depending on them still resolves.
-                ioc.TryRegister<IAnalyticsEvents, AnalyticsEvents>();
+                // SimpleIoc does not build Lazy<T> arguments, so the event groups are handed over here.
+                ioc.TryRegister<IAnalyticsEvents>(() => new AnalyticsEvents(
+                    new Lazy<IHelpEvents>(ioc.GetInstance<IHelpEvents>), new Lazy<ILoginEvents>(ioc.GetInstance<ILoginEvents>),
+                    new Lazy<IMailEvents>(ioc.GetInstance<IMailEvents>), new Lazy<IOptionsEvents>(ioc.GetInstance<IOptionsEvents>),
+                    new Lazy<IShareActionSettingEvents>(ioc.GetInstance<IShareActionSettingEvents>),
+                    new Lazy<IWorkflowEvents>(ioc.GetInstance<IWorkflowEvents>), new Lazy<IAttachmentEvents>(ioc.GetInstance<IAttachmentEvents>)));
                 ioc.TryRegister<IPendoClient, PendoClient>();
                 // Resolving IGpoService here relies on RegisterServices having registered it
                 // before this method is called.
