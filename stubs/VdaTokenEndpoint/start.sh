@@ -39,7 +39,7 @@ fi
 # This machine and Mono trust the CA.
 if ! cmp -s "$dir/ca.crt" "$anchor"; then
   cp "$dir/ca.crt" "$anchor"
-  update-ca-certificates >/dev/null
+  update-ca-certificates >/dev/null 2>&1
   cert-sync /etc/ssl/certs/ca-certificates.crt >/dev/null
 fi
 
