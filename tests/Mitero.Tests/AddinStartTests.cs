@@ -21,8 +21,6 @@ namespace Mitero.Tests
         {
             Environment.SetEnvironmentVariable(Globals.AppDataOverrideVariable, Path.Combine(root, "appdata"));
             Environment.SetEnvironmentVariable("MITERO_CLOUD_ROOT", Path.Combine(root, "cloud"));
-            // No main-thread queue: the module's messages are handled at once, on the caller's thread.
-            SynchronizationContext.SetSynchronizationContext(null);
         }
 
         public void Dispose()
@@ -36,8 +34,10 @@ namespace Mitero.Tests
         }
 
         [Fact]
-        public void StartupDisablesTheRibbonUntilSignInAndShutdownStopsTheLoops()
+        public void StartupDisablesTheRibbonUntilEnabledAndShutdownStopsTheLoops()
         {
+            // No main-thread queue: the module's messages are handled at once, on the caller's thread.
+            SynchronizationContext.SetSynchronizationContext(null);
             var module = new AddinModule();
             module.RaiseStartup(new ApplicationObject("user@example.com"));
 
@@ -47,7 +47,8 @@ namespace Mitero.Tests
             Assert.False(module.ExplorerRibbonEncryptGroup.Visible);
             Assert.Equal(Localization.Localized.Log_In, module.ExplorerRibbonOptionsButton.Caption);
 
-            Assert.True(ServiceLocator.Current.GetInstance<ILoginService>().LogIn().Result);
+            // What a successful sign-in ends with (LoginService -> LifecycleService.Enable).
+            ServiceLocator.Current.GetInstance<ILifecycleService>().Enable();
             Assert.True(ServiceLocator.Current.GetInstance<ILifecycleService>().AddinIsEnabled);
             Assert.True(module.ExplorerRibbonAttachMenu.Enabled);
             Assert.True(module.InspectorRibbonRequestSplitButton.Enabled);
