@@ -21,6 +21,8 @@ namespace OutlookHost
 
         private static ApplicationObject outlook;
         private static ADXAddinModule module;
+        // The ribbon state printed last, by control name.
+        private static readonly Dictionary<string, string> shown = new Dictionary<string, string>();
 
         [STAThread]
         private static int Main(string[] args)
@@ -182,7 +184,7 @@ namespace OutlookHost
             }
         }
 
-        /// <summary>Prints the current mail and the ribbon of the active window.</summary>
+        /// <summary>Prints the current mail and the ribbon of the active window (controls whose state changed).</summary>
         private static void PrintState()
         {
             var mail = CurrentMail();
@@ -192,7 +194,7 @@ namespace OutlookHost
             }
             else
             {
-                Console.WriteLine($"subject: {mail.Subject}  [{(mail.Parent as MAPIFolder)?.Name ?? "not saved"} {mail.EntryID}]");
+                Console.WriteLine($"subject: {mail.Subject}  [{(mail.Parent is MAPIFolder folder ? folder.Name + " " + mail.EntryID : "not saved")}]");
                 Console.WriteLine("to: " + mail.To);
                 Console.WriteLine("body: " + mail.Body.Replace("\r\n", "\n").Replace("\n", "\n      "));
                 foreach (Attachment attachment in mail.Attachments)
@@ -206,18 +208,35 @@ namespace OutlookHost
                 }
             }
 
+            // The active window's controls; after the first time, only those that changed.
             var window = outlook.ActiveWindow() is Inspector ? "Inspector" : "Explorer";
+            var changed = 0;
             foreach (var property in module.GetType().GetProperties().Where(p => p.Name.StartsWith(window) || p.Name.StartsWith("ContextMenu")))
             {
+                string state;
                 switch (property.GetValue(module))
                 {
                     case ADXRibbonControl c:
-                        Console.WriteLine($"  {property.Name,-45} {(c.Enabled ? "on " : "off")}{(c.Visible ? "" : " hidden")}{(c.Pressed ? " pressed" : "")} {c.Caption}");
+                        state = $"{(c.Enabled ? "on " : "off")}{(c.Visible ? "" : " hidden")}{(c.Pressed ? " pressed" : "")} {c.Caption}";
                         break;
                     case ADXCommandBarButton b:
-                        Console.WriteLine($"  {property.Name,-45} {(b.Enabled ? "on " : "off")}{(b.Visible ? "" : " hidden")} {b.Caption}");
+                        state = $"{(b.Enabled ? "on " : "off")}{(b.Visible ? "" : " hidden")} {b.Caption}";
                         break;
+                    default:
+                        continue;
                 }
+
+                if (!shown.TryGetValue(property.Name, out var last) || last != state)
+                {
+                    shown[property.Name] = state;
+                    Console.WriteLine($"  {property.Name,-45} {state}");
+                    changed++;
+                }
+            }
+
+            if (changed == 0)
+            {
+                Console.WriteLine($"  ({window.ToLowerInvariant()} ribbon unchanged)");
             }
         }
 
