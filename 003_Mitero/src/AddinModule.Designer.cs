@@ -119,11 +119,11 @@ namespace Mitero
 
             messageHeaderFormRegionItemExplorer = new ADXOlFormsCollectionItem
             {
-                FormClassName = "Mitero.Wpf.Dialogs.MessageHeader.MessageHeaderFormRegionHost"
+                FormClassName = typeof(Wpf.Dialogs.MessageHeader.MessageHeaderFormRegionHost).FullName
             };
             encryptedEmailFormRegionItemExplorer = new ADXOlFormsCollectionItem
             {
-                FormClassName = "Mitero.Wpf.Dialogs.EncryptedEmail.EncryptedEmailFormRegionHost"
+                FormClassName = typeof(Wpf.Dialogs.EncryptedEmail.EncryptedEmailFormRegionHost).FullName
             };
 
             outlookEvents = new ADXOutlookAppEvents(this);
