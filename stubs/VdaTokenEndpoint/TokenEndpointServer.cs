@@ -1,6 +1,6 @@
 // Stands in for the token endpoint of the cloud service (see Program.cs): a minimal HTTPS server
 // that answers POST /oauth/token with grant_type=vda_sso and sso_handle=HANDLE with a token issued
-// by the cloud client stand-in, or with an OAuth error.
+// by the cloud client stand-in, or with an OAuth error; GET /server/status answers that the service is up.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -24,6 +24,8 @@ namespace VdaTokenEndpoint
     public class TokenEndpointServer
     {
         public const string TokenPath = "/oauth/token";
+        /// <summary>The service status the add-in's connection check asks for (https://secure.{control plane}/server/status).</summary>
+        public const string StatusPath = "/server/status";
         public const string GrantType = "vda_sso";
         public static readonly string DefaultPfxPath =
             Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".mitero-vda-sso", "endpoint.pfx");
@@ -113,6 +115,8 @@ namespace VdaTokenEndpoint
 
         static (int, string) Answer(string method, string path, string host, NameValueCollection form)
         {
+            if (path == StatusPath && method == "GET")
+                return (200, "{\"status\":\"ok\"}");
             if (path != TokenPath)
                 return Error(404, "invalid_request", "Unknown path.");
             if (method != "POST")

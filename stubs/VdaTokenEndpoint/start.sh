@@ -19,8 +19,10 @@ if [ "${1:-}" = "--stop" ]; then
   exit 0
 fi
 
-# The host name resolves to this machine.
-grep -qE "^127\.0\.0\.1[[:space:]]+$host([[:space:]]|$)" /etc/hosts || echo "127.0.0.1 $host" >> /etc/hosts
+# The host name and the service's status host (the add-in's connection check) resolve to this machine.
+for h in "$host" "secure.$domain"; do
+  grep -qE "^127\.0\.0\.1[[:space:]]+$h([[:space:]]|$)" /etc/hosts || echo "127.0.0.1 $h" >> /etc/hosts
+done
 
 # A small CA and a server certificate for *.vda-sso.test, made once.
 if [ ! -f "$dir/endpoint.pfx" ]; then
