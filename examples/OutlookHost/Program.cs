@@ -178,9 +178,15 @@ namespace OutlookHost
                 return;
             }
 
-            for (var item = folder.Items.GetLast() as MailItem; item != null; item = folder.Items.GetPrevious() as MailItem)
+            var items = folder.Items;
+            for (var item = items.GetLast() as MailItem; item != null; item = items.GetPrevious() as MailItem)
             {
                 Console.WriteLine($"{folder.Name}: {item.EntryID} \"{item.Subject}\"");
+            }
+
+            if (items.GetLast() == null)
+            {
+                Console.WriteLine(folder.Name + ": (empty)");
             }
         }
 
