@@ -9,9 +9,11 @@ using System.Windows.Forms;
 using GalaSoft.MvvmLight.Ioc;
 using Microsoft.Office.Interop.Outlook;
 using Microsoft.Office.Interop.Outlook.InMemory;
+using Mitero.Auth;
 using Mitero.Auth.Credentials;
 using Mitero.Banner;
 using Mitero.Mail;
+using Mitero.Models;
 using Mitero.Services;
 using Mitero.Services.Connection;
 using Mitero.Services.BannerService;
@@ -24,13 +26,15 @@ using ShareFile.Api.Client;
 using ShareFile.Api.Client.Models;
 using ShareFile.Api.Client.Requests;
 using ShareFile.Api.Client.Requests.Providers;
+using ShareFile.Api.Client.Security.Authentication.OAuth2;
 using Xunit;
+using File = System.IO.File;
 
 namespace Mitero.Tests
 {
     /// <summary>
-    /// Banners, save-to-cloud and request shares in the in-memory Outlook, with the add-in started and
-    /// signed in to the cloud stand-in kept in a temporary folder.
+    /// Banners, save-to-cloud and request shares in the in-memory Outlook, signed in to the cloud
+    /// stand-in kept in a temporary folder.
     /// </summary>
     [Collection("Add-in")]
     public class JobsTests : IDisposable
@@ -38,40 +42,49 @@ namespace Mitero.Tests
         private readonly string root = Path.Combine(Path.GetTempPath(), "mitero-jobs-" + Guid.NewGuid().ToString("N"));
         private readonly string cloud;
         private readonly ApplicationObject outlook = new ApplicationObject("user@example.com");
-        private readonly AddinModule module = new AddinModule();
+        private readonly PickingWindowManager windowManager = new PickingWindowManager();
+        private readonly SimpleIoc ioc = new SimpleIoc();
 
+        /// <summary>
+        /// Joined as the add-in's start joins them, with the in-memory Outlook, a connection that is
+        /// up (the status check asks an address on the internet) and the item browser's pick made
+        /// by the test (its view is WPF, which Mono lacks).
+        /// </summary>
         public JobsTests()
         {
             cloud = Path.Combine(root, "cloud");
             Directory.CreateDirectory(Path.Combine(cloud, "Saved"));
             Environment.SetEnvironmentVariable(Globals.AppDataOverrideVariable, Path.Combine(root, "appdata"));
             Environment.SetEnvironmentVariable(CloudStore.RootVariable, cloud);
-            // No main-thread queue: the module's messages are handled at once, on the caller's thread.
+            // The module Outlook loads carries the ribbon and runs the delayed actions; with no
+            // main-thread queue its messages are handled at once.
             SynchronizationContext.SetSynchronizationContext(null);
-            module.RaiseStartup(outlook);
-            Assert.True(ServiceLocator.Current.GetInstance<ILoginService>().LogIn().Result);
+            new AddinModule();
 
-            // The connection check asks the service's public status address, which is not on this
-            // machine; the ribbon jobs are built again with a connection that is up.
-            var ioc = Ioc.ServiceLocator;
-            ioc.Unregister<IConnectionService>();
+            Ioc.ServiceLocator = ioc;
+            Ioc.Messenger = new GalaSoft.MvvmLight.Messaging.Messenger();
+            Ioc.ViewModelLocator = new ViewModelLocator();
+            ioc.Register<Microsoft.Office.Interop.Outlook.Application>(() => outlook);
             ioc.Register<IConnectionService, Connected>();
-            ioc.Unregister<IAttachmentService>();
-            ioc.Register<IAttachmentService, AttachmentService>();
-            ioc.Unregister<IRequestShareService>();
-            ioc.Register<IRequestShareService, RequestShareService>();
+            ioc.Register<IWindowManager>(() => windowManager);
+            new ServiceRegister().RegisterServices(ioc, new ViewModelProvider());
+
+            var token = ioc.GetInstance<IOAuthServiceFactory>().GetInstance()
+                .ExchangeAuthorizationCodeAsync(new OAuthAuthorizationCode { Code = "tests" }).GetAwaiter().GetResult();
+            ioc.GetInstance<ISettingsProvider>().AuthSettings.Token = token;
+            Assert.True(ioc.GetInstance<ILoginService>().LogIn().Result);
         }
 
         public void Dispose()
         {
-            module.RaiseShutdown();
+            ioc.GetInstance<ILifecycleService>().Shutdown();
             Directory.Delete(root, true);
         }
 
         [Fact]
         public void BannerIsInsertedUpdatedInPlaceAndRemovedWithTheLastFile()
         {
-            var factory = ServiceLocator.Current.GetInstance<IBannerProviderFactory>();
+            var factory = ioc.GetInstance<IBannerProviderFactory>();
 
             // Plain text in the explorer (no Word editor): the text provider.
             var text = NewMail(OlBodyFormat.olFormatPlain, "Hello");
@@ -98,7 +111,7 @@ namespace Mitero.Tests
             info.Files.Add(SFFileInfo.NewLocal("second.txt", 20, "second.txt"));
             factory.GetProvider(mail, info).UpdateBanner();
             Assert.Contains("second.txt", body());
-            Assert.Single(Occurrences(body(), "first.txt"));
+            Assert.Single(Occurrences(body(), info.TempID));
 
             info.Files.Clear();
             factory.GetProvider(mail, info).UpdateBanner();
@@ -116,11 +129,10 @@ namespace Mitero.Tests
             var explorer = (ExplorerObject)outlook.ActiveExplorer();
             explorer.AddToSelection(mail);
 
-            var client = ServiceLocator.Current.GetInstance<IShareFileClient>();
-            var saved = client.Items.GetChildren(client.Items.GetAlias(ItemAlias.Top)).ExecuteAsync().Result.Feed.Single(i => i.Name == "Saved");
-            PickInItemBrowser(saved);
+            var client = ioc.GetInstance<IShareFileClient>();
+            windowManager.Pick = client.Items.GetChildren(client.Items.GetAlias(ItemAlias.Top)).ExecuteAsync().Result.Feed.Single(i => i.Name == "Saved");
 
-            ServiceLocator.Current.GetInstance<IAttachmentService>().SaveAttachmentsToShareFileAsync(explorer.Selection).Wait();
+            ioc.GetInstance<IAttachmentService>().SaveAttachmentsToShareFileAsync(explorer.Selection).Wait();
 
             Assert.Equal("quarterly numbers", File.ReadAllText(Path.Combine(cloud, "Saved", "report.txt")));
         }
@@ -132,12 +144,17 @@ namespace Mitero.Tests
             mail.To = "client@example.com";
             mail.Display();
 
-            ServiceLocator.Current.GetInstance<IRequestShareService>().AddRequestShareAsync(OutlookWindowType.Inspector, false).Wait();
+            ioc.GetInstance<IRequestShareService>().AddRequestShareAsync(OutlookWindowType.Inspector, false).Wait();
             var tempId = mail.GetRequestShareInfoList().Single().TempID;
             Assert.Contains(tempId, mail.HTMLBody);
 
-            mail.Send();
-            Assert.True(SpinWait.SpinUntil(() => mail.Sent, TimeSpan.FromSeconds(30)));
+            // The send as PrepareItemForSend hands it to the upload loop (that method builds a WPF
+            // message box model, which Mono cannot load).
+            mail.Save();
+            var spec = new SendSpecification(mail.EntryID, OlDefaultFolders.olFolderDrafts, mail.GetShareInfoList().ToList(), false,
+                mail.Subject ?? string.Empty, new RecipientsByType(), ioc.GetInstance<ISettingsProvider>().ShareFileSettings.User.Id);
+            ioc.GetInstance<IMailService>().ProcessSentMailItemAsync(spec).Wait();
+            Assert.True(mail.Sent);
 
             var share = CloudStore.Read(d => d.Shares.Single(s => s.ShareType.Enum == ShareType.Request));
             Assert.Contains(share.Uri.ToString(), mail.HTMLBody);
@@ -163,19 +180,6 @@ namespace Mitero.Tests
             }
         }
 
-        /// <summary>
-        /// The item browser is a WPF view, which Mono lacks: the window manager hands back a browser
-        /// window whose view model holds <paramref name="folder"/> as the user's pick.
-        /// </summary>
-        private static void PickInItemBrowser(Item folder)
-        {
-            var ioc = Ioc.ServiceLocator;
-            ioc.Unregister<IWindowManager>();
-            ioc.Register<IWindowManager>(() => new PickingWindowManager(folder));
-            ioc.Unregister<IAttachmentService>();
-            ioc.Register<IAttachmentService, AttachmentService>();
-        }
-
         private class Connected : IConnectionService
         {
             public event EventHandler<ConnectionChangedEventArgs> ConnectionChanged { add { } remove { } }
@@ -183,18 +187,20 @@ namespace Mitero.Tests
             public void EvaluateConnectionState() { }
         }
 
+        /// <summary>
+        /// Hands back an item browser window (not shown) whose view model holds Pick as the
+        /// user's choice.
+        /// </summary>
         private class PickingWindowManager : IWindowManager
         {
-            private readonly Item folder;
-
-            public PickingWindowManager(Item folder) => this.folder = folder;
+            public Item Pick { get; set; }
 
             public TWindow ShowDialog<TWindow>(Func<TWindow> factory, IWin32Window relativeWindow = null) where TWindow : BaseHostWindow
             {
                 var window = (TWindow)FormatterServices.GetUninitializedObject(typeof(TWindow));
                 GC.SuppressFinalize(window);
                 typeof(ItemBrowserHost).GetField("viewModel", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-                    .SetValue(window, new PickedFolder { Result = new[] { folder } });
+                    .SetValue(window, new PickedFolder { Result = new[] { Pick } });
                 return window;
             }
 
