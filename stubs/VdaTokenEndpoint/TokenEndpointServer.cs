@@ -116,7 +116,7 @@ namespace VdaTokenEndpoint
         static (int, string) Answer(string method, string path, string host, NameValueCollection form)
         {
             if (path == StatusPath && method == "GET")
-                return (200, "{\"status\":\"ok\"}");
+                return (200, "ShareFile");
             if (path != TokenPath)
                 return Error(404, "invalid_request", "Unknown path.");
             if (method != "POST")

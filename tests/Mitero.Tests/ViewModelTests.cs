@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Security.Cryptography.X509Certificates;
 using System.Threading.Tasks;
 using GalaSoft.MvvmLight.Ioc;
 using Microsoft.Office.Interop.Outlook;
@@ -10,6 +12,7 @@ using Mitero;
 using Mitero.Auth;
 using Mitero.Mail;
 using Mitero.Services;
+using Mitero.Services.Connection;
 using Mitero.ShareInfo;
 using Mitero.Wpf.Messages;
 using Mitero.Wpf.Models;
@@ -21,6 +24,7 @@ using ShareFile.Api.Client.Exceptions;
 using ShareFile.Api.Client.Models;
 using ShareFile.Api.Client.Requests.Providers;
 using ShareFile.Api.Client.Security.Authentication.OAuth2;
+using VdaTokenEndpoint;
 using Xunit;
 using CloudFile = ShareFile.Api.Client.Models.File;
 
@@ -36,7 +40,15 @@ namespace Mitero.Tests
         private readonly string root;
         private readonly string cloud;
         private readonly SimpleIoc ioc;
+        private readonly TokenEndpointServer server;
+        private readonly string oldCloudRoot = Environment.GetEnvironmentVariable(CloudStore.RootVariable);
+        private readonly string oldAppData = Environment.GetEnvironmentVariable(Globals.AppDataOverrideVariable);
+        private readonly (SimpleIoc, GalaSoft.MvvmLight.Messaging.IMessenger, ViewModelLocator) oldIoc = (Ioc.ServiceLocator, Ioc.Messenger, Ioc.ViewModelLocator);
 
+        /// <summary>
+        /// The token names the control plane of the token endpoint stand-in, which answers the
+        /// program's own connection check (its host resolves here after start.sh --setup-only).
+        /// </summary>
         public ViewModelTests()
         {
             root = Path.Combine(Path.GetTempPath(), "mitero-vm-" + Guid.NewGuid().ToString("n"));
@@ -47,26 +59,33 @@ namespace Mitero.Tests
             System.IO.File.WriteAllText(Path.Combine(cloud, "Reports", "c.exe"), "ccc");
             Environment.SetEnvironmentVariable(CloudStore.RootVariable, cloud);
             Environment.SetEnvironmentVariable(Globals.AppDataOverrideVariable, Path.Combine(root, "appdata"));
+            server = new TokenEndpointServer(new X509Certificate2(TokenEndpointServer.DefaultPfxPath, TokenEndpointServer.DefaultPfxPassword));
+            int port = server.Start(IPAddress.Loopback, 0);
 
             ioc = new SimpleIoc();
             Ioc.ServiceLocator = ioc;
             Ioc.Messenger = new GalaSoft.MvvmLight.Messaging.Messenger();
             Ioc.ViewModelLocator = new ViewModelLocator();
+            ioc.Register<Application>(() => new ApplicationObject("me@localhost"));
             new ServiceRegister().RegisterServices(ioc, new ViewModelProvider());
 
-            var token = ioc.GetInstance<IOAuthServiceFactory>().GetInstance()
-                .ExchangeAuthorizationCodeAsync(new OAuthAuthorizationCode { Code = "tests" }).GetAwaiter().GetResult();
+            var token = ioc.GetInstance<IOAuthServiceFactory>().GetInstance().ExchangeAuthorizationCodeAsync(
+                new OAuthAuthorizationCode { Code = "tests", Subdomain = "acme", ApiControlPlane = $"vda-sso.test:{port}" }).GetAwaiter().GetResult();
             var settings = ioc.GetInstance<ISettingsProvider>();
             settings.AuthSettings.Token = token;
-            // Signing in fills the account and user settings; what follows a sign-in in Outlook
-            // (ribbon, background loops) has no Outlook here, so its result is not asserted.
-            ioc.GetInstance<ILoginService>().LogIn().GetAwaiter().GetResult();
+            ioc.GetInstance<IConnectionService>().EvaluateConnectionState();
+            Assert.True(ioc.GetInstance<ILoginService>().LogIn().GetAwaiter().GetResult());
             Assert.NotNull(settings.ShareFileSettings.User);
         }
 
         public void Dispose()
         {
             Ioc.Messenger.Unregister(this);
+            ioc.GetInstance<ILifecycleService>().Shutdown();
+            server.Stop();
+            (Ioc.ServiceLocator, Ioc.Messenger, Ioc.ViewModelLocator) = oldIoc;
+            Environment.SetEnvironmentVariable(CloudStore.RootVariable, oldCloudRoot);
+            Environment.SetEnvironmentVariable(Globals.AppDataOverrideVariable, oldAppData);
             Directory.Delete(root, true);
         }
 
