@@ -272,9 +272,10 @@ namespace Mitero.Services
         private async Task<bool> LoginWithOAuthToken(OAuthToken token)
         {
             loggingService.Info($"[LoginService] Logging in with OAuth token." );
+            OAuthResponseBase authResponse;
             try
             {
-                OAuthResponseBase authResponse = await oAuthServiceFactory
+                authResponse = await oAuthServiceFactory
                     .GetInstance()
                     .RefreshTokenIfExpiredAsync(token).ConfigureAwait(false);
                 loggingService.Info($"[LoginService] OAuth response refresh as expired: {authResponse.RefreshedAsExpired}");
@@ -373,8 +374,8 @@ namespace Mitero.Services
             }
 
             loggingService.Info($"{LogPrefix} Saving OAuth token.");
-            // We have a verified login, lets save the token now.
-            settingsProvider.AuthSettings.SetOAuthToken(token);
+            // We have a verified login, lets save the token now (the refreshed one when it was refreshed).
+            settingsProvider.AuthSettings.SetOAuthToken(authResponse);
 
             return true;
         }
@@ -415,7 +416,7 @@ namespace Mitero.Services
             {
                 analyticsService.LogEvent(analyticsService.Events.Login.LogOut);
             }
-            else if (!string.IsNullOrWhiteSpace(settingsProvider.ShareFileSettings.User.Id))
+            else if (!string.IsNullOrWhiteSpace(settingsProvider.ShareFileSettings.User?.Id))
             {
                 settingsProvider.StashSettings();
             }
