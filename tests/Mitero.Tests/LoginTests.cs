@@ -138,7 +138,7 @@ namespace Mitero.Tests
             Assert.True(registry.ZoneCredentialsRemoved);
             // LogOut reloads the settings from the store, so these are what the next start reads.
             Assert.True(Settings.AuthSettings.IsTokenEmpty);
-            Assert.Null(Settings.ShareFileSettings.User);
+            Assert.Null(Settings.ShareFileSettings.User.Id);
         }
 
         [Fact]

@@ -84,7 +84,7 @@ namespace Mitero.Tests
             second.StashSettings();
             second.ResetSettings();
             second.InitializeProviders();
-            Assert.Null(second.ShareFileSettings.User);
+            Assert.Null(second.ShareFileSettings.User.Id);
             Assert.Equal(Expiration.SixMonths, (Expiration)second.OutlookSettings.LinkExpiration.Value);
             Assert.True(second.PluginSettings.SkipWorkflowHelp[WorkflowType.Approval]);
 

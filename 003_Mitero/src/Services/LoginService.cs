@@ -416,7 +416,7 @@ namespace Mitero.Services
             {
                 analyticsService.LogEvent(analyticsService.Events.Login.LogOut);
             }
-            else if (!string.IsNullOrWhiteSpace(settingsProvider.ShareFileSettings.User?.Id))
+            else if (!string.IsNullOrWhiteSpace(settingsProvider.ShareFileSettings.User.Id))
             {
                 settingsProvider.StashSettings();
             }

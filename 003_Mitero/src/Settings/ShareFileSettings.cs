@@ -25,7 +25,7 @@ namespace Mitero.Settings
             this.settingsProvider = settingsProvider ?? throw new ArgumentNullException(nameof(settingsProvider));
 
             Account = settingsProvider.GetValueOrDefault<Account>(Keys.Account);
-            User = settingsProvider.GetValueOrDefault<AccountUser>(Keys.User);
+            User = settingsProvider.GetValueOrDefault<AccountUser>(Keys.User) ?? new AccountUser();
             FileBox = settingsProvider.GetValueOrDefault<Folder>(Keys.FileBox);
             AccessRights = settingsProvider.GetValueOrDefault<List<ShareAccessRight>>(Keys.AccessRights) ?? new List<ShareAccessRight>();
             RequestTargetFolderId = settingsProvider.GetValueOrDefault<string>(Keys.RequestTargetFolderId);
