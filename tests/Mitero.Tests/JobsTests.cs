@@ -78,7 +78,7 @@ namespace Mitero.Tests
         public void Dispose()
         {
             ioc.GetInstance<ILifecycleService>().Shutdown();
-            Directory.Delete(root, true);
+            try { Directory.Delete(root, true); } catch (IOException) { } // a background write may still hold the folder
         }
 
         [Fact]

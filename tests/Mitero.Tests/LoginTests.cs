@@ -66,7 +66,7 @@ namespace Mitero.Tests
             ioc.GetInstance<ILifecycleService>().Shutdown();
             Environment.SetEnvironmentVariable(Globals.AppDataOverrideVariable, savedAppData);
             Environment.SetEnvironmentVariable(CloudStore.RootVariable, savedCloudRoot);
-            Directory.Delete(root, true);
+            try { Directory.Delete(root, true); } catch (IOException) { } // a background write may still hold the folder
         }
 
         private ISettingsProvider Settings => ioc.GetInstance<ISettingsProvider>();

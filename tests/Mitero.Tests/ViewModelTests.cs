@@ -67,7 +67,7 @@ namespace Mitero.Tests
         public void Dispose()
         {
             Ioc.Messenger.Unregister(this);
-            Directory.Delete(root, true);
+            try { Directory.Delete(root, true); } catch (IOException) { } // a background write may still hold the folder
         }
 
         [Fact]
