@@ -86,7 +86,7 @@ namespace Mitero.Tests
             (Ioc.ServiceLocator, Ioc.Messenger, Ioc.ViewModelLocator) = oldIoc;
             Environment.SetEnvironmentVariable(CloudStore.RootVariable, oldCloudRoot);
             Environment.SetEnvironmentVariable(Globals.AppDataOverrideVariable, oldAppData);
-            Directory.Delete(root, true);
+            try { Directory.Delete(root, true); } catch (IOException) { } // a background write may still hold the folder
         }
 
         [Fact]
