@@ -285,9 +285,8 @@ namespace Mitero.Services
                 shareFileClient.InitSession(new System.Uri(odataUrl), settingsProvider.AuthSettings.Token!.AccessToken);
 
                 // The first authenticated request against the new session; the account settings
-                // are loaded from it.
+                // are loaded from it once the user is known.
                 Session session = await shareFileClient.Sessions.GetSessionWithPrefer("navigationlinks").ExecuteAsync().ConfigureAwait(false);
-                await settingsProvider.ShareFileSettings.RefreshFromApiAsync((IInternalShareFileClient)shareFileClient, session).ConfigureAwait(false);
                 // Stored network credentials are loaded after the session is created; LogOut
                 // clears them from the client again.
                 LoadExistingNetworkCredentials();
@@ -299,6 +298,7 @@ namespace Mitero.Services
                                                 .ConfigureAwait(false);
 
                 settingsProvider.ShareFileSettings.User = user;
+                await settingsProvider.ShareFileSettings.RefreshFromApiAsync((IInternalShareFileClient)shareFileClient, session).ConfigureAwait(false);
 
                 // Compares the token passed in with the one SetOAuthToken just stored from the
                 // refresh response. If the refresh moved the account to a different API control
