@@ -212,7 +212,7 @@ namespace Mitero.Services
                 // In the prompt path no analytics event is sent here.
                 if (!promptForOptions)
                 {
-                    SendEventToPendoForEE(pressed, shareOptions);
+                    SendEventToPendoForEE(pressed, shareOptions ?? ShareOptions.DefaultForEncryptedEmail);
                 }
 
                 // The stored property is read back instead of using pressed, so the ribbon follows
