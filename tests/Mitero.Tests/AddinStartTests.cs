@@ -59,7 +59,7 @@ namespace Mitero.Tests
             Environment.SetEnvironmentVariable("MITERO_CLOUD_ROOT", savedCloudRoot);
             if (Directory.Exists(root))
             {
-                Directory.Delete(root, true);
+                try { Directory.Delete(root, true); } catch (IOException) { } // a background write may still hold the folder
             }
         }
 

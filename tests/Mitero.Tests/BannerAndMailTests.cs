@@ -30,7 +30,7 @@ namespace Mitero.Tests
             Environment.SetEnvironmentVariable(Globals.AppDataOverrideVariable, savedAppData);
             if (Directory.Exists(appData))
             {
-                Directory.Delete(appData, true);
+                try { Directory.Delete(appData, true); } catch (IOException) { } // a background write may still hold the folder
             }
         }
 

@@ -38,7 +38,7 @@ namespace Mitero.Tests
             Environment.SetEnvironmentVariable(CloudStore.RootVariable, savedCloudRoot);
             if (Directory.Exists(root))
             {
-                Directory.Delete(root, true);
+                try { Directory.Delete(root, true); } catch (IOException) { } // a background write may still hold the folder
             }
         }
 

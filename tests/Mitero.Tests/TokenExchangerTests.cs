@@ -53,7 +53,7 @@ namespace Mitero.Tests
             Environment.SetEnvironmentVariable(Globals.AppDataOverrideVariable, oldAppData);
             Registry.SetValue(SsoKey, "subdomain", oldSubdomain ?? "");
             Registry.SetValue(SsoKey, "apicp", oldApiCp ?? "");
-            Directory.Delete(Temp, true);
+            try { Directory.Delete(Temp, true); } catch (IOException) { } // a background write may still hold the folder
         }
 
         [Fact]
