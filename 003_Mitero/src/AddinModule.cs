@@ -7,6 +7,7 @@ using GalaSoft.MvvmLight.Ioc;
 using Mitero.Extensions;
 using Mitero.Helpers;
 using Mitero.Services;
+using Mitero.Settings.Legacy;
 using Mitero.Wpf.Dialogs.OptionsDialog;
 using Outlook = Microsoft.Office.Interop.Outlook;
 
@@ -123,6 +124,11 @@ namespace Mitero
 
             new ServiceRegister().RegisterServices(ioc, new ViewModelProvider());
             LoggingService.Info($"{LogPrefix} Starting up in Outlook {OutlookApp?.Version}.");
+
+            // The older add-in's settings file and config.cfg values come over before any service reads the settings.
+            WorkspaceHelper.MigrateSettingsFile();
+            var settingsProvider = ioc.GetInstance<ISettingsProvider>();
+            MigrationHelper.MigrateAll(settingsProvider, settingsProvider.OutlookSettings);
 
             messageListener = new GlobalMessageListener(ioc, Ioc.Messenger);
             messageListener.RegisterMessageListeners();
