@@ -23,12 +23,6 @@ namespace Mitero.ShareInfo
 		[JsonIgnore]
 		public override string Description => "Request";
 
-		/// <summary>
-		/// EntryID of the message the request belongs to.
-		/// </summary>
-		[JsonIgnore]
-		public string EntryID { get; set; }
-
 		[JsonConstructor]
 		public RequestShareInfo()
 		{
