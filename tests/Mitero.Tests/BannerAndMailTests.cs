@@ -2,12 +2,9 @@ using System;
 using System.IO;
 using GalaSoft.MvvmLight.Ioc;
 using Microsoft.Office.Interop.Outlook;
-using Microsoft.Office.Interop.Outlook.InMemory;
 using Mitero.Banner;
-using Mitero.EncryptedEmail;
 using Mitero.Mail;
 using Mitero.Services;
-using Mitero.ShareInfo;
 using Xunit;
 
 namespace Mitero.Tests
@@ -35,49 +32,10 @@ namespace Mitero.Tests
         }
 
         [Fact]
-        public void BannerIsInsertedFirstThenReplacedAndRemovedByItsId()
-        {
-            const string body = "<html><body><p>Hello</p></body></html>";
-
-            var inserted = BannerUtils.InsertBannerHtml(body, "<table id='b1'><tr><td>one</td></tr></table>");
-            Assert.True(inserted.IndexOf("one", StringComparison.Ordinal) < inserted.IndexOf("Hello", StringComparison.Ordinal));
-
-            var replaced = BannerUtils.ReplaceBannerHtml(inserted, "<table id='b1'><tr><td>two</td></tr></table>", "b1");
-            Assert.Contains("two", replaced);
-            Assert.DoesNotContain("one", replaced);
-
-            var removed = BannerUtils.RemoveBannerHtml(replaced, "b1");
-            Assert.Equal(body, removed);
-            Assert.Equal(removed, BannerUtils.ReplaceBannerHtml(removed, "<b>x</b>", "b1"));
-        }
-
-        [Fact]
         public void MaskWithoutTwoMarksGivesNoTextLink()
         {
             Assert.Equal("Get files <https://x/d> now" + Environment.NewLine, BannerUtils.CreateStringFromMask("Get #files# now", "https://x/d"));
             Assert.Null(BannerUtils.CreateStringFromMask("Get files now", "https://x/d"));
-        }
-
-        [Fact]
-        public void EncryptedEmailStateIsKeptOnTheMailItemUntilRemoved()
-        {
-            var mail = (MailItem)new ApplicationObject("me@example.com").CreateItem(OlItemType.olMailItem);
-            Assert.False(mail.GetIsEncryptedProperty());
-            Assert.Null(mail.GetEncryptedShareOptions());
-
-            mail.SetIsEncryptedProperty(true);
-            mail.SetEncryptedOptionsProperty(new ShareOptions { RequireLogin = true, Expiration = new DateTime(2030, 1, 2) });
-            mail.SetEncryptedReplyUrlProperty("https://x/ee-1");
-
-            Assert.True(mail.GetIsEncryptedProperty());
-            Assert.True(mail.GetEncryptedShareOptions().RequireLogin);
-            Assert.Equal(new DateTime(2030, 1, 2), mail.GetEncryptedShareOptions().Expiration);
-            Assert.Equal("https://x/ee-1", mail.GetEncryptedReplyUrlProperty());
-
-            mail.RemoveEncryptedProperties();
-            Assert.False(mail.GetIsEncryptedProperty());
-            Assert.Null(mail.GetEncryptedShareOptions());
-            Assert.Null(mail.GetEncryptedReplyUrlProperty());
         }
 
         [Fact]

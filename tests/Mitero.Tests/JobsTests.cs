@@ -148,8 +148,7 @@ namespace Mitero.Tests
             var tempId = mail.GetRequestShareInfoList().Single().TempID;
             Assert.Contains(tempId, mail.HTMLBody);
 
-            // The send as PrepareItemForSend hands it to the upload loop (that method builds a WPF
-            // message box model, which Mono cannot load).
+            // The send as PrepareItemForSend hands it to the upload loop, here processed at once.
             mail.Save();
             var spec = new SendSpecification(mail.EntryID, OlDefaultFolders.olFolderDrafts, mail.GetShareInfoList().ToList(), false,
                 mail.Subject ?? string.Empty, new RecipientsByType(), ioc.GetInstance<ISettingsProvider>().ShareFileSettings.User.Id);

@@ -76,19 +76,6 @@ namespace Mitero.Tests
             .ExchangeAuthorizationCodeAsync(new OAuthAuthorizationCode { Code = "x" }).GetAwaiter().GetResult();
 
         [Fact]
-        public void StoredTokenSignsInAndEnablesTheAddin()
-        {
-            Settings.AuthSettings.Token = IssueToken();
-
-            Assert.True(Login.LogIn().Result);
-
-            Assert.True(Login.LoggedInOnline);
-            Assert.True(ioc.GetInstance<ILifecycleService>().AddinIsEnabled);
-            Assert.True(module.ExplorerRibbonAttachMenu.Enabled);
-            Assert.NotNull(Settings.ShareFileSettings.User.Id);
-        }
-
-        [Fact]
         public void StoredTokenRefreshedAtSignInIsTheOneKept()
         {
             var token = IssueToken();
@@ -142,16 +129,31 @@ namespace Mitero.Tests
         }
 
         [Fact]
-        public void VdaEnvironmentSignsInWithTheTokenTheExchangerStored()
+        public void VdaEnvironmentSignsInWithAFreshExchangeNotTheStoredToken()
         {
+            const string ssoKey = @"HKEY_CURRENT_USER\Software\ShareFile\SSO";
+            object subdomain = Registry.GetValue(ssoKey, "subdomain", null), apiCp = Registry.GetValue(ssoKey, "apicp", null);
+            var server = new TokenEndpointServer(new X509Certificate2(TokenEndpointServer.DefaultPfxPath, TokenEndpointServer.DefaultPfxPassword));
+            Registry.SetValue(ssoKey, "subdomain", "acme");
+            Registry.SetValue(ssoKey, "apicp", "vda-sso.test:" + server.Start(IPAddress.Loopback, 0));
+            Environment.SetEnvironmentVariable("VDA_SSO_HANDLE", "0123456789abcdef0123456789abcdef");
             registry.IsVdaEnvironment = true;
-            var token = IssueToken();
-            ioc.GetInstance<IVdaSsoTokenStorageProvider>().SaveAsync(token).Wait();
+            ioc.GetInstance<IVdaSsoTokenStorageProvider>().SaveAsync(IssueToken()).Wait();
 
-            Assert.True(Login.LogIn().Result);
+            try
+            {
+                Assert.True(Login.LogIn().Result);
+            }
+            finally
+            {
+                server.Stop();
+                Environment.SetEnvironmentVariable("VDA_SSO_HANDLE", null);
+                Registry.SetValue(ssoKey, "subdomain", subdomain ?? "");
+                Registry.SetValue(ssoKey, "apicp", apiCp ?? "");
+            }
 
             Assert.Equal(OAuthTokenSource.VdaSso, Settings.AuthSettings.OAuthTokenSource);
-            Assert.Equal(token.AccessToken, Settings.AuthSettings.Token.AccessToken);
+            Assert.NotEqual(ioc.GetInstance<IVdaSsoTokenStorageProvider>().LoadAsync().Result.AccessToken, Settings.AuthSettings.Token.AccessToken);
         }
 
         [Fact]

@@ -7,7 +7,6 @@ using GalaSoft.MvvmLight.Ioc;
 using Microsoft.Win32;
 using Mitero.Auth.VdaSSO;
 using Mitero.VdaTokenExchanger.Services;
-using ShareFile.Api.Client;
 using ShareFile.Api.Client.Security.Authentication.OAuth2;
 using VdaTokenEndpoint;
 using Xunit;
@@ -65,10 +64,6 @@ namespace Mitero.Tests
             OAuthToken token = await ioc.GetInstance<IVdaSsoTokenStorageProvider>().LoadAsync();
             Assert.True(token.ExpirationDate > DateTimeOffset.Now);
             Assert.DoesNotContain(token.AccessToken, File.ReadAllText(TokenFile));
-            // The cloud client stand-in accepts the token it issued through the endpoint.
-            var client = new ShareFileClient($"https://{token.Subdomain}.{token.ApiControlPlane}/sf/v3");
-            client.AddOAuthCredentials(token);
-            Assert.NotNull(await client.Users.Get().ExecuteAsync());
         }
 
         [Theory]

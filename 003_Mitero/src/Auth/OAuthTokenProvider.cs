@@ -54,8 +54,8 @@ namespace Mitero.Auth
             if (registryService.IsVdaEnvironment)
             {
                 loggingService.Info($"{LogPrefix} Detected VDA environment, attempting VDA SSO.");
-                // Takes the token the VDA token exchanger stored when it is still valid.
-                result = await vdaSsoTokenProvider.GetOAuthToken(tryLoadFromFile: true);
+                // Forces fresh credentials on this path only.
+                result = await vdaSsoTokenProvider.GetOAuthToken(tryLoadFromFile: false);
                 if (result != null)
                 {
                     loggingService.Info($"{LogPrefix} Obtained OAuth token with VDA SSO.");

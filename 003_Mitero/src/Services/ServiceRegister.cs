@@ -14,9 +14,6 @@ using Mitero.Auth.Credentials;
 using Mitero.Auth.SAML;
 using Mitero.Auth.VdaSSO;
 using Mitero.Auth.WebPop;
-using Mitero.Auth.WorkspaceSSO;
-using Mitero.Auth.Connector.SSO;
-using Obrotro.Workspace.Client.SDK;
 using Mitero.Exceptions;
 using Mitero.Extensions;
 using Mitero.Factory;
@@ -243,9 +240,6 @@ namespace Mitero.Services
                 ioc.TryRegister<IWebPopAuthTokenProvider, WebPopAuthTokenProvider>();
                 ioc.TryRegister<IOAuthServiceFactory, OAuthServiceFactory>();
                 ioc.TryRegister<IOAuthTokenProvider, OAuthTokenProvider>();
-                ioc.TryRegister<ICWAWorkspaceApp, CWAWorkspaceApp>();
-                ioc.TryRegister<IWorkspaceSsoTokenProvider, WorkspaceSsoTokenProvider>();
-                ioc.TryRegister<IConnectorWorkspaceSsoService, ConnectorWorkspaceSsoService>();
                 ioc.TryRegister<ILoginService, LoginService>();
             }
             catch (Exception ex)
