@@ -155,7 +155,8 @@ namespace ShareFile.Api.Client.Requests.Providers
                 Account = new Account
                 {
                     Id = CloudStore.NewId("a"),
-                    Subdomains = new List<string> { "local" },
+                    // The subdomains the account is reached at are added as tokens are issued for them.
+                    Subdomains = new List<string>(),
                     IsFreeTrial = false,
                     PlanTrack = "Enterprise",
                     HasConnector = false,

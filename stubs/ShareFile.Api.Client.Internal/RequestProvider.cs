@@ -22,14 +22,14 @@ namespace ShareFile.Api.Client.Requests.Providers
     /// <see cref="CloudStore"/>. Every request except the token endpoints must carry a bearer
     /// token the store issued and that has not expired.
     /// </summary>
-    public class RequestProvider : IRequestProvider
+    public class RequestProvider : IRequestProvider, IIssuedTokens
     {
         const string RootId = "top";
         const long TokenLifetimeSeconds = 8 * 60 * 60;
         static readonly Regex ItemIdPattern = new Regex(@"Items\(([^)]+)\)", RegexOptions.IgnoreCase);
         static readonly Regex EncryptedEmailIdPattern = new Regex(@"EncryptedEmails\(([A-Za-z0-9]+)\)", RegexOptions.IgnoreCase);
         static readonly Regex EncryptedEmailLinkPattern = new Regex(@"/ee-([A-Za-z0-9]+)$", RegexOptions.IgnoreCase);
-        static readonly Regex ShareIdPattern = new Regex(@"Shares\(([A-Za-z0-9]+)\)", RegexOptions.IgnoreCase);
+        static readonly Regex ShareIdPattern = new Regex(@"Shares\(([A-Za-z0-9_]+)\)", RegexOptions.IgnoreCase);
         const string EncryptedEmailsFolder = ".encrypted-emails";
         static readonly string[] PreviewableExtensions =
         {
@@ -58,6 +58,8 @@ namespace ShareFile.Api.Client.Requests.Providers
                 case "DsAuth": return DsAuthToken(q);
                 case null: return ConnectorToken(q);
                 case "ConnectorSSO" when q.Action == "ExchangeCwcTicket": return ExchangeCwcTicket(q);
+                case "Items" when q.Action == "Upload" && ShareIdPattern.IsMatch(((FileUploader)q.Body).Request.Parent?.AbsoluteUri ?? string.Empty):
+                    return UploadToRequestShare(q, token);
             }
 
             var user = Authenticate(q);
@@ -68,7 +70,7 @@ namespace ShareFile.Api.Client.Requests.Providers
                 case "Items/RecentFiles": return GetRecentFiles(q);
                 case "Items/CheckIfPreviewable": return CheckIfPreviewable(q);
                 case "Items/Download": return Download(q);
-                case "Items/Upload": return Upload(q, token);
+                case "Items/Upload": return Upload(q, RelativePath(((FileUploader)q.Body).Request.Parent), token);
                 case "Users/": return user;
                 case "Users/TopFolders": return new ODataFeed<Item> { Feed = new List<Item> { GetItem(EntityUri("Items", RootId)) } };
                 case "Accounts/": return CloudStore.Read(d => d.Account);
@@ -137,6 +139,28 @@ namespace ShareFile.Api.Client.Requests.Providers
             return record;
         }
 
+        /// <summary>Issues a token pair for the account; the subdomain it is issued for is one the account serves from then on.</summary>
+        static TokenRecord IssueForAccount(StoreData data, string subdomain, string apiControlPlane, string appControlPlane)
+        {
+            if (!string.IsNullOrEmpty(subdomain) && !data.Account.Subdomains.Contains(subdomain, StringComparer.OrdinalIgnoreCase))
+            {
+                data.Account.Subdomains = data.Account.Subdomains.Concat(new[] { subdomain }).ToList();
+            }
+            return Issue(data, subdomain, apiControlPlane, appControlPlane);
+        }
+
+        public OAuthToken FindIssued(string accessToken)
+        {
+            var record = CloudStore.Read(d => d.Tokens.FirstOrDefault(t => t.AccessToken == accessToken));
+            if (record == null)
+            {
+                return null;
+            }
+            var token = ToOAuthToken(record);
+            token.ExpirationDate = record.Expires;
+            return token;
+        }
+
         static OAuthToken ToOAuthToken(TokenRecord record) => new OAuthToken
         {
             AccessToken = record.AccessToken,
@@ -179,12 +203,12 @@ namespace ShareFile.Api.Client.Requests.Providers
                         return null;
                     }
                     d.Tokens.Remove(old);
-                    return Issue(d, old.Subdomain, old.ApiControlPlane, old.ApplicationControlPlane);
+                    return IssueForAccount(d, old.Subdomain, old.ApiControlPlane, old.ApplicationControlPlane);
                 }
                 if (grantType == "authorization_code" || grantType == "saml2_bearer")
                 {
                     var (subdomain, controlPlane) = SplitHost(client.BaseUri);
-                    return Issue(d, source?.Subdomain ?? subdomain, source?.ApiControlPlane ?? controlPlane, source?.ApplicationControlPlane);
+                    return IssueForAccount(d, source?.Subdomain ?? subdomain, source?.ApiControlPlane ?? controlPlane, source?.ApplicationControlPlane);
                 }
                 return null;
             });
@@ -204,7 +228,7 @@ namespace ShareFile.Api.Client.Requests.Providers
                 throw new WebAuthenticationException("No workspace token was presented.", q.RequestUri);
             }
             var (subdomain, controlPlane) = SplitHost(q.RequestUri);
-            var record = CloudStore.Update(d => Issue(d, subdomain, controlPlane, null));
+            var record = CloudStore.Update(d => IssueForAccount(d, subdomain, controlPlane, null));
             return new OAuthTokenMetadata
             {
                 AccessToken = record.AccessToken,
@@ -475,10 +499,9 @@ namespace ShareFile.Api.Client.Requests.Providers
         /// Writes the uploader's stream into the parent folder in parts, reporting progress after
         /// each, and records the file's expiry.
         /// </summary>
-        UploadResponse Upload(QueryBase q, CancellationToken token)
+        UploadResponse Upload(QueryBase q, string parent, CancellationToken token)
         {
             var uploader = (FileUploader)q.Body;
-            var parent = RelativePath(uploader.Request.Parent);
             if (!Directory.Exists(FullPath(parent)))
             {
                 throw new ODataException(HttpStatusCode.NotFound, ExceptionReason.NotFound, $"No folder at {parent}.");
@@ -529,6 +552,18 @@ namespace ShareFile.Api.Client.Requests.Providers
             {
                 new UploadedFile { Id = id, url = EntityUri("Items", id), FileName = name, Size = written },
             };
+        }
+
+        /// <summary>
+        /// An upload into a request share the store holds, taken as its upload link takes it: with
+        /// no token, into the share's folder. A share the store does not hold is not found.
+        /// </summary>
+        UploadResponse UploadToRequestShare(QueryBase q, CancellationToken token)
+        {
+            var id = ShareIdPattern.Match(((FileUploader)q.Body).Request.Parent.AbsoluteUri).Groups[1].Value;
+            var share = CloudStore.Read(d => d.Shares.FirstOrDefault(s => s.Id == id && s.ShareType == ShareType.Request))
+                ?? throw new ODataException(HttpStatusCode.NotFound, ExceptionReason.NotFound, $"No such request share: {id}");
+            return Upload(q, RelativePath(share.Parent?.url), token);
         }
 
         #endregion

@@ -133,4 +133,10 @@ namespace ShareFile.Api.Client.Requests.Providers
         Task ExecuteAsync(IQuery query, CancellationToken token = default);
         Task<T> ExecuteAsync<T>(IQuery<T> query, CancellationToken token = default) where T : class;
     }
+
+    /// <summary>The store's side of a session: the whole token (refresh token, expiry) for an access token it issued, or null.</summary>
+    public interface IIssuedTokens
+    {
+        Security.Authentication.OAuth2.OAuthToken FindIssued(string accessToken);
+    }
 }

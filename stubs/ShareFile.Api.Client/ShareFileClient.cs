@@ -142,8 +142,9 @@ namespace ShareFile.Api.Client
         }
 
         /// <summary>
-        /// Points the client at the account's own address and presents the access token there. A
-        /// token this client already holds with the same access token keeps its refresh data.
+        /// Points the client at the account's own address and presents the access token there, as
+        /// the whole token: the one this client already holds with the same access token, else the
+        /// one the store issued, so that it can be refreshed.
         /// </summary>
         public void InitSession(Uri baseUri, string accessToken)
         {
@@ -157,7 +158,8 @@ namespace ShareFile.Api.Client
                 }
             }
             BaseUri = baseUri;
-            AddOAuthCredentials(known ?? new OAuthToken { AccessToken = accessToken, ExpirationDate = DateTimeOffset.MaxValue });
+            AddOAuthCredentials(known ?? (Provider as IIssuedTokens)?.FindIssued(accessToken)
+                ?? new OAuthToken { AccessToken = accessToken, ExpirationDate = DateTimeOffset.MaxValue });
         }
 
         public IUploader GetFileUploader(UploadSpecificationRequest request, Stream stream, FileUploaderConfig config = null, int? expirationDays = null) =>

@@ -90,6 +90,20 @@ namespace Mitero.Tests
         }
 
         [Fact]
+        public void TokenThatExpiredAfterSignInIsRefreshedAndTheCallRetried()
+        {
+            Settings.AuthSettings.Token = IssueToken();
+            Assert.True(Login.LogIn().Result);
+            var signedIn = Settings.AuthSettings.Token.AccessToken;
+            CloudStore.Update(d => { d.Tokens.ForEach(t => t.Expires = DateTimeOffset.Now.AddMinutes(-1)); return true; });
+
+            Assert.NotNull(ioc.GetInstance<ShareFile.Api.Client.IShareFileClient>().Users.Get().ExecuteAsync().Result);
+
+            Assert.True(Login.LoggedIn);
+            Assert.NotEqual(signedIn, Settings.AuthSettings.Token.AccessToken);
+        }
+
+        [Fact]
         public void RefusedTokenSignsOutAndQueuesTheLoginErrorDialog()
         {
             var expired = false;

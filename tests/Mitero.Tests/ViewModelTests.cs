@@ -126,6 +126,8 @@ namespace Mitero.Tests
         public async Task SelectedItemsValidatorsRejectViewOnlyZoneAndShareLatest()
         {
             CloudStore.Update(d => d.Capabilities.Remove(CapabilityName.OutlookSharingLatestVersion));
+            // Sign-in cached the account's capabilities; read them again as the next sign-in would.
+            await ioc.GetInstance<Mitero.Services.Capabilities.ICapabilityService>().GetAccountCapabilitiesAsync(force: true);
 
             // View only: a file the account cannot show as a preview is refused.
             var browser = await OpenReportsAsync(new ItemBrowserOptions { ItemBrowserUsage = ItemBrowserUsage.SendShare, ViewOnly = true, ShareLatestVersion = false });

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Mitero.Enums;
 using Mitero.Services;
+using Mitero.Services.Capabilities;
 using ShareFile.Api.Client;
 using ShareFile.Api.Client.Models;
 using Keys = Mitero.Settings.SettingsProviderKeys.ShareFileSettings;
@@ -24,7 +25,8 @@ namespace Mitero.Settings
         {
             this.settingsProvider = settingsProvider ?? throw new ArgumentNullException(nameof(settingsProvider));
 
-            Account = settingsProvider.GetValueOrDefault<Account>(Keys.Account);
+            // Like User, an empty account until one signs in.
+            Account = settingsProvider.GetValueOrDefault<Account>(Keys.Account) ?? new Account { Subdomains = new List<string>(), Preferences = new AccountPreferences() };
             User = settingsProvider.GetValueOrDefault<AccountUser>(Keys.User) ?? new AccountUser();
             FileBox = settingsProvider.GetValueOrDefault<Folder>(Keys.FileBox);
             AccessRights = settingsProvider.GetValueOrDefault<List<ShareAccessRight>>(Keys.AccessRights) ?? new List<ShareAccessRight>();
@@ -69,8 +71,8 @@ namespace Mitero.Settings
         }
 
         /// <summary>
-        /// Reloads the account with its preferences and, for users allowed one, the file box folder.
-        /// Nothing is saved here.
+        /// Reloads the account with its preferences, for users allowed one the file box folder, and
+        /// whether the account allows workflows and connector sharing. Nothing is saved here.
         /// </summary>
         public async Task RefreshFromApiAsync(IInternalShareFileClient api, Session session)
         {
@@ -86,6 +88,10 @@ namespace Mitero.Settings
             {
                 FileBox = await api.Items.Get(api.Items.GetAlias(ItemAlias.FileBox)).Expand("Zone").ExecuteAsync().ConfigureAwait(false) as Folder;
             }
+
+            var capabilities = await ServiceLocator.Current.GetInstance<ICapabilityService>().GetAccountCapabilitiesAsync(force: true).ConfigureAwait(false);
+            WorkflowsEnabled = capabilities.SupportsWorkflows();
+            ConnectorSharingEnabled = capabilities.SupportsConnectorSharing();
         }
     }
 }
