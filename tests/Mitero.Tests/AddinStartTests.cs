@@ -27,6 +27,7 @@ namespace Mitero.Tests
         readonly object savedSubdomain = Registry.GetValue(SsoKey, "subdomain", null);
         readonly object savedApiCp = Registry.GetValue(SsoKey, "apicp", null);
         readonly TokenEndpointServer server;
+        readonly bool vdaKeyWasThere;
 
         public AddinStartTests()
         {
@@ -36,6 +37,7 @@ namespace Mitero.Tests
             Registry.SetValue(SsoKey, "apicp", $"vda-sso.test:{port}");
             using (var machine = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32))
             {
+                vdaKeyWasThere = machine.OpenSubKey(VdaKey) != null;
                 machine.CreateSubKey(VdaKey).Dispose();
             }
 
@@ -49,7 +51,10 @@ namespace Mitero.Tests
             server.Stop();
             using (var machine = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32))
             {
-                machine.DeleteSubKeyTree(VdaKey, false);
+                if (!vdaKeyWasThere)
+                {
+                    machine.DeleteSubKeyTree(VdaKey, false);
+                }
             }
 
             Registry.SetValue(SsoKey, "subdomain", savedSubdomain ?? "");
