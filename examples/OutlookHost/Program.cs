@@ -16,8 +16,8 @@ namespace OutlookHost
 {
     internal static class Program
     {
-        private const string Help = "commands: new-mail [subject] | open <entryId> | select <entryId> | attach <path> | to <address> | "
-            + "click <control> [pressed] | send | list <Inbox|Drafts|Outbox|Sent Items> | quit";
+        private const string Help = "commands: new-mail [subject] | open <entryId> | select <entryId> | reply <entryId> | attach <path> | to <address> | "
+            + "body <text> | click <control> [pressed] | send | list <Inbox|Drafts|Outbox|Sent Items> | quit";
 
         private static ApplicationObject outlook;
         private static ADXAddinModule module;
@@ -30,6 +30,8 @@ namespace OutlookHost
             // Outlook's main thread: the module posts its messages (SendMessage) here, and every command runs here.
             var mainThread = new MainThreadContext();
             SynchronizationContext.SetSynchronizationContext(mainThread);
+            // Mono's Windows Forms would replace it with its own (never pumped here) when the first form is made.
+            System.Windows.Forms.WindowsFormsSynchronizationContext.AutoInstall = false;
 
             outlook = new ApplicationObject(args.Length > 0 ? args[0] : "user@example.com");
             var moduleType = Assembly.Load("Mitero").GetType("Mitero.AddinModule", true);
@@ -75,11 +77,20 @@ namespace OutlookHost
                     case "select":
                         Select((MailItem)outlook.Session.GetItemFromID(argument));
                         break;
+                    case "reply":
+                        ((MailItemObject)outlook.Session.GetItemFromID(argument)).Reply()?.Display();
+                        break;
                     case "attach":
                         CurrentMail()?.Attachments.Add(Path.GetFullPath(argument));
                         break;
                     case "to":
                         CurrentMail()?.Recipients.Add(argument);
+                        break;
+                    case "body":
+                        if (CurrentMail() is MailItem current)
+                        {
+                            current.Body = argument;
+                        }
                         break;
                     case "click":
                         Click(argument);

@@ -12,6 +12,7 @@ using Microsoft.Office.Interop.Outlook.InMemory;
 using Mitero.Auth;
 using Mitero.Auth.Credentials;
 using Mitero.Banner;
+using Mitero.EncryptedEmail;
 using Mitero.Mail;
 using Mitero.Models;
 using Mitero.Services;
@@ -21,6 +22,7 @@ using Mitero.ShareInfo;
 using Mitero.Wpf.Dialogs;
 using Mitero.Wpf.Dialogs.ItemBrowser;
 using Mitero.Wpf.Models;
+using Mitero.Wpf.ViewModels.EncryptedEmail;
 using Mitero.Wpf.ViewModels.ItemBrowser;
 using ShareFile.Api.Client;
 using ShareFile.Api.Client.Models;
@@ -158,6 +160,37 @@ namespace Mitero.Tests
             var share = CloudStore.Read(d => d.Shares.Single(s => s.ShareType.Enum == ShareType.Request));
             Assert.Contains(share.Uri.ToString(), mail.HTMLBody);
             Assert.DoesNotContain(tempId, mail.HTMLBody);
+        }
+
+        // The view model resumes through UIContextAwaiter, whose Dispatcher.BeginInvoke(Delegate, object[]) Mono's
+        // WindowsBase does not implement: the NotImplementedException is thrown on the thread pool and ends the run.
+        [Fact(Skip = "Mono: Dispatcher.BeginInvoke(Delegate, object[]) is not implemented (UIContextAwaiter)")]
+        public void ReplyToAReceivedEncryptedMailCarriesItsDecryptedText()
+        {
+            // The add-in's encrypted send to the own address; the transport files a copy in the Inbox.
+            var mail = NewMail(OlBodyFormat.olFormatHTML, "Meet at the north gate");
+            mail.To = "user@example.com";
+            mail.SetIsEncryptedProperty(true);
+            mail.Save();
+            var spec = new SendSpecification(mail.EntryID, OlDefaultFolders.olFolderDrafts, new List<ShareInfoBase>(), true, "Plans",
+                mail.GetRecipientEmails(), ioc.GetInstance<ISettingsProvider>().ShareFileSettings.User.Id);
+            ioc.GetInstance<IMailService>().ProcessSentMailItemAsync(spec).Wait();
+            var received = (MailItemObject)outlook.Session.GetDefaultFolder(OlDefaultFolders.olFolderInbox).Items.GetLast();
+
+            // Selected in the main window, where the encrypted-mail region decrypts it (on a timer thread, which
+            // Mono's Windows Forms would otherwise give its own, never pumped, context once the region is made).
+            WindowsFormsSynchronizationContext.AutoInstall = false;
+            ((ExplorerObject)outlook.ActiveExplorer()).AddToSelection(received);
+            ioc.GetInstance<IExplorerService>().HandleExplorerSelectionChanged();
+            SpinWait.SpinUntil(() => ioc.ContainsCreated<IEncryptedEmailViewModel>(received.EntryID)
+                && ioc.GetInstance<IEncryptedEmailViewModel>(received.EntryID).MessageContent != null, 10000);
+
+            // Answered: the reply opens in a window.
+            var reply = received.Reply();
+            reply.Display();
+            ioc.GetInstance<IInspectorService>().HandleInspectorActivate(reply.GetInspector);
+
+            Assert.Contains("Meet at the north gate", reply.Body);
         }
 
         private MailItemObject NewMail(OlBodyFormat format, string body)

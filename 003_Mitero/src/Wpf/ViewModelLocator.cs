@@ -1,3 +1,4 @@
+using System.Linq;
 using GalaSoft.MvvmLight;
 using Mitero.Wpf.ViewModels.EncryptedEmail;
 using Mitero.Wpf.ViewModels.ItemBrowser;
@@ -7,15 +8,16 @@ using Mitero.Wpf.ViewModels.OptionsDialog;
 namespace Mitero
 {
     /// <summary>
-    /// Hands the views the view models kept in the container (one instance each). The Clear
-    /// methods drop the kept instance, so the next request builds a fresh one, e.g. after the
-    /// user changed.
+    /// Hands the views the view models kept in the container (one instance each, the encrypted
+    /// mail's one per mail). The Clear methods drop the kept instances, so the next request builds
+    /// a fresh one, e.g. after the user changed.
     /// </summary>
     public class ViewModelLocator
     {
         public static HelpOptionsViewModel HelpOptionsViewModel => Ioc.ServiceLocator.GetInstance<HelpOptionsViewModel>();
 
-        public static IEncryptedEmailViewModel EncryptedEmailViewModel => Ioc.ServiceLocator.GetInstance<IEncryptedEmailViewModel>();
+        /// <summary>The view model of the encrypted mail with this EntryID (one per mail).</summary>
+        public static IEncryptedEmailViewModel GetEncryptedEmailViewModel(string entryId) => Ioc.ServiceLocator.GetInstance<IEncryptedEmailViewModel>(entryId);
 
         public static IMessageHeaderViewModel MessageHeaderViewModel => Ioc.ServiceLocator.GetInstance<IMessageHeaderViewModel>();
 
@@ -34,14 +36,17 @@ namespace Mitero
         private static void Clear<T>() where T : class
         {
             var ioc = Ioc.ServiceLocator;
-            if (ioc == null || !ioc.IsRegistered<T>() || !ioc.ContainsCreated<T>())
+            if (ioc == null || !ioc.IsRegistered<T>())
             {
                 return;
             }
 
-            var instance = ioc.GetInstance<T>();
-            (instance as ICleanup)?.Cleanup();
-            ioc.Unregister(instance);
+            // Every created instance, the keyed ones included.
+            foreach (var instance in ioc.GetAllCreatedInstances<T>().ToList())
+            {
+                (instance as ICleanup)?.Cleanup();
+                ioc.Unregister(instance);
+            }
         }
     }
 }

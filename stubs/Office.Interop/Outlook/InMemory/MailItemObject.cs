@@ -17,6 +17,8 @@ namespace Microsoft.Office.Interop.Outlook.InMemory
 
     public class MailItemObject : MailItem
     {
+        // The named properties that hold a message's internet headers.
+        private const string InternetHeaders = "http://schemas.microsoft.com/mapi/string/{00020386-0000-0000-C000-000000000046}/";
         private readonly ApplicationObject app;
         private readonly RecipientsObject recipients = new RecipientsObject();
         private readonly AttachmentsObject attachments;
@@ -118,7 +120,10 @@ namespace Microsoft.Office.Interop.Outlook.InMemory
             }
         }
 
-        /// <summary>Raises ItemSend; unless a handler cancels, closes the item's window and files it in Sent Items.</summary>
+        /// <summary>
+        /// Raises ItemSend; unless a handler cancels, closes the item's window and files it in Sent Items.
+        /// A mail to the session's own address also arrives in its Inbox.
+        /// </summary>
         public void Send()
         {
             if (app.OnItemSend(this))
@@ -129,6 +134,11 @@ namespace Microsoft.Office.Interop.Outlook.InMemory
             inspector?.Close(OlInspectorClose.olDiscard);
             Sent = true;
             MoveTo((FolderObject)app.Session.GetDefaultFolder(OlDefaultFolders.olFolderSentMail));
+            var own = app.Session.CurrentUser.Address;
+            if (recipients.List.Any(r => string.Equals(r.Address, own, StringComparison.OrdinalIgnoreCase)))
+            {
+                Deliver(own);
+            }
         }
 
         public void Display(object Modal = null) => GetInspector.Display(Modal);
@@ -177,13 +187,40 @@ namespace Microsoft.Office.Interop.Outlook.InMemory
             EntryID = NameSpaceObject.NewEntryId();
         }
 
+        /// <summary>The received copy the transport files in the Inbox: content, sender and internet headers.</summary>
+        private void Deliver(string sender)
+        {
+            var received = new MailItemObject(app)
+            {
+                Subject = Subject, SenderEmailAddress = sender, Sent = true, format = format, body = body, html = html
+            };
+            foreach (AttachmentObject attachment in attachments)
+            {
+                received.attachments.List.Add(new AttachmentObject(received.attachments, attachment.FileName,
+                    attachment.DisplayName, attachment.Content, attachment.Type));
+            }
+
+            foreach (var header in ((PropertyAccessorObject)PropertyAccessor).Values.Where(p => p.Key.StartsWith(InternetHeaders, StringComparison.OrdinalIgnoreCase)))
+            {
+                received.PropertyAccessor.SetProperty(header.Key, header.Value);
+            }
+
+            received.MoveTo((FolderObject)app.Session.GetDefaultFolder(OlDefaultFolders.olFolderInbox));
+        }
+
+        /// <summary>A response quotes the original below a separator, as HTML when the original is HTML.</summary>
         private MailItemObject Respond(string prefix, ItemResponseEventHandler handler, params string[] to)
         {
-            var response = new MailItemObject(app)
+            var response = new MailItemObject(app) { Subject = prefix + Subject };
+            if (format == OlBodyFormat.olFormatPlain)
             {
-                Subject = prefix + Subject,
-                Body = "\r\n\r\n-----Original Message-----\r\n" + body
-            };
+                response.Body = "\r\n\r\n-----Original Message-----\r\n" + body;
+            }
+            else
+            {
+                response.HTMLBody = Regex.Replace(html, @"<body\b[^>]*>", m => m.Value + "<br><br>-----Original Message-----<br>", RegexOptions.IgnoreCase);
+            }
+
             foreach (var address in to.Where(a => !string.IsNullOrEmpty(a)))
             {
                 response.recipients.Add(address);
@@ -209,7 +246,7 @@ namespace Microsoft.Office.Interop.Outlook.InMemory
     /// <summary>MAPI properties by schema name; <c>computed</c> answers the ones Outlook derives from the object.</summary>
     public class PropertyAccessorObject : PropertyAccessor
     {
-        private readonly Dictionary<string, object> values = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
+        internal readonly Dictionary<string, object> Values = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
         private readonly Func<string, object> computed;
 
         internal PropertyAccessorObject(Func<string, object> computed)
@@ -219,7 +256,7 @@ namespace Microsoft.Office.Interop.Outlook.InMemory
 
         public object GetProperty(string SchemaName)
         {
-            if (values.TryGetValue(SchemaName, out var value))
+            if (Values.TryGetValue(SchemaName, out var value))
             {
                 return value;
             }
@@ -228,7 +265,7 @@ namespace Microsoft.Office.Interop.Outlook.InMemory
                 ?? throw new COMException($"The property \"{SchemaName}\" is unknown or cannot be found.", NameSpaceObject.NotFound);
         }
 
-        public void SetProperty(string SchemaName, object Value) => values[SchemaName] = Value;
+        public void SetProperty(string SchemaName, object Value) => Values[SchemaName] = Value;
     }
 
     public class RecipientsObject : ObjectCollection<RecipientObject>, Recipients

@@ -28,8 +28,9 @@ namespace Mitero.Wpf.Dialogs.EncryptedEmail
         private string messageHtml;
 
         /// <summary>
-        /// Loads the message into the region. A different message gets a fresh view model, since
-        /// a view model decrypts only once.
+        /// Loads the message into the region. Each message has its own view model, kept under its
+        /// EntryID (a reply to it takes the decrypted text from there), since a view model decrypts
+        /// only once.
         /// </summary>
         public async void RefreshViewModel(MailItem mailItem)
         {
@@ -42,8 +43,7 @@ namespace Mitero.Wpf.Dialogs.EncryptedEmail
             {
                 if (viewModel == null || mailItem.EntryID != entryId)
                 {
-                    ViewModelLocator.ClearEncryptedEmailViewModel();
-                    UseViewModel(ViewModelLocator.EncryptedEmailViewModel);
+                    UseViewModel(ViewModelLocator.GetEncryptedEmailViewModel(mailItem.EntryID));
                     entryId = mailItem.EntryID;
                 }
 
