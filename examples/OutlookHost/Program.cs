@@ -8,6 +8,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
+using System.Windows.Threading;
 using AddinExpress.MSO;
 using Microsoft.Office.Interop.Outlook;
 using Microsoft.Office.Interop.Outlook.InMemory;
@@ -16,8 +17,8 @@ namespace OutlookHost
 {
     internal static class Program
     {
-        private const string Help = "commands: new-mail [subject] | open <entryId> | select <entryId> | attach <path> | to <address> | "
-            + "click <control> [pressed] | send | list <Inbox|Drafts|Outbox|Sent Items> | quit";
+        private const string Help = "commands: new-mail [subject] | open <entryId> | select <entryId> | reply <entryId> | attach <path> | to <address> | "
+            + "body <text> | click <control> [pressed] | send | list <Inbox|Drafts|Outbox|Sent Items> | quit";
 
         private static ApplicationObject outlook;
         private static ADXAddinModule module;
@@ -30,6 +31,8 @@ namespace OutlookHost
             // Outlook's main thread: the module posts its messages (SendMessage) here, and every command runs here.
             var mainThread = new MainThreadContext();
             SynchronizationContext.SetSynchronizationContext(mainThread);
+            // Mono's Windows Forms would replace it with its own (never pumped here) when the first form is made.
+            System.Windows.Forms.WindowsFormsSynchronizationContext.AutoInstall = false;
 
             outlook = new ApplicationObject(args.Length > 0 ? args[0] : "user@example.com");
             var moduleType = Assembly.Load("Mitero").GetType("Mitero.AddinModule", true);
@@ -75,11 +78,34 @@ namespace OutlookHost
                     case "select":
                         Select((MailItem)outlook.Session.GetItemFromID(argument));
                         break;
+                    case "reply":
+                        // Outlook raises the item's events through COM, with no .NET synchronization context current.
+                        var answered = (MailItemObject)outlook.Session.GetItemFromID(argument);
+                        var mainContext = SynchronizationContext.Current;
+                        SynchronizationContext.SetSynchronizationContext(null);
+                        MailItemObject reply;
+                        try
+                        {
+                            reply = answered.Reply();
+                        }
+                        finally
+                        {
+                            SynchronizationContext.SetSynchronizationContext(mainContext);
+                        }
+
+                        reply?.Display();
+                        break;
                     case "attach":
                         CurrentMail()?.Attachments.Add(Path.GetFullPath(argument));
                         break;
                     case "to":
                         CurrentMail()?.Recipients.Add(argument);
+                        break;
+                    case "body":
+                        if (CurrentMail() is MailItem current)
+                        {
+                            current.Body = argument;
+                        }
                         break;
                     case "click":
                         Click(argument);
@@ -316,6 +342,10 @@ namespace OutlookHost
             {
                 while (running)
                 {
+                    // The work queued to the thread's WPF dispatcher (the add-in's UIContextAwaiter) runs here too.
+                    var frame = new DispatcherFrame();
+                    Dispatcher.CurrentDispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() => frame.Continue = false));
+                    Dispatcher.PushFrame(frame);
                     if (queue.TryTake(out var work, 300))
                     {
                         try

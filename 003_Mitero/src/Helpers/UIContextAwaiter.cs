@@ -57,7 +57,7 @@ namespace Mitero.Helpers
 			// on the dispatcher rather than done on the awaiting thread.
 			Action<Action> continuationCatcher = (Action c) => { this.awaiter.OnCompleted(c); };
 
-			Dispatcher.BeginInvoke(continuationCatcher, new object[] {continuation});
+			Dispatcher.BeginInvoke(DispatcherPriority.Normal, continuationCatcher, continuation);
 		}
 
 		public void GetResult()
@@ -105,7 +105,7 @@ namespace Mitero.Helpers
 				taskAwaiter.OnCompleted(c);
 			};
 
-			UIContextAwaiter.Dispatcher.BeginInvoke(continuationCatcher, new object[] {continuation});
+			UIContextAwaiter.Dispatcher.BeginInvoke(DispatcherPriority.Normal, continuationCatcher, continuation);
 		}
 
 		public T GetResult()
