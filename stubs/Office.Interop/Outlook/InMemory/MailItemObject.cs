@@ -159,11 +159,7 @@ namespace Microsoft.Office.Interop.Outlook.InMemory
             var response = Respond("FW: ", Forwarding);
             if (response != null)
             {
-                foreach (AttachmentObject attachment in attachments)
-                {
-                    response.attachments.List.Add(new AttachmentObject(response.attachments, attachment.FileName,
-                        attachment.DisplayName, attachment.Content, attachment.Type));
-                }
+                CopyAttachmentsTo(response);
             }
 
             return response;
@@ -187,6 +183,15 @@ namespace Microsoft.Office.Interop.Outlook.InMemory
             EntryID = NameSpaceObject.NewEntryId();
         }
 
+        private void CopyAttachmentsTo(MailItemObject other)
+        {
+            foreach (AttachmentObject attachment in attachments)
+            {
+                other.attachments.List.Add(new AttachmentObject(other.attachments, attachment.FileName,
+                    attachment.DisplayName, attachment.Content, attachment.Type));
+            }
+        }
+
         /// <summary>The received copy the transport files in the Inbox: content, sender and internet headers.</summary>
         private void Deliver(string sender)
         {
@@ -194,11 +199,7 @@ namespace Microsoft.Office.Interop.Outlook.InMemory
             {
                 Subject = Subject, SenderEmailAddress = sender, Sent = true, format = format, body = body, html = html
             };
-            foreach (AttachmentObject attachment in attachments)
-            {
-                received.attachments.List.Add(new AttachmentObject(received.attachments, attachment.FileName,
-                    attachment.DisplayName, attachment.Content, attachment.Type));
-            }
+            CopyAttachmentsTo(received);
 
             foreach (var header in ((PropertyAccessorObject)PropertyAccessor).Values.Where(p => p.Key.StartsWith(InternetHeaders, StringComparison.OrdinalIgnoreCase)))
             {
