@@ -35,7 +35,8 @@ namespace Mitero
             string version;
             // Names not in the table fall through and return null, which lets the runtime keep
             // looking and fail as usual if nothing else resolves it.
-            if (bindingRedirects.TryGetValue(assemblyName.Name!, out version))
+            if (bindingRedirects.TryGetValue(assemblyName.Name!, out version)
+                && !string.Equals(new AssemblyName(version).FullName, assemblyName.FullName, System.StringComparison.OrdinalIgnoreCase))
             {
                 // Loading by full display name pins the exact version and public key token written
                 // in the table, whatever version the caller asked for.
