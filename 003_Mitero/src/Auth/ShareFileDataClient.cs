@@ -105,8 +105,8 @@ namespace Mitero.Auth
                 catch (Exception ex) when (IsShareFileAuthenticationFailure(ex) && tokenExists)
                 {
                     var loginService = ServiceLocator.Current.GetInstance<ILoginService>();
-                    // If we're not logged in, we don't want to keep retrying.
-                    if (!loginService.LoggedIn)
+                    // If we're not logged in or no retry remains, we don't want to keep retrying.
+                    if (!loginService.LoggedIn || attempts <= 0)
                     {
                         throw;
                     }
