@@ -33,7 +33,7 @@ namespace Mitero.Banner {
             
             // A body that already holds TempID has a banner from an earlier insert, so that banner
             // is rebuilt in place rather than a second one being added.
-            if (mailBody.Contains(info.TempID)) {
+            if (info.File != null && mailBody.Contains(info.TempID)) {
                 LoggingService.Debug($"Workflow body contains TempID {info.TempID}");
                 
                 LoggingService.Info("Replace existing banner...");
@@ -102,8 +102,10 @@ namespace Mitero.Banner {
                     MaxFileNameStringWidthPx,
                     MaxFileNameCharsRawTruncation);
                 
-            var dueDateString = string.Format(culture.GetLocalizedResource("Workflows_HtmlBannerDueDate"),
-                info.WorkflowOptions.Due.GetValueOrDefault().ToShortDateString());
+            var dueDateString = info.WorkflowOptions.Due.HasValue
+                ? string.Format(culture.GetLocalizedResource("Workflows_HtmlBannerDueDate"),
+                    info.WorkflowOptions.Due.GetValueOrDefault().ToShortDateString())
+                : string.Empty;
                 
             // This row draws only the 2px rule above the file row; zero line height keeps it from
             // adding vertical space.
