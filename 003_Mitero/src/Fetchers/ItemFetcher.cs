@@ -57,7 +57,7 @@ namespace Mitero.Fetchers
 												// root level children directly without showing the root level itself
 												if(ConnectorGroups.IsPersonalCloudConnector(child.Id))
 												{
-													return (await GetChildrenAsync(child, token)).First();
+													return (await GetChildrenAsync(child, token))?.FirstOrDefault();
 												}
 												return child;
 											});
@@ -74,7 +74,7 @@ namespace Mitero.Fetchers
 				results.Add(settingsProvider.ShareFileSettings.FileBox);
 			}
 
-			results.AddRange(personalFolders);
+			results.AddRange(personalFolders.Where(folder => folder != null));
 
 			return results;
 		}
