@@ -24,6 +24,10 @@ namespace Mitero.Helpers
 			// Two threads missing at once both build an image; Add keeps the first entry and the
 			// other caller gets its own uncached copy.
 			bitmap = new BitmapImage(uri);
+			if (bitmap.CanFreeze)
+			{
+				bitmap.Freeze();
+			}
 
 			CacheItemPolicy cacheItemPolicy = new CacheItemPolicy
 			{
