@@ -125,7 +125,7 @@ namespace Mitero.Helpers
             try
             {
                 // Any valid JSON token counts here, including arrays and scalars.
-                // RemoveSensitiveDataJson then accepts only objects and returns anything else
+                // RemoveSensitiveDataJson then redacts objects and arrays and returns anything else
                 // unchanged.
                 NewtonsoftLinq.JToken.Parse(data);
                 return true;
@@ -140,12 +140,10 @@ namespace Mitero.Helpers
         {
             try
             {
-                var deserialized = NewtonsoftLinq.JObject.Parse(json);
-                var properties = deserialized.Properties();
-                foreach (var property in properties)
-                {
-                    RemoveSensitiveDataFromJObject(property);
-                }
+                var deserialized = NewtonsoftLinq.JToken.Parse(json) as NewtonsoftLinq.JContainer;
+                if (deserialized == null)
+                    return json;
+                RemoveSensitiveDataFromJObject(deserialized);
                 return deserialized.ToString(Json.Formatting.None);
             }
             catch
