@@ -15,9 +15,9 @@ namespace Mitero.Helpers
         {
             try
             {
-                // OpenOrCreate does not truncate, so an existing file that is larger than the new
-                // archive keeps trailing bytes after it. Delete the file first if that matters.
-                using (FileStream zipToOpen = new FileStream(outputFile, FileMode.OpenOrCreate))
+                // Create truncates an existing file, so no trailing bytes from an earlier
+                // archive remain after the new one.
+                using (FileStream zipToOpen = new FileStream(outputFile, FileMode.Create))
                 {
                     using (ZipArchive archive = new ZipArchive(zipToOpen, ZipArchiveMode.Create))
                     {
