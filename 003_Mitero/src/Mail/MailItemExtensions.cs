@@ -936,9 +936,13 @@ namespace Mitero.Mail
         /// <returns></returns>
         private static bool EeUrlHasValidSubdomain(string url)
         {
+            var settings = ServiceLocator.Current.GetInstance<ISettingsProvider>();
             return !string.IsNullOrWhiteSpace(url) &&
-                   ServiceLocator.Current.GetInstance<ISettingsProvider>().ShareFileSettings.Account.Subdomains.Any(s => 
-                       url.StartsWith($"https://{s}.", StringComparison.OrdinalIgnoreCase));
+                   Uri.TryCreate(url, UriKind.Absolute, out var uri) &&
+                   uri.Scheme == Uri.UriSchemeHttps &&
+                   settings.ShareFileSettings.Account.Subdomains.Any(s => 
+                       new[] { settings.AuthSettings.Token?.ApplicationControlPlane, settings.AuthSettings.Token?.ApiControlPlane }
+                           .Any(cp => string.Equals(uri.Authority, $"{s}.{cp}", StringComparison.OrdinalIgnoreCase)));
         }
 
         /// <summary>
