@@ -3,7 +3,7 @@ namespace Mitero.Services.Analytics.Events
     /// <summary>
     /// save > attachment mode to
     /// </summary>
-    public enum FileLocation {PC, ShareFile, LocalDisk}
+    public enum FileLocation {PC, ShareFile}
 
     /// <summary>
     /// The values mirror the attachment conversion modes.

@@ -35,9 +35,9 @@ namespace Mitero.Services.Analytics.Events
 
         private string GetEventName(string eventType, bool withLocalFile)
         {
-            // For example, an approval with a local file becomes "Workflow/Approval/LocalDisk", if
+            // For example, an approval with a local file becomes "Workflow/Approval/PC", if
             // the enum member name is the text that is written.
-            return $"Workflow/{eventType}/{(withLocalFile ? FileLocation.LocalDisk : FileLocation.ShareFile)}";
+            return $"Workflow/{eventType}/{(withLocalFile ? FileLocation.PC : FileLocation.ShareFile)}";
         }
 
         /// <summary>
