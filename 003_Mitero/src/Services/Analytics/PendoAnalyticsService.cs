@@ -134,8 +134,8 @@ internal class PendoAnalyticsService : IAnalyticsService
 
         if (settingsProvider.PluginSettings?.AnalyticsID is null || sampleRate >= 100) { return false; }
 
-        // An event is kept when the bucket is below the rate. At a rate of 25, bucket 17 is kept
+        // An event is kept when the bucket is below the rate times 100. At a rate of 25, bucket 17 is kept
         // and bucket 3000 is dropped.
-        return Math.Abs(settingsProvider.PluginSettings.AnalyticsID.GetHashCode()) % 10_000 >= sampleRate;
+        return Math.Abs(settingsProvider.PluginSettings.AnalyticsID.GetHashCode()) % 10_000 >= sampleRate * 100;
     }
 }
