@@ -292,8 +292,9 @@ namespace Mitero.Services
 								{
 									if (innerInspector == ActiveAttachmentInspector)
 									{
-										ComObjectHelper.Release(inspector);
+										ComObjectHelper.Release(inspector, mailItem);
 										inspector = innerInspector;
+										mailItem = inspector.CurrentItem as MailItem;
 										inspector.Display();
 										break;
 									}
@@ -396,10 +397,11 @@ namespace Mitero.Services
 							// Rewriting the body with its own content and then setting the cursor
 							// again runs later, in the window's context, after the banner insert
 							// has changed the body.
-							delayedActionService.ExecuteWithContextAsync(AttachmentsInProgressWindowType.Value, m =>
+							var processingWindowType = AttachmentsInProgressWindowType.Value;
+							delayedActionService.ExecuteWithContextAsync(processingWindowType, m =>
 							{
 								m.SetMailBody(m.GetMailBody());
-								m.SetInsertionPoint(currentCursorPosition, AttachmentsInProgressWindowType.Value);
+								m.SetInsertionPoint(currentCursorPosition, processingWindowType);
 							});
 						}
 					}
