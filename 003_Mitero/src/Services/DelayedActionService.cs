@@ -13,6 +13,7 @@ namespace Mitero.Services
         const int WM_DELEGATEMIN = 20000;
         const int WM_DELEGATEMAX = 30000;
         private static Random random = new Random((int)DateTime.Now.Ticks);
+        private static readonly object randomLock = new object();
 
         private readonly IOutlookMessaging outlookMessaging;
         private ConcurrentDictionary<int, DelayedActionBase> delayedActions = new ConcurrentDictionary<int, DelayedActionBase>();
@@ -34,12 +35,19 @@ namespace Mitero.Services
 
         private Task EnqueueAction(DelayedActionBase action)
         {
-            var id = GetRandomId();
+            int id;
+            bool added;
 
             // The action is stored before the message is sent so the handler can find it when the
             // message arrives. The returned task finishes only when HandleSendMessage runs this
             // id.
-            if (delayedActions.TryAdd(id, action))
+            lock (randomLock)
+            {
+                id = GetRandomId();
+                added = delayedActions.TryAdd(id, action);
+            }
+
+            if (added)
             {
                 outlookMessaging.SendMessage(id);
                 return action.TaskCompletionSource.Task;
