@@ -217,6 +217,8 @@ public class ExplorerService : IExplorerService {
 		IntPtr unkMailItem = Marshal.GetIUnknownForObject(mailItem);
 		Marshal.AddRef(unkMailItem);
 		var inlineMailItem = Marshal.GetObjectForIUnknown(unkMailItem);
+		Marshal.Release(unkMailItem);
+		Marshal.Release(unkMailItem);
 
 		itemEvents.ConnectTo(inlineMailItem as MailItem);
 
