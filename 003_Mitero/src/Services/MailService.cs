@@ -544,8 +544,14 @@ namespace Mitero.Services
             // The ItemSend handler is detached around Send so the add-in's own send doesn't
             // re-enter PrepareItemForSend and get processed a second time.
             addinModule.RemoveItemSendEventHandler();
-            mailItem.Send();
-            addinModule.AddItemSendEventHandler();
+            try
+            {
+                mailItem.Send();
+            }
+            finally
+            {
+                addinModule.AddItemSendEventHandler();
+            }
         }
 
         /// <summary>
