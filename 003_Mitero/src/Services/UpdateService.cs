@@ -341,6 +341,8 @@ namespace Mitero.Services
                 {
                     loggingService.Error(ex, $"{LogPrefix} Unable to get canary version from API due to revoked/expired token.");
                     Messenger.Current.Send(new DisplayTokenExpiredDialogMessage());
+                    updateInProgress = false;
+                    StartUpdateLoop();
                     return;
                 }
                 catch (Exception ex)
