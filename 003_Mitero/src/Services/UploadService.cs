@@ -124,6 +124,7 @@ namespace Mitero.Services
         /// </summary>
         private async void LoopTimer_Elapsed(object sender, ElapsedEventArgs e)
         {
+            SendSpecification sendSpec = null;
             try
             {
                 // Each early return still passes through the finally block, which restarts the
@@ -140,7 +141,7 @@ namespace Mitero.Services
 
                 // The count check above can race with other dequeues, so an empty dequeue here
                 // simply waits for the next tick.
-                if (!uploadQueue.TryDequeue(out var sendSpec))
+                if (!uploadQueue.TryDequeue(out sendSpec))
                 {
                     return;
                 }
@@ -181,9 +182,9 @@ namespace Mitero.Services
                     sendSpec.UploadFailureCount++;
                 }
                 
-                // A message is given up after exactly three failed rounds. Until then it goes back
+                // A message is given up after three failed rounds. Until then it goes back
                 // to the tail of the queue, behind any messages enqueued since.
-                if (sendSpec.UploadFailureCount == 3)
+                if (sendSpec.UploadFailureCount >= 3)
                 {
                     this.loopTimer.Interval = UploadLoopTimerIntervalNormal;
                     await delayedActionService.ExecuteAsync(() => ServiceLocator.Current.GetInstance<IMailService>().HandleFailedSend(sendSpec, new FailedUploadException(Localized.ConnectionError)));
@@ -195,6 +196,11 @@ namespace Mitero.Services
             catch (System.Exception ex)
             {
                 Messenger.Current.Send(new ErrorMessage() { LogMessage = $"{LogPrefix} Error in upload loop", Exception = ex });
+                if (sendSpec != null)
+                {
+                    sendSpec.UploadFailureCount++;
+                    EnqueueUpload(sendSpec);
+                }
             }
             finally
             {
@@ -240,6 +246,8 @@ namespace Mitero.Services
             var totalBytes = fileList.Select(f => f.Size).Sum();
             var completedBytes = new Dictionary<object, long>();
             ribbonService.UpdateUploadProgressIndicator(0, totalBytes);
+
+            string batchId = Guid.NewGuid().ToString("n").Substring(0, 10);
 
             try
             {
@@ -292,11 +300,8 @@ namespace Mitero.Services
                             });
                         }
 
-                        // A fresh batch id is generated for every file. So with several files,
-                        // each request carries a different BatchId, not one id shared across the
-                        // batch.
-                        string batchId = Guid.NewGuid().ToString("n").Substring(0, 10);
-
+                        // One batch id is generated before the loop, so with several files every
+                        // request carries the same BatchId shared across the batch.
                         loggingService.Info($"{LogPrefix} Uploading with batchID {batchId}");
                         var uploadReq = new UploadSpecificationRequest()
                         {
