@@ -171,9 +171,9 @@ namespace Mitero.Settings
                 }
             }
 
-            // The chosen value is compared against the setting's DefaultValue, and the result is
+            // The chosen value is compared against the computed cap, and the result is
             // passed on as the value with the computed cap in both remaining arguments.
-            var newExpirationValue = CheckLocalValue(setting.Value, setting.DefaultValue);
+            var newExpirationValue = CheckLocalValue(setting.Value, newMaxExpiration);
 
             return setting.Set(newExpirationValue, newMaxExpiration, newMaxExpiration);
         }
