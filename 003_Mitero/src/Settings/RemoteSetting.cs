@@ -105,7 +105,7 @@ namespace Mitero.Settings
             if (preferences != null)
             {
                 // Check if allowed download access
-                if (preferences.SharePreferences.SendShareLinkShareAccessLevels.Enum.GetValueOrDefault() == 0)
+                if (preferences.SharePreferences?.SendShareLinkShareAccessLevels.Enum.GetValueOrDefault() == 0)
                 {
                     info.DownloadInfoLevel = new OutlookInformationOptionString
                     {
@@ -125,7 +125,7 @@ namespace Mitero.Settings
                     };
                 }
 
-                if (preferences.SharePreferences.RequestShareLinkShareAccessLevels.Enum.GetValueOrDefault() == 0)
+                if (preferences.SharePreferences?.RequestShareLinkShareAccessLevels.Enum.GetValueOrDefault() == 0)
                 {
                     info.UploadInfoLevel = new OutlookInformationOptionString()
                     {
