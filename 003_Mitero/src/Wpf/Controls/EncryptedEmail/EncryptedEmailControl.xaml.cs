@@ -131,7 +131,7 @@ namespace Mitero.Wpf.Controls.EncryptedEmail
 			{
 				if (disposing)
 				{
-					if (this.Browser.IsVisible && this.Browser.CoreWebView2 != null)
+					if (this.Browser != null)
 					{
 						this.Browser.NavigationStarting -= this.Browser_Navigating;
 						this.Browser.Dispose();
