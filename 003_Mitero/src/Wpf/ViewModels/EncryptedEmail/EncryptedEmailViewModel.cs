@@ -131,9 +131,13 @@ namespace Mitero.Wpf.ViewModels.EncryptedEmail
             }
             catch (Exception ex)
             {
-                // Failures are only logged; IsBusy stays true and isInitialized stays set, so no
-                // retry happens on this instance.
+                // Failures are logged, the region is hidden and isInitialized is cleared, so a
+                // later call can retry on this instance.
                 this.loggingService.Error(ex, "Error getting Encrypted Email.");
+                this.CanDisplay = false;
+                this.IsBusy = false;
+                this.isInitialized = false;
+                Messenger.Current.Send(new HideEncryptedEmailFormRegionMessage(), this);
             }
         }
 
