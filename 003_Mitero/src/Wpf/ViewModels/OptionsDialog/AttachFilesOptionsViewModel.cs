@@ -122,6 +122,9 @@ namespace Mitero.Wpf.ViewModels.OptionsDialog
             this.NotifyOnDownload = this.SettingsProvider.OutlookSettings.NotifyOnDownload.Reset();
             this.RaisePropertyChanged(nameof(this.NotificationsOnDownloads));
 
+            this.MaxDownloads = this.SettingsProvider.OutlookSettings.MaxDownloads.Reset();
+            this.RaisePropertyChanged(nameof(this.MaxDownloads));
+
             // Share-latest has no reset here; it is set to true, matching the check in IsDefault.
             this.ShareLatestVersion = this.SettingsProvider.OutlookSettings.ShareLatestVersion.Set(true);
             this.RaisePropertyChanged(nameof(this.SelectedShareLatestVersion));
