@@ -228,6 +228,7 @@ namespace Mitero.Wpf.ViewModels.OptionsDialog
 
             SendMask = SettingsProvider.OutlookSettings.SendMask.Reset();
             RaisePropertyChanged(() => AttachText);
+            CanEditAttachMask = SendMask.CanConfigure && DisplayTextLink;
 
             RequestMask = SettingsProvider.OutlookSettings.RequestMask.Reset();
             RaisePropertyChanged(() => RequestText);
