@@ -205,8 +205,8 @@ namespace Mitero.Wpf.ViewModels.OptionsDialog
 
         protected override bool CanExecuteUseDefaultsCommand()
         {
-            // locationMatches is true when the location differs from the default. The name is
-            // inverted, so its result is negated on the last line.
+            // locationMatches is true when the location is the default, so its result is negated
+            // on the last line.
             bool locationMatches;
 
             if (SettingsProvider.ShareFileSettings.User.CanUseFileBox == true)
@@ -222,11 +222,11 @@ namespace Mitero.Wpf.ViewModels.OptionsDialog
                 // is detected against the saved folder name.
                 if (uploadFileLocationId == null || SettingsProvider.ShareFileSettings.RequestTargetFolderName == Localized.FileBox)
                 {
-                    locationMatches = UploadFileLocation != Localized.ClickHereToSelect;
+                    locationMatches = UploadFileLocation == Localized.ClickHereToSelect;
                 }
                 else
                 {
-                    locationMatches = UploadFileLocation != SettingsProvider.ShareFileSettings.RequestTargetFolderName;
+                    locationMatches = UploadFileLocation == SettingsProvider.ShareFileSettings.RequestTargetFolderName;
                 }
             }
 
