@@ -20,12 +20,14 @@ namespace Mitero.Wpf.ViewModels.Workflows
             get => this.file;
             private set
             {
-                // FileName, IsShareFile and HasFile derive from File, so they are only re-raised
+                // FileName, IsShareFile, IsExternal, FileSize and HasFile derive from File, so they are only re-raised
                 // when the value actually changed.
                 if (this.Set(nameof(File), ref this.file, value))
                 {
                     this.RaisePropertyChanged(nameof(FileName));
                     this.RaisePropertyChanged(nameof(IsShareFile));
+                    this.RaisePropertyChanged(nameof(IsExternal));
+                    this.RaisePropertyChanged(nameof(FileSize));
                     this.RaisePropertyChanged(nameof(HasFile));
                 }
             }
