@@ -18,6 +18,9 @@ namespace JalvaRa.Network
 		private string _autoConfigFileUrl = string.Empty;
 		private WebProxy _innerProxy = new WebProxy();
 
+		[DllImport("kernel32.dll")]
+		private static extern IntPtr GlobalFree(IntPtr hMem);
+
 		public AutoConfiguredProxy()
 		{
 			FunctionTrace trace = FunctionTrace.Enter(MethodInfo.GetCurrentMethod());
@@ -83,7 +86,8 @@ namespace JalvaRa.Network
 					trace.Log("WinHttpGetProxyForUrl success.");
 					if (proxyInformation.AccessType != WinHttp.AccessType.NoProxy)
 					{
-						retval.Proxy = Marshal.PtrToStringUni(proxyInformation.Proxy);
+						string proxyList = Marshal.PtrToStringUni(proxyInformation.Proxy);
+						retval.Proxy = proxyList == null ? null : proxyList.Trim(';', ' ').Split(';', ' ')[0];
 						if (proxyInformation.ProxyBypass != IntPtr.Zero)
 						{
 							string retrievedList = Marshal.PtrToStringUni(proxyInformation.ProxyBypass);
@@ -99,10 +103,17 @@ namespace JalvaRa.Network
 					}
 					else
 					{
-						trace.Log("No proxy should be used, returning null.");
-						// A null result makes GetProxy leave the inner proxy's last address and
-						// bypass list unchanged.
-						retval = null;
+						trace.Log("No proxy should be used, returning an empty result.");
+						// An empty result makes GetProxy clear the inner proxy's address so the
+						// request goes direct.
+					}
+					if (proxyInformation.Proxy != IntPtr.Zero)
+					{
+						GlobalFree(proxyInformation.Proxy);
+					}
+					if (proxyInformation.ProxyBypass != IntPtr.Zero)
+					{
+						GlobalFree(proxyInformation.ProxyBypass);
 					}
 				}
 				else
@@ -159,6 +170,10 @@ namespace JalvaRa.Network
 				{
 					_innerProxy.BypassList = proxyInformation.BypassList;
 				}
+			}
+			else if (proxyInformation != null)
+			{
+				_innerProxy.Address = null;
 			}
 			return _innerProxy.GetProxy(destination);
 		}
