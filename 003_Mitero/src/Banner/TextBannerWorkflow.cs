@@ -57,7 +57,6 @@ namespace Mitero.Banner {
             
             var userFullName = settingsProvider.ShareFileSettings.User.FullName;
             var workflowFileName = info.File.Name;
-            // A missing due date prints as DateTime.MinValue in the thread culture.
             var workflowDueDate = info.WorkflowOptions.Due.GetValueOrDefault().ToShortDateString();
             var workflowUrl = info.URL;
 
@@ -70,8 +69,12 @@ namespace Mitero.Banner {
             sb.Append(Environment.NewLine);
             sb.Append("- " + workflowUrl);
             sb.Append(Environment.NewLine);
-            sb.Append(string.Format(dueDateTextResourceId, workflowDueDate));
-            sb.Append(Environment.NewLine);
+            // A workflow without a due date leaves the due line out.
+            if (info.WorkflowOptions.Due.HasValue)
+            {
+                sb.Append(string.Format(dueDateTextResourceId, workflowDueDate));
+                sb.Append(Environment.NewLine);
+            }
             // The dashed line divides the notice from the user's text that follows it.
             sb.Append(Separator);
             sb.Append(Environment.NewLine);
