@@ -34,7 +34,7 @@ namespace Mitero.Wpf.ViewModels.CustomShareOptions
             original = options ?? sendInfo?.Options ?? (encrypted ? ShareOptions.DefaultForEncryptedEmail : ShareOptions.DefaultForSend);
             IsEncrypted = encrypted;
 
-            var allowed = settingsProvider.ShareFileSettings.Account.Preferences.SharePreferences.SendShareLinkShareAccessLevels.Enum.GetValueOrDefault();
+            var allowed = settingsProvider.ShareFileSettings.Account.Preferences.SharePreferences?.SendShareLinkShareAccessLevels.Enum ?? 0;
             if (encrypted)
             {
                 // Encrypted mail offers only sign-in or the open levels, as on the options page.

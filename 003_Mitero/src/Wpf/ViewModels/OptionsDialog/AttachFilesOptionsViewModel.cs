@@ -92,7 +92,7 @@ namespace Mitero.Wpf.ViewModels.OptionsDialog
         {
             get
             {
-                var enumOrNull = this.SettingsProvider.ShareFileSettings.Account.Preferences.SharePreferences.SendShareLinkShareAccessLevels.Enum;
+                var enumOrNull = this.SettingsProvider.ShareFileSettings.Account.Preferences.SharePreferences?.SendShareLinkShareAccessLevels.Enum;
                 return enumOrNull.GetValueOrDefault();
             }
         }

@@ -123,7 +123,7 @@ namespace Mitero.Wpf.ViewModels.OptionsDialog
         {
             // A missing account preference yields no levels (0), so the list offered to the user
             // is empty rather than throwing.
-            get { return SettingsProvider.ShareFileSettings.Account.Preferences.SharePreferences.RequestShareLinkShareAccessLevels.Enum ?? 0; }
+            get { return SettingsProvider.ShareFileSettings.Account.Preferences.SharePreferences?.RequestShareLinkShareAccessLevels.Enum ?? 0; }
         }
 
         public IEnumerable<ShareAccessLevelItem> AvailableShareAccessLevels
