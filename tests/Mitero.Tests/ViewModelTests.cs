@@ -109,6 +109,30 @@ namespace Mitero.Tests
             reopened.SaveCommand.Execute(null);
             Assert.Equal(initial, (bool)settings.NotifyOnDownload.Value);
             Assert.False(settings.NotifyOnDownload.IsLocal);
+
+            // A saved download limit is put back too, and the request page starts at its defaults.
+            settings.MaxDownloads = settings.MaxDownloads.Set(5);
+            var limited = new AttachFilesOptionsViewModel();
+            Assert.True(limited.UseDefaultsCommand.CanExecute(null));
+            limited.UseDefaultsCommand.Execute(null);
+            limited.SaveCommand.Execute(null);
+            Assert.False(settings.MaxDownloads.IsLocal);
+            ioc.GetInstance<ISettingsProvider>().ShareFileSettings.User.CanUseFileBox = false;
+            Assert.False(new RequestFilesOptionsViewModel().UseDefaultsCommand.CanExecute(null));
+        }
+
+        [Fact]
+        public async Task FileBoxExpiryLimitCapsALongerSavedLinkExpiry()
+        {
+            var settings = ioc.GetInstance<ISettingsProvider>();
+            settings.OutlookSettings.LinkExpiration = settings.OutlookSettings.LinkExpiration.Set(Expiration.SixMonths);
+            // With no share limit on the account, the file box's limit applies.
+            settings.ShareFileSettings.Account.Preferences.ShareIDMaxExpirationDays = -1;
+            settings.ShareFileSettings.FileBox.ExpirationDays = 7;
+
+            await settings.OutlookSettings.RefreshFromApiAsync(ioc.GetInstance<IShareFileClient>());
+
+            Assert.Equal(Expiration.OneWeek, (Expiration)settings.OutlookSettings.LinkExpiration.Value);
         }
 
         [Fact]
