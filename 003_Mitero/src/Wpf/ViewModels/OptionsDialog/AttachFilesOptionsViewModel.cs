@@ -92,7 +92,7 @@ namespace Mitero.Wpf.ViewModels.OptionsDialog
         {
             get
             {
-                var enumOrNull = this.SettingsProvider.ShareFileSettings.Account.Preferences.SharePreferences.SendShareLinkShareAccessLevels.Enum;
+                var enumOrNull = this.SettingsProvider.ShareFileSettings.Account.Preferences.SharePreferences?.SendShareLinkShareAccessLevels.Enum;
                 return enumOrNull.GetValueOrDefault();
             }
         }
@@ -121,6 +121,9 @@ namespace Mitero.Wpf.ViewModels.OptionsDialog
 
             this.NotifyOnDownload = this.SettingsProvider.OutlookSettings.NotifyOnDownload.Reset();
             this.RaisePropertyChanged(nameof(this.NotificationsOnDownloads));
+
+            this.MaxDownloads = this.SettingsProvider.OutlookSettings.MaxDownloads.Reset();
+            this.RaisePropertyChanged(nameof(this.MaxDownloads));
 
             // Share-latest has no reset here; it is set to true, matching the check in IsDefault.
             this.ShareLatestVersion = this.SettingsProvider.OutlookSettings.ShareLatestVersion.Set(true);
