@@ -21,7 +21,7 @@ namespace Obrotro.ContentCollaboration.Libraries.FluentFlags
         private bool _current;
 
         private readonly List<string> _variants;
-        private int _currentVariant;
+        private int _nextVariantIndex;
 
         /// <summary>
         /// The default cycle gives the variant strings "true", then "false", then repeats.
@@ -32,24 +32,24 @@ namespace Obrotro.ContentCollaboration.Libraries.FluentFlags
 
         public AlternatingFlagProvider(IEnumerable<string> variants)
         {
-            var lista = variants?.ToList();
+            var variantList = variants?.ToList();
             // The list is copied, so later changes to the caller's sequence do not affect the
             // cycle.
-            _variants = lista ?? throw new ArgumentNullException(nameof(variants));
-            _currentVariant = 0;
+            _variants = variantList ?? throw new ArgumentNullException(nameof(variants));
+            _nextVariantIndex = 0;
         }
 
         public override string GetVariant(string featureName, UserContext context, string defaultValue = null)
         {
             // The index wraps before reading. An empty list makes the index access throw
             // ArgumentOutOfRangeException.
-            if (_currentVariant >= _variants.Count)
+            if (_nextVariantIndex >= _variants.Count)
             {
-                _currentVariant = 0;
+                _nextVariantIndex = 0;
             }
 
-            var next = _variants[_currentVariant];
-            _currentVariant++;
+            var next = _variants[_nextVariantIndex];
+            _nextVariantIndex++;
 
             return next;
         }

@@ -207,10 +207,10 @@ namespace Obrotro.ContentCollaboration.Libraries.FluentFlags
             switch (_flagType)
             {
                 case FeatureFlagType.OnOff:
-                    function = SelectOnOffFeature(userContext, contextBuilder);
+                    function = SelectOnOffAction(userContext, contextBuilder);
                     break;
                 case FeatureFlagType.StringVariant:
-                    function = SelectRunVariant(userContext, contextBuilder);
+                    function = SelectVariantAction(userContext, contextBuilder);
                     break;
                 case FeatureFlagType.NumericVariant:
                     function = SelectNumericVariant(userContext, contextBuilder);
@@ -287,7 +287,7 @@ namespace Obrotro.ContentCollaboration.Libraries.FluentFlags
         /// If the configured variant has no registered function, the default variant is recorded
         /// and run; the default must be a registered key or the lookup throws.
         /// </summary>
-        private Func<TResult> SelectRunVariant(UserContext userContext, FlagExecutionContext.Builder contextBuilder)
+        private Func<TResult> SelectVariantAction(UserContext userContext, FlagExecutionContext.Builder contextBuilder)
         {
             string variant = _configurationProvider.GetVariant(Name, userContext, _defaultVariant);
             Func<TResult> variantAction;
@@ -306,7 +306,7 @@ namespace Obrotro.ContentCollaboration.Libraries.FluentFlags
             return variantAction;
         }
 
-        private Func<TResult> SelectOnOffFeature(UserContext userContext, FlagExecutionContext.Builder contextBuilder)
+        private Func<TResult> SelectOnOffAction(UserContext userContext, FlagExecutionContext.Builder contextBuilder)
         {
             bool isEnabled = _configurationProvider.IsEnabled(Name, userContext, _defaultBoolean);
             contextBuilder.WithIsEnabled(isEnabled);

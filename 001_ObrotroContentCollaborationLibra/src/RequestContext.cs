@@ -86,17 +86,17 @@ namespace Obrotro.ContentCollaboration.Libraries.FluentFlags
         /// <summary>
         /// Constructor (private). Uses the <see cref="ContextBuilder"/> to construct properly.
         /// </summary>
-        /// <param name="b"></param>
-        private RequestContext(RequestContext.ContextBuilder b)
+        /// <param name="builder"></param>
+        private RequestContext(RequestContext.ContextBuilder builder)
         {
             // Values are taken as set on the builder; fields never set stay null.
-            TraceId = b.TraceId;
-            SpanId = b.SpanId;
-            RequestUri = b.RequestUri;
-            CallerIPAddress = b.CallerIPAddress;
+            TraceId = builder.TraceId;
+            SpanId = builder.SpanId;
+            RequestUri = builder.RequestUri;
+            CallerIPAddress = builder.CallerIPAddress;
             // The snapshot is copied into an immutable dictionary, so later builder calls do not
             // change a context already built.
-            Values = b.Values.ToImmutableDictionary();
+            Values = builder.Values.ToImmutableDictionary();
         }
 
         /// <summary>

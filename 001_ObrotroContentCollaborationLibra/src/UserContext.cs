@@ -146,23 +146,23 @@ namespace Obrotro.ContentCollaboration.Libraries.FluentFlags
         /// <summary>
         /// Constructor (private). Uses the <see cref="ContextBuilder"/> to construct properly.
         /// </summary>
-        /// <param name="b"></param>
-        private UserContext(UserContext.ContextBuilder b)
+        /// <param name="builder"></param>
+        private UserContext(UserContext.ContextBuilder builder)
         {
             // Values is copied separately from the typed fields, so both reflect the builder state
             // at Build time.
-            Identifier = b.Identifier;
-            Name = b.Name;
-            EmailAddress = b.EmailAddress;
-            TenantId = b.TenantId;
-            TenantGeo = b.TenantGeo;
-            TenantName = b.TenantName;
-            IPAddress = b.IPAddress;
-            UserAgent = b.UserAgent;
-            Anonymous = b.Anonymous;
+            Identifier = builder.Identifier;
+            Name = builder.Name;
+            EmailAddress = builder.EmailAddress;
+            TenantId = builder.TenantId;
+            TenantGeo = builder.TenantGeo;
+            TenantName = builder.TenantName;
+            IPAddress = builder.IPAddress;
+            UserAgent = builder.UserAgent;
+            Anonymous = builder.Anonymous;
             // The immutable copy isolates this context from later changes to the builder.
-            Values = b.Values.ToImmutableDictionary();
-            TargetType = b.TargetType;
+            Values = builder.Values.ToImmutableDictionary();
+            TargetType = builder.TargetType;
         }
 
         /// <summary>
