@@ -214,10 +214,10 @@ public class NamedEnum<T> : IEnumerable<NamedEnumValue<T>>
     public static NamedEnumValue<Expiration>? GetExpirationValue(Expiration expiration, NamedEnum<Expiration> expirationEnum, bool request = false)
     {
         // We first make sure that our Expiration option is a valid expiration
-        var validExpriations = new List<NamedEnumValue<Expiration>>(expirationEnum.GetValidExpirations(request).ToList<NamedEnumValue<Expiration>>());
+        var validExpirations = new List<NamedEnumValue<Expiration>>(expirationEnum.GetValidExpirations(request).ToList<NamedEnumValue<Expiration>>());
 
         // Then we see a near match is there
-        var option = validExpriations
+        var option = validExpirations
             .FirstOrDefault(i => i.Value.Equals(expiration));
 
         if (option != null)
@@ -226,12 +226,12 @@ public class NamedEnum<T> : IEnumerable<NamedEnumValue<T>>
         }
 
         // Give them lowest available option
-        if (validExpriations.Count > 0)
+        if (validExpirations.Count > 0)
         {
             // With the lists built above in ascending order, the last allowed entry is the longest
             // expiration within the limit; for example, with a 30-day maximum and OneYear
             // requested, OneMonth is returned.
-            return validExpriations.Last();
+            return validExpirations.Last();
         }
 
         // We return null if the list is empty

@@ -133,9 +133,9 @@ namespace Mitero.Auth
                     // original error is rethrown without any retry.
                     DiskSpace diskSpace = await this.Accounts.GetDiskSpace().ExecuteAsync();
                     bool? isAccountStorageEnforcement = diskSpace.EnforceStorageUsage ?? false;
-                    var accountConfigurationProvider = ServiceLocator.Current.GetInstance<IAccountStorageEnforcementService>();
-                    accountConfigurationProvider.UpdateAccountStorageEnforcementStatus((bool)isAccountStorageEnforcement);
-                    if (accountConfigurationProvider.IsAccountStorageEnforcement)
+                    var storageEnforcementService = ServiceLocator.Current.GetInstance<IAccountStorageEnforcementService>();
+                    storageEnforcementService.UpdateAccountStorageEnforcementStatus((bool)isAccountStorageEnforcement);
+                    if (storageEnforcementService.IsAccountStorageEnforcement)
                     {
                         Configuration.Logger?.Warn(ex, "account storage limit is exceeded");
                     }

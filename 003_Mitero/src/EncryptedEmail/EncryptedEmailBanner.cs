@@ -38,7 +38,7 @@ namespace Mitero.EncryptedEmail
         private const string ExpiresValuePlaceholder = "{EXPIRES_VALUE}";
         private const string ButtonTextPlaceholder = "{BUTTON_TEXT}";
         private const string ButtonLinkUrlPlaceholder = "{BUTTON_LINK_URL}";
-        private const string NewToShreaFilePlaceholder = "{NEWTOSHAREFILE_TEXT}";
+        private const string NewToShareFilePlaceholder = "{NEWTOSHAREFILE_TEXT}";
         private const string SecurityTextPlaceholder = "{SECURITY_TEXT}";
 
         /// <summary>
@@ -152,7 +152,7 @@ namespace Mitero.EncryptedEmail
                 // The URL is HTML-encoded because it goes into an href attribute, for example "&"
                 // becomes "&amp;".
                 bannerHtml.Replace(ButtonLinkUrlPlaceholder, WebUtility.HtmlEncode(info.URL));
-                bannerHtml.Replace(NewToShreaFilePlaceholder, culture.GetLocalizedResource("EEBannerNewToShareFileText"));
+                bannerHtml.Replace(NewToShareFilePlaceholder, culture.GetLocalizedResource("EEBannerNewToShareFileText"));
                 bannerHtml.Replace(SecurityTextPlaceholder, culture.GetLocalizedResource("EEBannerSecurityText"));
 
                 return bannerHtml.ToString();

@@ -38,16 +38,16 @@ namespace Mitero.Helpers
 
 			// Stops at the first failed move and returns false; directories moved before it stay
 			// moved.
-			foreach (DirectoryInfo directorySearch in subDirs)
+			foreach (DirectoryInfo subDirectory in subDirs)
 			{
 				try
 				{
-					string newSearchDirectory = Path.Combine(destDirName, directorySearch.Name);
-					Directory.Move(directorySearch.FullName, newSearchDirectory);
+					string destSubDirectoryPath = Path.Combine(destDirName, subDirectory.Name);
+					Directory.Move(subDirectory.FullName, destSubDirectoryPath);
 				}
 				catch (Exception ex)
 				{
-					LoggingHelper.LoggingService.Error(ex, $"{LogPrefix} Copying of {directorySearch} failed");
+					LoggingHelper.LoggingService.Error(ex, $"{LogPrefix} Copying of {subDirectory} failed");
 					return false;
 				}
 			}

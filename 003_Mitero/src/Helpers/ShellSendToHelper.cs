@@ -39,11 +39,11 @@ namespace Mitero.Helpers
 
                 // If neither key has a SendTo value, this throws, and the outer catch logs it, so
                 // nothing is installed.
-                var locationIstalation = sendToFolder.ToString();
+                var sendToFolderPath = sendToFolder.ToString();
 
                 // Legacy shortcuts are removed before the existence check, so a leftover legacy
                 // link never stops the new one from being installed.
-                RemoveLegacySendToLink(locationIstalation);
+                RemoveLegacySendToLink(sendToFolderPath);
 
                 var linkname_en = GetEnglishString("Mail_recipient_with_ShareFile_lnk");
                 var linkName = Localized.Mail_recipient_with_ShareFile_lnk;
@@ -53,8 +53,8 @@ namespace Mitero.Helpers
 
                 // Both the English and the localized names are checked, so a shortcut made under
                 // another UI language still counts as installed and is not duplicated.
-                var ExistsShortCut_en = File.Exists(Path.Combine(locationIstalation, linkname_en));
-                var ExistsShortCut = File.Exists(Path.Combine(locationIstalation, linkName));
+                var ExistsShortCut_en = File.Exists(Path.Combine(sendToFolderPath, linkname_en));
+                var ExistsShortCut = File.Exists(Path.Combine(sendToFolderPath, linkName));
                 if (!ExistsShortCut_en && !ExistsShortCut)
                 {
                     if (File.Exists(fileSendToExe))

@@ -114,10 +114,10 @@ namespace Mitero.Helpers
                 // Major and minor numbers come from the registry rather than
                 // Environment.OSVersion, which can report an older version to processes without a
                 // compatibility manifest.
-                string dotNetVersion = RegistryHelper.GetOsVersion();
-                string dotNetBuild = RegistryHelper.GetOsBuild();
+                string osVersion = RegistryHelper.GetOsVersion();
+                string osBuild = RegistryHelper.GetOsBuild();
 
-                var parsedVersion = SafeParse(dotNetVersion);
+                var parsedVersion = SafeParse(osVersion);
 
                 switch (Environment.OSVersion.Platform)
                 {
@@ -146,7 +146,7 @@ namespace Mitero.Helpers
                         }
                         break;
                     case PlatformID.Win32NT:
-                        sSubVer =  $"Microsoft Windows NT {dotNetVersion}.{dotNetBuild}.0";
+                        sSubVer =  $"Microsoft Windows NT {osVersion}.{osBuild}.0";
                         switch (parsedVersion.Major)
                         {
                             case 3:

@@ -478,11 +478,11 @@ namespace Mitero.Services
 			var attachmentsSize = mailItem.SumAttachmentSizes() + FileHelper.SumFileSizes(localFilePaths);
 
 			// Fix for MAL-631 - only show the dialog if auto-convert is available (registry + global flag)
-			bool configuration = settingsProvider.OutlookSettings.AutoConvert.CanConfigure && settingsProvider.OutlookSettings.ConvertAboveMBs.CanConfigure;
+			bool canConfigureConversion = settingsProvider.OutlookSettings.AutoConvert.CanConfigure && settingsProvider.OutlookSettings.ConvertAboveMBs.CanConfigure;
 
 			// The one-time conversion dialog appears only when the size crosses the threshold and
 			// both settings can be configured. The registry flag decides whether it is shown.
-			if (IsAttachmentsSizeGreaterThanThreshold(attachmentsSize) && configuration && registryService.CanDisplayAttachmentConversionDialog)
+			if (IsAttachmentsSizeGreaterThanThreshold(attachmentsSize) && canConfigureConversion && registryService.CanDisplayAttachmentConversionDialog)
 			{
 				new AttachmentConversionHost().ShowDialog();
 				registryService.CanDisplayAttachmentConversionDialog = true;

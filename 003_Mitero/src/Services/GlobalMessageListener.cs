@@ -92,8 +92,8 @@ namespace Mitero.Services
 
             // The dialog is shown through the delayed action service instead of inline, so the
             // message sender is not blocked by a modal window.
-            var errorWrapper = serviceLocator.GetInstance<IDelayedActionService>();
-            errorWrapper.ExecuteAsync(() =>
+            var delayedActionService = serviceLocator.GetInstance<IDelayedActionService>();
+            delayedActionService.ExecuteAsync(() =>
             {
                 var messageBox = new MessageBoxHost(viewModel)
                 {
@@ -120,7 +120,7 @@ namespace Mitero.Services
                 return;
             }
 
-            var errorWrapper = serviceLocator.GetInstance<IDelayedActionService>();
+            var delayedActionService = serviceLocator.GetInstance<IDelayedActionService>();
             var windowManager = serviceLocator.GetInstance<IWindowManager>();
 
             if (!string.IsNullOrWhiteSpace(message.LogMessage))
@@ -184,7 +184,7 @@ namespace Mitero.Services
                         // These two reasons show the window manager's error modal instead of the
                         // message box, and the early return also skips remote reporting even
                         // though the flag was set above.
-                        errorWrapper.ExecuteAsync(() =>
+                        delayedActionService.ExecuteAsync(() =>
                         {
                             windowManager.ShowErrorModal(odataEx.Message, null, new OutlookWin32Window(message.WindowType));
                         }).Forget();
@@ -264,7 +264,7 @@ namespace Mitero.Services
             }
 
             // This call is not followed by Forget, unlike the other delayed calls in this class.
-            errorWrapper.ExecuteAsync(() =>
+            delayedActionService.ExecuteAsync(() =>
             {
                 var messageBox = new MessageBoxHost(vm)
                 {

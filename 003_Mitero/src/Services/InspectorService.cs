@@ -258,7 +258,7 @@ public class InspectorService : IInspectorService {
 
 			// Check that mailItem is still alive, will throw COM exception if not
 			try {
-				var z = mailItem.Subject;
+				_ = mailItem.Subject;
 				ribbonService.ClearSendButtonText(inspector);
 			} catch {
 				loggingService.Debug(
@@ -328,15 +328,15 @@ public class InspectorService : IInspectorService {
 
 			if (explorer != null) {
 				// With an open main window, a mailto: launch opens the new compose window.
-				var mailtoPid = Process.Start("mailto:");
+				var mailtoProcess = Process.Start("mailto:");
 
-				if (mailtoPid != null) {
+				if (mailtoProcess != null) {
 					loggingService.Info($"{LogPrefix} mailto: process started");
 				}
 			} else {
 				try {
-					var dllAssembly = Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().CodeBase).LocalPath);
-					var exePath = Path.Combine(dllAssembly, "CFSendTo.exe");
+					var assemblyDirectory = Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().CodeBase).LocalPath);
+					var exePath = Path.Combine(assemblyDirectory, "CFSendTo.exe");
 
 					// Without a main window, a helper executable from the add-in folder is started
 					// with this process id; if it fails, mailto: is used instead.

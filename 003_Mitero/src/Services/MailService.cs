@@ -825,9 +825,9 @@ namespace Mitero.Services
                 info.AppendLine($"Number of accounts: {ns.Accounts.Count}");
                 foreach (var account in ns.Accounts)
                 {
-                    var ol = account as Account;
-                    info.AppendLine(GetAccountInfo("---Account", ol));
-                    info.AppendLine(GetStoreInfo("-------Store", ol?.DeliveryStore));
+                    var outlookAccount = account as Account;
+                    info.AppendLine(GetAccountInfo("---Account", outlookAccount));
+                    info.AppendLine(GetStoreInfo("-------Store", outlookAccount?.DeliveryStore));
                 }
 
                 info.AppendLine($"Number of stores: {ns.Stores.Count}");

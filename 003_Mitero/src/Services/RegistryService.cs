@@ -144,31 +144,31 @@ public class RegistryService : IRegistryService
                             configuration.Subdomain = key.GetValue("subdomain") as string;
                             configuration.SamlProvider = key.GetValue("samlprovider") as string;
 
-                            var apiCpProvider = key.GetValue("apicp") as string;
-                            var appCpProvider = key.GetValue("appcp") as string;
+                            var apiCp = key.GetValue("apicp") as string;
+                            var appCp = key.GetValue("appcp") as string;
 
                             ShareFileControlPlane apiControlPlane = null;
                             ShareFileControlPlane appControlPlane = null;
 
                             // A valid control plane takes precedence over a non-valid control plane
-                            if (!string.IsNullOrWhiteSpace(apiCpProvider))
+                            if (!string.IsNullOrWhiteSpace(apiCp))
                             {
                                 // ApiCP is only overwritten by a non-blank value, so a value from
                                 // an earlier key survives a later key where it is blank.
-                                configuration.ApiCP = apiCpProvider;
-                                apiControlPlane = ShareFileControlPlanes.Values[apiCpProvider];
+                                configuration.ApiCP = apiCp;
+                                apiControlPlane = ShareFileControlPlanes.Values[apiCp];
                             }
 
-                            if (!string.IsNullOrWhiteSpace(appCpProvider))
+                            if (!string.IsNullOrWhiteSpace(appCp))
                             {
-                                configuration.AppCP = appCpProvider;
-                                appControlPlane = ShareFileControlPlanes.Values[appCpProvider];
+                                configuration.AppCP = appCp;
+                                appControlPlane = ShareFileControlPlanes.Values[appCp];
                             }
 
                             // Log a warning if the control planes are different
                             if (apiControlPlane != null && appControlPlane != null && apiControlPlane != appControlPlane)
                             {
-                                this.loggingService.Warn($"{LogPrefix} Control plane mismatch detected: {apiCpProvider} != {appCpProvider}");
+                                this.loggingService.Warn($"{LogPrefix} Control plane mismatch detected: {apiCp} != {appCp}");
                             }
 
                             // Make sure we always have a valid control plane by using the control plane that we have

@@ -86,10 +86,10 @@ public class SendShareService : ISendShareService
         if (sendFiles.Any())
         {
             var uploadService = ServiceLocator.Current.GetInstance<IUploadService>();
-            var uploadedFiles = sendFiles.ToList();
+            var filesToUpload = sendFiles.ToList();
 
             var uploadResult = await uploadService.UploadAsync(
-                uploadedFiles,
+                filesToUpload,
                 sendInfo.Options.Expiration,
                 await api.Items.GetFinalUriAsync(ItemAlias.FileBox),
                 false,

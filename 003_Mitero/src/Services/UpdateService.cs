@@ -188,10 +188,10 @@ namespace Mitero.Services
                 }
 
                 // Override the appcast URL if there's a corresponding registry entry.
-                var tmpAppCastUrl = rootKey.GetValue(AppCastRegistryValueName) as string;
-                if (!String.IsNullOrWhiteSpace(tmpAppCastUrl))
+                var overrideAppCastUrl = rootKey.GetValue(AppCastRegistryValueName) as string;
+                if (!String.IsNullOrWhiteSpace(overrideAppCastUrl))
                 {
-                    this.appCastUrl = tmpAppCastUrl;
+                    this.appCastUrl = overrideAppCastUrl;
                     loggingService.Info($"{LogPrefix} Using override AppCast URL from registry: {this.appCastUrl}");
                 }
 
@@ -204,16 +204,16 @@ namespace Mitero.Services
                 }
 
                 // Override the DSA settings if there's a corresponding registry entry.
-                var requireDsaCheck = rootKey.GetValue(DsaRegistryValueName);
-                if (requireDsaCheck is int dsaOverride && dsaOverride == 1)
+                var dsaRegistryValue = rootKey.GetValue(DsaRegistryValueName);
+                if (dsaRegistryValue is int dsaOverride && dsaOverride == 1)
                 {
                     this.disableDsaCheck = true;
                     loggingService.Info($"{LogPrefix} DSA signature check is disabled via registry setting.");
                 }
 
                 // Override the auto update if there's a corresponding registry entry.
-                var isEnabled = rootKey.GetValue(UpdateEnabledRegistryValueName);
-                if (isEnabled is int isUpdateOverridden && isUpdateOverridden == 0)
+                var updateEnabledValue = rootKey.GetValue(UpdateEnabledRegistryValueName);
+                if (updateEnabledValue is int isUpdateOverridden && isUpdateOverridden == 0)
                 {
                     this.AutoUpdateEnabled = false;
                     loggingService.Info($"{LogPrefix} AutoUpdate disabled via legacy registry setting");
@@ -352,8 +352,8 @@ namespace Mitero.Services
 
                 delayedActionService.ExecuteAsync(() =>
                 {
-                    var update = new WhatsNewHost(WhatsNewDialogMode.CheckingForUpdates);
-                    update.ShowDialog(parent);
+                    var checkingDialog = new WhatsNewHost(WhatsNewDialogMode.CheckingForUpdates);
+                    checkingDialog.ShowDialog(parent);
                 }).Forget();
 
                 if (netSparkleUpdater != null && netSparkleUpdater.IsUpdateRequired(out NetSparkleAppCastItem item))

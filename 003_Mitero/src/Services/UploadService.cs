@@ -329,7 +329,7 @@ namespace Mitero.Services
                         {
                             try
                             {
-                                UploadedFile file2;
+                                UploadedFile uploadedFile;
                                 using (var fileStream = file.OpenRead())
                                 {
                                     // Attempt 1 asks the service for a fresh upload specification.
@@ -352,7 +352,7 @@ namespace Mitero.Services
                                         ribbonService.UpdateUploadProgressIndicator(completedBytes.Values.Sum(), totalBytes);
                                     };
 
-                                    file2 = (await uploader.UploadAsync()).First();
+                                    uploadedFile = (await uploader.UploadAsync()).First();
 
                                     uploadSucceeded = true;
                                 }
@@ -361,9 +361,9 @@ namespace Mitero.Services
                                 // Log uploads stop here. They are never added to uploadedItems,
                                 // and sendShareInfo is not touched, so the result of a log upload
                                 // holds no items.
-                                if (!logUpload & uploadSucceeded && file2 != null)
+                                if (!logUpload & uploadSucceeded && uploadedFile != null)
                                 {
-                                    var item = await api.Items.GetItemAsync(file2.Id);
+                                    var item = await api.Items.GetItemAsync(uploadedFile.Id);
                                     item.url = item.GetUri();
 
                                     // An encrypted email message body is returned only through

@@ -283,13 +283,13 @@ namespace Mitero.Services
 
             loggingService.Info($"{LogPrefix} Creating {workflow.WorkflowOptions.WorkflowType} workflow.");
 
-            var recipents = sendSpec.RecipientsToAlias;
+            var recipients = sendSpec.RecipientsToAlias;
 
             // To recipients become assignees and Cc recipients become read-only participants, with
             // To first. Bcc recipients are never added. The sequence is lazy, so the Select calls
             // run when the client reads Participants.
-            var participants = recipents.ToRecipients.Select(i => CreateWorkflowParticipant(i, WorkflowRole.Assignee))
-                .Concat(recipents.CcRecipients.Select(i => CreateWorkflowParticipant(i, WorkflowRole.ReadOnly)));
+            var participants = recipients.ToRecipients.Select(i => CreateWorkflowParticipant(i, WorkflowRole.Assignee))
+                .Concat(recipients.CcRecipients.Select(i => CreateWorkflowParticipant(i, WorkflowRole.ReadOnly)));
 
             var creationParams = new CreateWorkflowParams
             {

@@ -251,10 +251,10 @@ namespace Mitero.Settings
 
         private Setting<Boxed<ShareAccessLevel>> GetAdjustedInfoForAccessLevelSetting(Setting<Boxed<ShareAccessLevel>> setting, AccountPreferences preferences, bool download)
         {
-            var currentSettingvalue = setting.Value.Value;
+            var currentSettingValue = setting.Value.Value;
             var newSettingValue = GetAdjustedValueInfoForAccessLevel(setting.Value.Value, preferences, setting.CanConfigure, download, setting);
 
-            loggingService.Info($"AccessLevel: before adjust, value: {currentSettingvalue}, after adjust, value: {newSettingValue}");
+            loggingService.Info($"AccessLevel: before adjust, value: {currentSettingValue}, after adjust, value: {newSettingValue}");
 
             return setting.Set(new Boxed<ShareAccessLevel>(newSettingValue));
         }

@@ -115,8 +115,8 @@ namespace Mitero.ShareInfo {
             Remove(item, UserPropertyName);
             // Deletion runs on a background thread because DeleteTempFolder can wait a minute
             // between retries. A background thread does not keep the process alive.
-            var temp = new Thread(DeleteTempFolder) { IsBackground = true };
-            temp.Start();
+            var deleteThread = new Thread(DeleteTempFolder) { IsBackground = true };
+            deleteThread.Start();
         }
 
         public override void InsertHtmlBanner(MailItem item, OutlookWindowType windowType)

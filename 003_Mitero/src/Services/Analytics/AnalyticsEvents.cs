@@ -11,7 +11,7 @@ public class AnalyticsEvents(
     Lazy<IHelpEvents> lazyHelpEvents,
     Lazy<ILoginEvents> lazyLoginEvents,
     Lazy<IMailEvents> lazyMailEvents,
-    Lazy<IOptionsEvents> lazyIOptionsEvents,
+    Lazy<IOptionsEvents> lazyOptionsEvents,
     Lazy<IShareActionSettingEvents> lazyShareActionSettingsEvents,
     Lazy<IWorkflowEvents> lazyWorkflowEvents,
     Lazy<IAttachmentEvents> lazyAttachmentEvents)
@@ -27,7 +27,7 @@ public class AnalyticsEvents(
         lazyMailEvents.Value;
 
     public IOptionsEvents Options =>
-        lazyIOptionsEvents.Value;
+        lazyOptionsEvents.Value;
 
     public IShareActionSettingEvents Share =>
         lazyShareActionSettingsEvents.Value;

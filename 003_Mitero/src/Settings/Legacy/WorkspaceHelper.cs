@@ -120,10 +120,10 @@ namespace Mitero.Settings.Legacy
         {
             try
             {
-                var serviceLocator = ServiceLocator.Current.GetInstance<IRegistryService>();
+                var registryService = ServiceLocator.Current.GetInstance<IRegistryService>();
                 // The base hive follows the install context: per-machine installs use HKLM, all
                 // others HKCU.
-                var regBase = serviceLocator.InstallContext == InstallContext.PerMachine ? Registry.LocalMachine : Registry.CurrentUser;
+                var regBase = registryService.InstallContext == InstallContext.PerMachine ? Registry.LocalMachine : Registry.CurrentUser;
                 MigrateKey(regBase, CFOOldSettingsKeyName);
                 MigrateKey(regBase, SFOlpSettingsKeyName);
             }
