@@ -50,7 +50,7 @@ namespace Mitero.Auth
             OAuthToken result = null;
 
             // VDA/VMware/Obrotro Secure Hub doesn't work with HTTP listeners.
-            // It does work with VDA SSO (PI-1083), which connects to their own COM object.
+            // It does work with VDA SSO which connects to their own COM object.
             if (registryService.IsVdaEnvironment)
             {
                 loggingService.Info($"{LogPrefix} Detected VDA environment, attempting VDA SSO.");

@@ -477,7 +477,7 @@ namespace Mitero.Services
 			// attached.
 			var attachmentsSize = mailItem.SumAttachmentSizes() + FileHelper.SumFileSizes(localFilePaths);
 
-			// Fix for MAL-631 - only show the dialog if auto-convert is available (registry + global flag)
+			// Only show the dialog if auto-convert is available (registry + global flag)
 			bool canConfigureConversion = settingsProvider.OutlookSettings.AutoConvert.CanConfigure && settingsProvider.OutlookSettings.ConvertAboveMBs.CanConfigure;
 
 			// The one-time conversion dialog appears only when the size crosses the threshold and
@@ -557,7 +557,7 @@ namespace Mitero.Services
 					var fileName = string.Empty;
 					try
 					{
-						// Keep same behaviour as Outlook UI (MAL-514, MAL-652)
+						// Keep same behaviour as Outlook UI
 						fileName = System.IO.Path.GetFileName(filePath);
 					}
 					catch (ArgumentException ex)

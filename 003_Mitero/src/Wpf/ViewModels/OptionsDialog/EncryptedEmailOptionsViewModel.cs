@@ -129,7 +129,7 @@ namespace Mitero.Wpf.ViewModels.OptionsDialog
             // When the account's send-link access levels include PasswordProtected, the list is
             // built from RequireLoginToDownload, otherwise from PublicAccessToDownload. A missing
             // account value falls back to the enum default and so takes the public branch.
-            get { return ShareAccessLevelItem.CreateList(SettingsProvider.ShareFileSettings.Account.Preferences.SharePreferences?.SendShareLinkShareAccessLevels.Enum.GetValueOrDefault().HasFlag(ShareFile.Api.Client.Models.ShareAccessLevels.PasswordProtected) == true ? ShareFile.Api.Client.Models.ShareAccessLevels.RequireLoginToDownload : ShareFile.Api.Client.Models.ShareAccessLevels.PublicAccessToDownload); } // MAL-3961 - Filter access levels allowed for Send Share Link: Encrypted Emails should only have the values allowed on Send Share Link
+            get { return ShareAccessLevelItem.CreateList(SettingsProvider.ShareFileSettings.Account.Preferences.SharePreferences?.SendShareLinkShareAccessLevels.Enum.GetValueOrDefault().HasFlag(ShareFile.Api.Client.Models.ShareAccessLevels.PasswordProtected) == true ? ShareFile.Api.Client.Models.ShareAccessLevels.RequireLoginToDownload : ShareFile.Api.Client.Models.ShareAccessLevels.PublicAccessToDownload); } // Filter access levels allowed for Send Share Link: Encrypted Emails should only have the values allowed on Send Share Link
         }
 
         #endregion
