@@ -132,9 +132,9 @@ namespace Mitero.Auth
                     // Storage enforcement status is refreshed from the account and then the
                     // original error is rethrown without any retry.
                     DiskSpace diskSpace = await this.Accounts.GetDiskSpace().ExecuteAsync();
-                    bool? isAccountStorageEnforcement = diskSpace.EnforceStorageUsage ?? false;
+                    bool isAccountStorageEnforcement = diskSpace.EnforceStorageUsage ?? false;
                     var storageEnforcementService = ServiceLocator.Current.GetInstance<IAccountStorageEnforcementService>();
-                    storageEnforcementService.UpdateAccountStorageEnforcementStatus((bool)isAccountStorageEnforcement);
+                    storageEnforcementService.UpdateAccountStorageEnforcementStatus(isAccountStorageEnforcement);
                     if (storageEnforcementService.IsAccountStorageEnforcement)
                     {
                         Configuration.Logger?.Warn(ex, "account storage limit is exceeded");

@@ -277,11 +277,8 @@ namespace Mitero.Banner
 			// String.Concat() is equivalent to using a StringBuilder and string.Format("{0}{1}{2}{3}")
 			string pattern = string.Concat(Regex.Escape(bits[0]), Regex.Escape(bits[1]), ".*", Regex.Escape(bits[2]));
 
-			// Remove all instances of the mask string
-			string newBodyText = Regex.Replace(body, pattern, string.Empty);
-
-			// Return the new body text with the link removed
-			return newBodyText;
+			// Remove all instances of the mask string and return the new body text with the link removed
+			return Regex.Replace(body, pattern, string.Empty);
 		}
 
 

@@ -69,8 +69,7 @@ namespace Mitero.Helpers
             var convertedLogLevel = ConvertLog4NetLevelToLogLevel(currentLoggingLevel);
             // Only two user levels exist: full-detail (Trace/All) maps to Trace, and every other
             // level maps to Info.
-            var logLevel = convertedLogLevel == LogLevel.FullDetails ? LogLevel.Trace : LogLevel.Info;
-            return logLevel;
+            return convertedLogLevel == LogLevel.FullDetails ? LogLevel.Trace : LogLevel.Info;
         }
 
         public static LogLevel ConvertLog4NetLevelToLogLevel(Log4NetLogLevel level)
@@ -190,8 +189,7 @@ namespace Mitero.Helpers
 
         public static string GetLogFilePath()
         {
-            var path = GlobalContext.Properties["LogPath"] as string;
-            return path;
+            return GlobalContext.Properties["LogPath"] as string;
         }
     }
 

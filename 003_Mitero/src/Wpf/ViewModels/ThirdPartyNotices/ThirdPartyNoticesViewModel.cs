@@ -19,8 +19,7 @@ namespace Mitero.Wpf.ViewModels.ThirdPartyNotices
                 // throws from the getter.
                 var appPath = System.AppDomain.CurrentDomain.BaseDirectory;
                 var filePath = Path.Combine(appPath, "ThirdParty.txt");
-                var fileString = File.ReadAllText(filePath);
-                return fileString;
+                return File.ReadAllText(filePath);
             }
         }
     }

@@ -72,6 +72,6 @@ namespace Mitero.Wpf.ViewModels.Workflows
         /// </summary>
         public bool DueDateIsValid =>
             this.Due.HasValue && this.Due.Value.Date > DateTime.Today &&
-            this.Due.Value.Date <= DateTime.Today.AddDays(365);
+            this.Due.Value.Date <= DateTime.Today.AddDays(MaxDaysInFuture);
     }
 }
