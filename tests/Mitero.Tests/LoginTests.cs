@@ -104,6 +104,20 @@ namespace Mitero.Tests
         }
 
         [Fact]
+        public void ConcurrentLogInCallsGetTheSameResult()
+        {
+            Settings.AuthSettings.Token = IssueToken();
+            // A user whose connector is not authorized signs in but is not online.
+            CloudStore.Update(d => { d.User.IsConnectorAuthorized = false; return true; });
+
+            var first = Login.LogIn();
+            var second = Login.LogIn();
+
+            Assert.False(first.Result);
+            Assert.False(second.Result);
+        }
+
+        [Fact]
         public void RefusedTokenSignsOutAndQueuesTheLoginErrorDialog()
         {
             var expired = false;

@@ -162,9 +162,9 @@ namespace Mitero.Services
                     OAuthTokenSource = settingsProvider.AuthSettings.OAuthTokenSource,
                 });
                 // Completes the shared task before clearing the field, so callers awaiting a
-                // concurrent LogIn receive this attempt's result. Because this runs in finally,
-                // waiters are released even when the attempt throws, and they see false.
-                logInTaskCompletionSource.SetResult(isAuthenticated);
+                // concurrent LogIn receive what this attempt returns: whether the user is online.
+                // Because this runs in finally, waiters are released even when the attempt throws.
+                logInTaskCompletionSource.SetResult(LoggedInOnline);
                 logInTaskCompletionSource = null;
             }
         }
