@@ -243,7 +243,7 @@ namespace ShareFile.Api.Client.Requests.Providers
 
         /// <summary>
         /// A connector's token address (a query with only a url): an authorization code from the
-        /// connector's sign-in form gets a token pair, presented to that host from then on.
+        /// connector's sign-in form gets a token pair.
         /// </summary>
         object ConnectorToken(QueryBase q)
         {
@@ -252,9 +252,7 @@ namespace ShareFile.Api.Client.Requests.Providers
                 throw new ODataException(HttpStatusCode.BadRequest, ExceptionReason.Unknown, "An authorization code is required.");
             }
             var (subdomain, controlPlane) = SplitHost(q.IdsUri);
-            var token = ToOAuthToken(CloudStore.Update(d => Issue(d, subdomain, controlPlane, null)));
-            client.AddCredentials(q.IdsUri, "Bearer", new OAuth2Credential(token));
-            return token;
+            return ToOAuthToken(CloudStore.Update(d => Issue(d, subdomain, controlPlane, null)));
         }
 
         ConnectorSSOResult CreateConnectorSso() =>

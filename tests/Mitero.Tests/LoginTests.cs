@@ -118,6 +118,20 @@ namespace Mitero.Tests
         }
 
         [Fact]
+        public void ConnectorFormsSignInPresentsTheIssuedTokenToTheConnectorHost()
+        {
+            var host = new Uri("https://acme.sharefile.com/cifs/v3/Items(c1)");
+            var viewModel = new Mitero.Wpf.ViewModels.ConnectorAuthentication.ConnectorAuthenticationViewModel(host,
+                new[] { new ShareFile.Api.Client.Requests.AuthenticationHeader("Forms", "https://acme.sharefile.com/forms/login Token https://acme.sharefile.com/forms/token") }, "Files");
+
+            var response = viewModel.TryCompleteFormsAuthenticationAsync(new Uri("https://acme.sharefile.com/forms/token?code=c0de")).Result;
+
+            Assert.Equal(Mitero.Wpf.Actions.FormsAuthStatus.Success, response.Status);
+            Assert.IsType<ShareFile.Api.Client.Credentials.OAuth2Credential>(
+                ioc.GetInstance<ShareFile.Api.Client.IShareFileClient>().GetCredential(host, "Bearer"));
+        }
+
+        [Fact]
         public void RefusedTokenSignsOutAndQueuesTheLoginErrorDialog()
         {
             var expired = false;

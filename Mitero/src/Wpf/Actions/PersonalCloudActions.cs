@@ -1,5 +1,6 @@
 using Mitero.Extensions;
 using ShareFile.Api.Client;
+using ShareFile.Api.Client.Credentials;
 using ShareFile.Api.Client.Extensions;
 using ShareFile.Api.Client.Models;
 using ShareFile.Api.Client.Requests;
@@ -39,10 +40,12 @@ namespace Mitero.Wpf.Actions
 				(
 					async() => {
 						var root = hostUri.GetRootParam();
-						await new Query<OAuthToken>(ShareFileClient).Ids(tokenUri)
+						var token = await new Query<OAuthToken>(ShareFileClient).Ids(tokenUri)
 							.QueryString("code", authorizationCode.Code)
 							.QueryString("root", root)
 							.ExecuteAsync().ConfigureAwait(false);
+						// The connector's requests go to its host, which is where the token is presented.
+						ShareFileClient.AddCredentials(hostUri, "Bearer", new OAuth2Credential(token));
 				});
 					
 				// On failure the exception text becomes the message; on success the message is
